@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class CallPreload : MonoBehaviour {
+	public bool loadPreload = true;
+
+	void Awake () {
+	}
+}
