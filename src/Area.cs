@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Map area, with its stages and screen position, read from JSON.

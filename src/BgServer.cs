@@ -11,6 +11,7 @@ using Logger = UniRx.Diagnostics.Logger;
 
 public class BgServer {
 	private static Dictionary<string, string> requestHeader = new Dictionary<string, string> { { "Accept-Encoding", "gzip" } };
+	public static string serverAddress = "https://api.game.example/";
 	private static DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, 0);
 	private static bool initTime = false;
 	private static bool initSyncTime = false;
@@ -25,7 +26,7 @@ public class BgServer {
 	/// </summary>
 	public static IObservable<string> CreatePost(string uri, WWWForm form, IProgress<float> progress = null, bool showRetryOnFailure = false, Action retryFunc = null) {
 
-		return ObservableWWW.PostWWW("https://api.game.example/" + uri, form, requestHeader, progress)
+		return ObservableWWW.PostWWW(serverAddress + uri, form, requestHeader, progress)
 						.Timeout(TimeSpan.FromSeconds(30))
 							.OnErrorRetry((Exception ex) => {
 									Debug.Log("OnErrorRetry " + uri);
@@ -67,7 +68,7 @@ public class BgServer {
 	/// This is the same pipeline as CreatePost, but without the retry popup.
 	/// </summary>
 	public static IObservable<string> CreateGet(string uri, IProgress<float> progress = null) {
-		return ObservableWWW.GetWWW("https://api.game.example/" + uri, requestHeader, progress)
+		return ObservableWWW.GetWWW(serverAddress + uri, requestHeader, progress)
 						.Timeout(TimeSpan.FromSeconds(30))
 						.OnErrorRetry((Exception ex) => {
 									Debug.Log("OnErrorRetry " + uri);
@@ -139,7 +140,7 @@ public class BgServer {
 	/// after the five retries.
 	/// </summary>
 	static void getServerTime(){
-		ObservableWWW.Get("https://api.game.example/time")
+		ObservableWWW.Get(serverAddress + "time")
 			.Timeout(TimeSpan.FromSeconds(5))
 				.OnErrorRetry((Exception ex) => { 
 					Debug.LogException(ex);

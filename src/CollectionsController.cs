@@ -5,7 +5,6 @@ using System.Linq;
 using SimpleJSON;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 
 /// <summary>

@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using DramaTable;
 using System.Linq;
-using Jam;
-using Svelto.ECS;
 using Svelto.Tasks;
-using Svelto.Tasks.Enumerators;
-using Svelto.Tasks.ExtraLean;
-using Svelto.Tasks.Unity;
-using Svelto.Tasks.ExtraLean.Unity;
 
 public partial class Combat2 : MonoBehaviour {
 

@@ -7,24 +7,16 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using PixelCrushers.DialogueSystem;
 
-using MoonSharp.Interpreter;
-using MoonSharp.VsCodeDebugger;
-using MoonSharp.Interpreter.Loaders;
 
 using UniRx.Triggers;
 using UniRx;
-using GameAnalyticsSDK;
 using Facebook.Unity;
 
-using WonderPluginFullScreenZoom;
 using PixelCrushers;
 using UnityEngine.SceneManagement;
 
-using Quick.Adaptors;
 
 
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 public partial class Combat2 : MonoBehaviour {
 

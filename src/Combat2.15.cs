@@ -8,7 +8,7 @@ public partial class Combat2 : MonoBehaviour
     /// Coroutine that spawns three waves of four bombers on four paths set relative to c. Nothing
     /// is yielded after the null check, so all work runs in the frame it starts.
     /// </summary>
-    public IEnumerator reposition1(ActionSeqData seqData, ShipCombat c)
+    public IEnumerator HardcodedFighterLaunch(ShipCombat c, ActionSeqData seqData)
     {
         // A missing ship or sequence ends the coroutine before any bomber is spawned.
         if (c == null || seqData == null)
@@ -159,7 +159,7 @@ public partial class Combat2 : MonoBehaviour
     /// <summary>
     /// Pushes the ship 0.5 units along its own forward axis over 1 s with a cubic ease-out.
     /// </summary>
-    public IEnumerator slightReposition(ShipCombat c)
+    public IEnumerator HardcodedMeteorDriveEndingScene(ShipCombat c)
     {
         if (c == null)
         {
@@ -178,10 +178,10 @@ public partial class Combat2 : MonoBehaviour
         iTween.MoveTo(shipModel, args);
     }
     /// <summary>
-    /// Same pattern as reposition1 with other paths, and only two waves. The second wave is delayed
+    /// Same pattern as HardcodedFighterLaunch with other paths, and only two waves. The second wave is delayed
     /// by 0.8 s.
     /// </summary>
-    public IEnumerator reposition2(ActionSeqData seqData, ShipCombat c)
+    public IEnumerator HardcodedFighterLaunch2(ShipCombat c, ActionSeqData seqData)
     {
         if (c == null || seqData == null)
         {
@@ -288,7 +288,7 @@ public partial class Combat2 : MonoBehaviour
     /// Strafing run past c. Missiles use three bombers firing one shot each. Cannons use four
     /// bombers firing eight shots each.
     /// </summary>
-    public IEnumerator alWeapon_4(ActionSeqData seqData, ShipCombat c, bool isMissiles)
+    public IEnumerator HardcodedFighterAttack(ShipCombat c, ActionSeqData seqData, bool isMissiles)
     {
         if (c == null || seqData == null)
         {

@@ -661,6 +661,19 @@ public partial class Combat2 : MonoBehaviour {
     }
 
     /// <summary>
+    /// Ray Storm's own caster positioning: lifted as PositionShipForCinematic does, then turned to
+    /// the world rotation that RayStormScript.StartSpin spins from, so the caster's camera shots
+    /// (set in the ship's own axes) start from the pose of the spin. ResetAllShipPositions undoes both.
+    /// </summary>
+    private IEnumerator PositionShipForRaystorm(ShipCombat c, bool isActiveShip = true) {
+        if (c == null) {
+            yield break;
+        }
+        PositionShipForCinematic(c, isActiveShip);
+        c.go.transform.rotation = Quaternion.identity;
+    }
+
+    /// <summary>
     /// Only a repair on another ship gets the beam, the camera move and the lowered target. A self
     /// repair just hides the indicator.
     /// </summary>

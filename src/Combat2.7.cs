@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DarkTonic.MasterAudio;
 using SimpleJSON;
 using Svelto.Tasks;
-using UI;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 public partial class Combat2 : MonoBehaviour
 {
@@ -95,7 +93,7 @@ public partial class Combat2 : MonoBehaviour
 
         /// Battering Rush 
         // Inflict damage equal to the caster's max shield to both the caster and the target.
-        int damageType = Weapon.DamageType.Energy;
+        int damageType = (int)Weapon.DamageType.Energy;
 		// The damage equals the caster's max shield. A caster with a max shield of 0 deals 0, and
 		// then neither hull is hit.
 		float dmg = active.shieldHpMax * 1f;
@@ -415,7 +413,7 @@ public partial class Combat2 : MonoBehaviour
         Weapon weaponDef2 = new Weapon();
         weaponDef2.init(param2JSON);
 
-        int dmgType = Weapon.DamageType.Physical;
+        int dmgType = (int)Weapon.DamageType.Physical;
         // The multiplier is applied once, before the loop, so every row target receives the same
         // base amount. For example, a total weapon damage of 200 becomes 300.
         float totalDmg = CombatUtil.GetTotalWeaponDamage(active, dmgType) * 1.5f;
@@ -619,7 +617,7 @@ public partial class Combat2 : MonoBehaviour
         Weapon weaponDef2 = new Weapon();
         weaponDef2.init(param2JSON);
 
-        int dmgType = Weapon.DamageType.Energy;
+        int dmgType = (int)Weapon.DamageType.Energy;
         // The damage is 150% of the caster's total energy weapon damage, applied the same way to
         // each row target.
         float totalDmg = CombatUtil.GetTotalWeaponDamage(active, dmgType) * 1.5f;
@@ -1021,7 +1019,7 @@ public partial class Combat2 : MonoBehaviour
         //Generic
         mainParallelTasks.Add(DisplayDamageInfoCoroutine(active.ShipSpecialName, active.ShipSpecialIconName, Utils.TextureType.Skill, 0.5f));;
 
-        int dmgType = Weapon.DamageType.Energy;
+        int dmgType = (int)Weapon.DamageType.Energy;
         // This does not depend on the weapons. For example, power 10 gives 500 + 250 = 750 before
         // the shield and hull steps.
         float totalDmg = 500f + (((float)active.power) * 25.0f);

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Svelto.Tasks.Unity;
 using Svelto.Tasks;
 using SimpleJSON;
-using Utils;
+using static Utils;
 
 public partial class Combat2 : MonoBehaviour {
     #region FullAuto

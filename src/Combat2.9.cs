@@ -3,7 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
 using System;
-using Utils;
+using static Utils;
 using Svelto.Tasks;
 
 public partial class Combat2 : MonoBehaviour 
@@ -232,7 +232,7 @@ public partial class Combat2 : MonoBehaviour
 		ShipPrefabScript scriptAS = cAS.go.GetComponentInChildren<ShipPrefabScript>();
 		// Non-team ships aim diagonally left and team ships aim diagonally right.
 		Vector3 cAngleNow = !isDA ? scriptAS.TurretDirectionDiagonalLeft : scriptAS.TurretDirectionDiagonalRight;
-		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true));
+		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true, false));
 		serial2.Add(HardcodedThorsHammerFire(cAS));
 		
 		tasks1.Add(CameraOnShipTurrets(cAS, isDA));
@@ -598,7 +598,7 @@ public partial class Combat2 : MonoBehaviour
 		//initial Action
 		
 		Vector3 cAngleNow = ! isDA ? scriptAT.TurretDirectionDiagonalLeft : scriptAT.TurretDirectionDiagonalRight;
-		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true));
+		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true, false));
 		serial2.Add(HardcodedDarkMatterCannonFire(cAS));
 		CameraSequence cameraSequence;
 		cameraSequence = new CameraSequence();

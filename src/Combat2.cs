@@ -84,8 +84,6 @@ public partial class Combat2 : MonoBehaviour {
 	public const int MAX_ROW = 3;
 	public const int MAX_COL = 3;
 
-	private ShipCombat[,] leftFormationGrid;
-	private ShipCombat[,] rightFormationGrid;
 
 	public CanvasGroup damageInfoPanel;
 	public GameObject[] allDamageInfoArray;

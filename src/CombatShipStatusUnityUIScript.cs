@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DialogueSystem.GUIDialogue;
 
 public class CombatShipStatusUnityUIScript : MonoBehaviour {
 	public RawImage CrewImg;

@@ -1,7 +1,7 @@
 using System;
 using SimpleJSON;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Reward for one day of logging in.

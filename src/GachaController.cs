@@ -155,9 +155,9 @@ public class GachaController : MonoBehaviour
     }
     void UpdateAchievementProgressText()
     {
-        string s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress((int)Achievement.Id.GachaItemPurchases) + " / " + 10);
+        string s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_ITEM_ACHIEVEMENT_ID) + " / " + 10);
         buyItemPremiumPurchasedText.text = s;
-        s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress((int)Achievement.Id.GachaShipPurchases) + " / " + 10);
+        s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_CREW_ACHIEVEMENT_ID) + " / " + 10);
         buyCrewPremiumPurchasedText.text = s;
     }
 
@@ -484,10 +484,10 @@ public class GachaController : MonoBehaviour
         switch (gachaID)
         {
             case GachaID.Crew_Elite:
-                IncreaseAchievementProgress((int)Achievement.Id.GachaShipPurchases);
+                IncreaseAchievementProgress(Constants.PURCHASED_GACHA_CREW_ACHIEVEMENT_ID);
                 break;
             case GachaID.Item_Rare_Crate:
-                IncreaseAchievementProgress((int)Achievement.Id.GachaItemPurchases);
+                IncreaseAchievementProgress(Constants.PURCHASED_GACHA_ITEM_ACHIEVEMENT_ID);
                 break;
             default:
                 break;
@@ -524,7 +524,7 @@ public class GachaController : MonoBehaviour
         //show crew gacha panel
         ResetGachaItemDetails();
 
-        Dictionary<string, string> details = p.GetStats(maxLevel: true);
+        Dictionary<string, string> details = p.GetStats(formatted: true);
         int statCounter = 1;
         foreach (KeyValuePair<string, string> kv in details)
         {
@@ -802,7 +802,7 @@ public class GachaController : MonoBehaviour
         gachaResultNameLabel.text = p.item.translatedName();
         gachaResultDescriptionLabel.text = p.item.translatedDescription();
 
-        Dictionary<string, string> details = p.GetStats(maxLevel: true);
+        Dictionary<string, string> details = p.GetStats(formatted: true);
         int statCounter = 1;
         foreach (KeyValuePair<string, string> kv in details)
         {
@@ -949,7 +949,7 @@ public class GachaController : MonoBehaviour
         //Hide all gacha stuff
         HideGachaPanel();
         ResourcesPanel.current.ShowAllResources();
-        MainMenuController.current.CloseSubMenu(bShouldShowMainMenu: true);
+        MainMenuController.current.CloseSubMenu(playSFX: true);
     }
 
     /// <summary>

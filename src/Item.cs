@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Base item read from JSON; subclasses call init first, then read their own stats.
@@ -22,6 +22,7 @@ public class Item
 		/// </summary>
 		Credit = 100, 
 		Mineral = 101, 
+		WEAPON = Weapon, ARMOR = Armor, SHIELD = Shield, ENGINE = Engine, CREW = Crew, GACHA = Gacha, ITEM = Misc, // aliases
     }
 
     public int id { get; private set; }

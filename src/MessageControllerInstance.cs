@@ -30,7 +30,7 @@ public class MessageControllerInstance : MonoBehaviour
     public delegate void CallBack();
 
     /// <summary>
-    /// Only set for Confirm dialogs. A later Confirm replaces both callbacks, and other types leave
+    /// Only set for Confirm, YesNo and Normal dialogs. A later one replaces both callbacks, and other types leave
     /// the old ones in place.
     /// </summary>
     protected CallBack confirmCallBackFunction = null;
@@ -82,6 +82,15 @@ public class MessageControllerInstance : MonoBehaviour
                 break;
             case MessageControllerNew.Type.NoClose:
                 break;
+            case MessageControllerNew.Type.Normal:
+                // The plain dialog with its close button; given a confirm callback it asks yes/no.
+                closeButton.gameObject.SetActive(confirmCallBackFunction == null);
+                yesButton.gameObject.SetActive(confirmCallBackFunction != null);
+                noButton.gameObject.SetActive(confirmCallBackFunction != null);
+                this.confirmCallBackFunction = confirmCallBackFunction;
+                this.cancelCallBackFunction = cancelCallBackFunction;
+                break;
+            case MessageControllerNew.Type.YesNo:
             case MessageControllerNew.Type.Confirm:
                 yesButton.gameObject.SetActive(true);
                 noButton.gameObject.SetActive(true);
@@ -199,6 +208,8 @@ public class MessageControllerInstance : MonoBehaviour
                     case MessageControllerNew.Type.NoClose:
                     case MessageControllerNew.Type.Download:
                         return;
+                    case MessageControllerNew.Type.Normal:
+                    case MessageControllerNew.Type.YesNo:
                     case MessageControllerNew.Type.Confirm:
                         CancelButtonClick();
                         return;

@@ -18,7 +18,9 @@ public class MessageControllerNew : MonoBehaviour
         Confirm = 3,
         AutoClose = 4,
         Error = 5,
-        Download = 6
+        Download = 6,
+        YesNo = 7,
+        Normal = 8
     }
 
     public static bool isActive

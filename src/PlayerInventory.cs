@@ -33,6 +33,10 @@ public class PlayerInventory {
         Inventory = 1,
         Ship = 2,
     }
+    // The power-up lists keep EQUIPPED items as ingredients and tick the others as on a ship, so
+    // EQUIPPED is the storage status despite its name. Part types name Item.Type values.
+    public const int STATUS_FREE = (int)EquipStatus.Inventory, STATUS_EQUIPED = (int)EquipStatus.Ship, EQUIPPED = (int)EquipStatus.Inventory;
+    public const int CREW_TYPE = (int)Item.Type.Crew, POD_TYPE = (int)Item.Type.Weapon, ARMOUR_TYPE = (int)Item.Type.Armor, MODULE_TYPE = (int)Item.Type.Shield, COCKPIT_TYPE = (int)Item.Type.Engine;
     
     public PlayerInventory()
     {

@@ -128,7 +128,7 @@ public class PlayerShip
 			// Skips items on other ships and items whose status is 1.
 			if(item.shipId != this.id || item.status == 1) continue;
 			
-			if(item.itemType == (int)PlayerInventory.ItemType.Weapon){
+			if(item.itemType == (int)Item.Type.Weapon){
 				weaponCount ++;
 				isWeapon = true;
 			}else
@@ -148,10 +148,10 @@ public class PlayerShip
 						
 						// Only passive effects aimed at this ship or its allies count toward the
 						// ship's stats.
-						if(effect.triggerAt == (int)SkillEffect.triggerType.Passive){
-							if(effect.target == (int)SkillEffect.effectTarget.Ally 
-							|| effect.target == (int)SkillEffect.effectTarget.Self  
-							|| effect.target == ((int)SkillEffect.effectTarget.AllAlly)){
+						if(effect.triggerAt == (int)SkillEffect.Trigger.Stats){
+							if(effect.target == (int)SkillEffect.Target.Default 
+							|| effect.target == (int)SkillEffect.Target.Self  
+							|| effect.target == ((int)SkillEffect.Target.AllyAll)){
 								
 								effectStats.Add(effect);
 							}

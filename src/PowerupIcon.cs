@@ -1,7 +1,5 @@
 using UnityEngine;
-using Newtonsoft.Json.Linq;
 using UnityEngine.UI;
-using GameDataEditor;
 
 public class PowerupIcon : MonoBehaviour
 {

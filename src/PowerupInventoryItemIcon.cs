@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameDataEditor;
 using UnityEngine.EventSystems;
-using DarkTonic.MasterAudio;
 
 public class PowerupInventoryItemIcon : MonoBehaviour, IPointerClickHandler
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using GameDataEditor;
 using System.Collections.Generic;
 
 [Serializable]

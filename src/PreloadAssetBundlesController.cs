@@ -1,13 +1,11 @@
 using UnityEngine;
 using System.Collections;
 using SimpleJSON;
-using DialogueSystem;
 using System;
 using System.Collections.Generic;
 using LocalizationPackage;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Syderex.Webservices; 
 using UnityEngine.UI.Extensions;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Linq;
 using UnityEngine.UI;
 using SimpleJSON;
 using UniRx;

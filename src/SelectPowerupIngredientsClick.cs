@@ -1,5 +1,4 @@
 using UnityEngine;
-using DarkTonic.MasterAudio;
 using UnityEngine.EventSystems;
 
 public class SelectPowerupIngredientsClick : MonoBehaviour, IPointerClickHandler {

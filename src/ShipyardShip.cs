@@ -1,7 +1,4 @@
 using UnityEngine;
-using BestHTTP;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 public class ShipyardShip
 {

@@ -12,6 +12,7 @@ public class ShopPopupController : MonoBehaviour {
 	private static ShopPopupInstance thisInstance;
 	private static GameObject thisCanvas = null;
 	private static List<Canvas> hiddenCanvases = null;
+	public static bool didPlayerAttemptPurchaseWithInsufficientCredits; // set by the hangar's "buy more credits" prompt
 	public enum PACKAGE_IDS {
 		credits_10k,
 		credits_25k,

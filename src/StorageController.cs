@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SocialPlatforms;
 using System;
 using SimpleJSON;
-using UnityEngine.Networking;
 using UniRx;
 
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MovementEffects;
 using UniRx;
 
 /// <summary>

@@ -31,6 +31,10 @@ public class TutorialController
     }
 
     public static int            COMPLETED_TUTORIAL_ID = 12;
+    // Hangar steps: unlock ship 1 (3), equip after ship 2 (4), power-up after the second battle (7).
+    public static int            TUTORIAL_HANGAR_UNLOCK_SHIP_1 = (int)TutorialSet.AwaitingPlayerToUnlockShip1;
+    public static int            TUTORIAL_HANGAR_UNLOCK_SHIP_2 = (int)TutorialSet.EquipTutorial;
+    public static int            TUTORIAL_COMPLETED = (int)TutorialSet.UpgradeTutorial;
     public static int            UNLOCK_SHIP1_ID = 1;
     public static int            UNLOCK_SHIP1_CREDIT = 1000;
     public static int            UNLOCK_SHIP2_ID = 2;

@@ -24,6 +24,7 @@ public class Weapon : Item
     public float accuracy { get; private set; }
 
 	public enum Density { Light = 1, Heavy = 2 };
+	public enum DensityType { Hypervelocity = (int)Density.Light, PressureContinuous = (int)Density.Heavy };
     public int density { get; private set; }
 
     public int totalShot { get; private set; }

@@ -5,14 +5,10 @@ using System.Collections.Generic;
 using Svelto.Tasks;
 
 public partial class Combat2 : MonoBehaviour {
-	public static Combat2 current;
 
-	private ShipCombat[]	leftChars;
-	private ShipCombat[]	rightChars;
 
 	private ShipCombat[,]	leftFormationGrid  = new ShipCombat[3,3] {{null, null, null}, {null, null, null}, {null, null, null}};
 	private ShipCombat[,]	rightFormationGrid = new ShipCombat[3,3] {{null, null, null}, {null, null, null}, {null, null, null}};
-	public const float WEAPON_TRAVEL_DISTANCE = 10.0f;
 
 	private IEnumerator HardcodedFireballCannonFire(ShipCombat c, ActionSeqData seqData) {
 		if(c == null) yield break;

@@ -1,0 +1,119 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// The sound player that lives across scenes. Volumes are kept in PlayerPrefs. The first use
+/// creates it when no scene holds one. What is playing is recorded (bgm track, recent sfx).
+/// </summary>
+public class AudioManager : MonoBehaviour
+{
+	const string BGM_VOLUME_KEY = "bgm_volume";
+	const string SFX_VOLUME_KEY = "sfx_volume";
+	// The volumes the sound toggle turns on.
+	const float DEFAULT_BGM_VOLUME = 0.3f;
+	const float DEFAULT_SFX_VOLUME = 1f;
+	// How many recent effects are kept in sfxPlayed.
+	const int SFX_HISTORY = 50;
+
+	static AudioManager instance;
+
+	public static AudioManager current
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = new GameObject("AudioManager").AddComponent<AudioManager>();
+			}
+			return instance;
+		}
+	}
+
+	// Track now playing (null when stopped) and whether it loops.
+	public string bgmPlaying;
+	public bool bgmLoop;
+	// Effects played, oldest first, at most SFX_HISTORY.
+	public List<string> sfxPlayed = new List<string>();
+
+	// Read from PlayerPrefs in Awake; set_*_volume saves at once, and a value written straight to
+	// the field is saved at the end of that frame.
+	public float bgm_volume = DEFAULT_BGM_VOLUME;
+	public float sfx_volume = DEFAULT_SFX_VOLUME;
+	private float savedBgmVolume;
+	private float savedSfxVolume;
+
+	void Awake()
+	{
+		// A second one (a scene that also holds it) gives way to the one already kept.
+		if (instance != null && instance != this)
+		{
+			Destroy(gameObject);
+			return;
+		}
+		instance = this;
+		DontDestroyOnLoad(gameObject);
+		bgm_volume = savedBgmVolume = PlayerPrefs.GetFloat(BGM_VOLUME_KEY, DEFAULT_BGM_VOLUME);
+		sfx_volume = savedSfxVolume = PlayerPrefs.GetFloat(SFX_VOLUME_KEY, DEFAULT_SFX_VOLUME);
+	}
+
+	void LateUpdate()
+	{
+		SaveVolumes();
+	}
+
+	void OnDestroy()
+	{
+		if (instance == this)
+		{
+			SaveVolumes();
+		}
+	}
+
+	private void SaveVolumes()
+	{
+		if (bgm_volume == savedBgmVolume && sfx_volume == savedSfxVolume) return;
+		bgm_volume = savedBgmVolume = Mathf.Clamp01(bgm_volume);
+		sfx_volume = savedSfxVolume = Mathf.Clamp01(sfx_volume);
+		PlayerPrefs.SetFloat(BGM_VOLUME_KEY, bgm_volume);
+		PlayerPrefs.SetFloat(SFX_VOLUME_KEY, sfx_volume);
+		PlayerPrefs.Save();
+	}
+
+	public void set_bgm_volume(float volume)
+	{
+		bgm_volume = volume;
+		SaveVolumes();
+	}
+
+	public void set_sfx_volume(float volume)
+	{
+		sfx_volume = volume;
+		SaveVolumes();
+	}
+
+	/// <summary>
+	/// The same looping track already playing is not restarted.
+	/// </summary>
+	public void play_bgm(string track, bool loop)
+	{
+		if (bgmPlaying == track && bgmLoop && loop) return;
+		bgmPlaying = track;
+		bgmLoop = loop;
+	}
+
+	public void stop_bgm()
+	{
+		bgmPlaying = null;
+		bgmLoop = false;
+	}
+
+	public void play_sfx(string clip, bool loop = false)
+	{
+		if (string.IsNullOrEmpty(clip)) return;
+		sfxPlayed.Add(clip);
+		if (sfxPlayed.Count > SFX_HISTORY)
+		{
+			sfxPlayed.RemoveAt(0);
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.Advertisements;
+
+/// <summary>
+/// Starts Unity Ads. Kept across scenes and created on first use; ads are then shown through
+/// Advertisement by zone.
+/// </summary>
+public class VideoAdManager : MonoBehaviour {
+	// The game's id on the ad service.
+	public const string GAME_ID = "starbattleships";
+
+	static VideoAdManager instance;
+
+	public static VideoAdManager Instance {
+		get {
+			if (instance == null) {
+				instance = new GameObject("VideoAdManager").AddComponent<VideoAdManager>();
+			}
+			return instance;
+		}
+	}
+
+	void Awake()
+	{
+		if (instance != null && instance != this) {
+			Destroy(gameObject);
+			return;
+		}
+		instance = this;
+		DontDestroyOnLoad(gameObject);
+	}
+
+	/// <summary>
+	/// Starts the ad service once; later calls do nothing.
+	/// </summary>
+	public void Init()
+	{
+		if (!Advertisement.isInitialized) {
+			Advertisement.Initialize(GAME_ID, Constants.IsTestBuild);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+// Stand-in for Photon's GameObjectExtensions (PUN helper class, global namespace).
+using UnityEngine;
+
+public static class GameObjectExtensions
+{
+    public static bool GetActive(this GameObject target) { return target.activeInHierarchy; }
+}
