@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 
 namespace SimpleJSON {
-	public class JSONClass : JSONNode, IEnumerable<KeyValuePair<string, JSONNode>> {
+	public class JSONClass : JSONNode {
 		private readonly List<KeyValuePair<string, JSONNode>> m_Items = new List<KeyValuePair<string, JSONNode>>();
 
 		int IndexOf(string aKey) { return m_Items.FindIndex(p => p.Key == aKey); }
@@ -16,13 +16,8 @@ namespace SimpleJSON {
 		}
 		public override JSONNode this[int aIndex] {
 			get { return aIndex < 0 || aIndex >= m_Items.Count ? new JSONLazyCreator(this) : m_Items[aIndex].Value; }
-			set {
-				if (aIndex < 0 || aIndex >= m_Items.Count) Add(null, value);
-				else m_Items[aIndex] = new KeyValuePair<string, JSONNode>(m_Items[aIndex].Key, value);
-			}
 		}
 		public override int Count { get { return m_Items.Count; } }
-		public IEnumerable<string> Keys { get { return m_Items.Select(p => p.Key); } }
 
 		// Setting an existing key replaces its value in place; a null key gets a fresh unique one.
 		public override void Add(string aKey, JSONNode aItem) {
@@ -31,23 +26,7 @@ namespace SimpleJSON {
 			var pair = new KeyValuePair<string, JSONNode>(aKey, aItem);
 			if (i < 0) m_Items.Add(pair); else m_Items[i] = pair;
 		}
-		public override JSONNode Remove(string aKey) {
-			int i = IndexOf(aKey);
-			return i < 0 ? null : Remove(i);
-		}
-		public override JSONNode Remove(int aIndex) {
-			if (aIndex < 0 || aIndex >= m_Items.Count) return null;
-			JSONNode n = m_Items[aIndex].Value;
-			m_Items.RemoveAt(aIndex);
-			return n;
-		}
-		public override JSONNode Remove(JSONNode aNode) {
-			int i = m_Items.FindIndex(p => ReferenceEquals(p.Value, aNode));
-			return i < 0 ? null : Remove(i);
-		}
 		public override IEnumerable<JSONNode> Childs { get { return m_Items.Select(p => p.Value).ToList(); } }
-		public IEnumerator<KeyValuePair<string, JSONNode>> GetEnumerator() { return m_Items.GetEnumerator(); }
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
 
 		public override string ToString() {
 			return "{" + string.Join(",", m_Items.Select(p => "\"" + Escape(p.Key) + "\":" + p.Value.ToString())) + "}";

@@ -1,5 +1,4 @@
 // Stand-in for SimpleJSON's JSONData (SimpleJSON plug-in): a string, number, true/false or null value.
-using System.Globalization;
 using System.IO;
 
 namespace SimpleJSON {
@@ -8,11 +7,6 @@ namespace SimpleJSON {
 		private bool m_Quoted;   // written back as a JSON string (else as a bare number, true, false or null)
 
 		public JSONData(string aData) { m_Data = aData; m_Quoted = aData != null; }
-		public JSONData(int aData) { m_Data = aData.ToString(CultureInfo.InvariantCulture); }
-		public JSONData(long aData) { m_Data = aData.ToString(CultureInfo.InvariantCulture); }
-		public JSONData(double aData) { m_Data = aData.ToString("R", CultureInfo.InvariantCulture); }
-		public JSONData(float aData) : this((double)aData) { }
-		public JSONData(bool aData) { m_Data = aData ? "true" : "false"; }
 		internal static JSONData Literal(string text) { var d = new JSONData(text); d.m_Quoted = false; return d; }
 
 		internal bool IsNull { get { return m_Data == null; } }
@@ -22,7 +16,6 @@ namespace SimpleJSON {
 			set { m_Data = value; m_Quoted = value != null; }
 		}
 		public override string ToString() { return m_Data == null ? "null" : m_Quoted ? "\"" + Escape(m_Data) + "\"" : m_Data; }
-		public override string ToString(string aPrefix) { return ToString(); }
 		public override void Serialize(BinaryWriter aWriter) {
 			aWriter.Write((byte)JSONBinaryTag.Value);
 			aWriter.Write(Value);

@@ -15,7 +15,6 @@ namespace SimpleJSON {
 
 		public virtual void Add(string aKey, JSONNode aItem) { }
 		public virtual void Add(JSONNode aItem) { Add(null, aItem); }
-		public virtual JSONNode Remove(string aKey) { return null; }
 		public virtual JSONNode Remove(int aIndex) { return null; }
 		public virtual JSONNode Remove(JSONNode aNode) { return aNode; }
 		public virtual IEnumerable<JSONNode> Childs { get { yield break; } }
@@ -48,7 +47,6 @@ namespace SimpleJSON {
 			}
 		}
 		public virtual JSONArray AsArray { get { return this as JSONArray; } }
-		public virtual JSONClass AsObject { get { return this as JSONClass; } }
 
 		public static implicit operator JSONNode(string s) { return new JSONData(s); }
 		public static implicit operator string(JSONNode d) { return d == null ? null : d.Value; }
