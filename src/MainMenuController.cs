@@ -549,6 +549,7 @@ public class MainMenuController : MonoBehaviour {
 
 
 	void ProcessIncompletePurchases(){
+		IAPManager.ProcessIncompletePurchases();
 	}
 	
 	//DISABLE SUB MENU

@@ -21,7 +21,7 @@ public class ShipClass
 		SupportFrigate = 10, //Tactical
 		BattleCruiser = 11,
 	}
-	public enum ShipClassID { Transport = 12, TransportCloaked = 13 } // server ShipClassId values past Class
+	public enum ShipClassID { Transport = 13, TransportCloaked = 14 } // server ShipClassId values past Class and Data.ShipClass.Fighter
 	
 	public enum ShipType
 	{

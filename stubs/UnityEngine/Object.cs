@@ -60,7 +60,9 @@ namespace UnityEngine
                 if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
                 foreach (Component c in go.m_Components) if (type.IsInstanceOfType(c)) found.Add(c);
             }
-            return found.ToArray();
+            Array typed = Array.CreateInstance(type, found.Count);   // callers cast to T[] as in the engine
+            for (int i = 0; i < found.Count; i++) typed.SetValue(found[i], i);
+            return (Object[])typed;
         }
         public static T[] FindObjectsOfType<T>() where T : Object
         {

@@ -92,6 +92,7 @@ namespace UnityEngine
         Color32[] m_Pixels;
         byte[] m_Loaded;   // the encoded bytes given to LoadImage, until the pixels are written
 
+        Texture2D() : this(2, 2) { }   // a blank asset for Resources.Load
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {

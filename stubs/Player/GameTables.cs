@@ -1,0 +1,254 @@
+// Stands in for the engine's part of the start (the Unity player): the build's scene list and the prefabs under Resources.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace PlayerStandIn
+{
+    /// <summary>
+    /// What the editor's build held: the scenes in build order with the game's controllers each holds, the serialized
+    /// array sizes a job needs, and the Resources prefabs that carry a game component. Any other Resources path is a
+    /// blank placeholder (the engine's own rule).
+    /// </summary>
+    public static class GameTables
+    {
+        public static void Register()
+        {
+            ArrayCounts();
+            Scenes();
+            Prefabs();
+        }
+
+        static void ArrayCounts()
+        {
+            EngineLoop.SetArrayCount(typeof(SceneLoaderInstance), "rarityStars", 5);
+            EngineLoop.SetArrayCount(typeof(CustomTipPanel), "langObj", Constants.SupportedLanguages.Count);
+            EngineLoop.SetArrayCount(typeof(GuildSearchPanel), "starSprites", 3);
+            EngineLoop.SetArrayCount(typeof(GuildSearchPanel), "frameSprites", 4);
+            EngineLoop.SetArrayCount(typeof(SettingsController), "settingsButtons", 5);   // General, Language, FAQ, ReferralCode, Testing
+            EngineLoop.SetArrayCount(typeof(SettingsController), "allQualityToggles", 3);   // GameState.GameQuality
+            EngineLoop.SetArrayCount(typeof(ObjectivesController), "ratingSprites", 4);   // stage score 0..3
+            EngineLoop.SetArrayCount(typeof(CombinedExploreController), "ratingsIconsLibrary", 4);
+            EngineLoop.SetArrayCount(typeof(CombinedExploreController), "npcMarkers", 5);   // one per unlock level of the map
+            EngineLoop.SetArrayCount(typeof(CombinedExploreController), "bountyMarkers", 3);
+            EngineLoop.SetArrayCount(typeof(CombinedExploreController), "markerShipsIcons", 5);   // a fleet's 5 ships
+            EngineLoop.SetArrayCount(typeof(CombinedExploreMarker), "difficultyImages", 3);   // a stage's StarRating, 1..3
+            EngineLoop.SetArrayCount(typeof(CombinedExploreFleetManagement), "playerFleet", 9);   // 3x3 formation grid
+            EngineLoop.SetArrayCount(typeof(CombinedExploreFleetManagement), "enemyFleet", 9);
+            EngineLoop.SetArrayCount(typeof(Combat2), "leftFormation", 9);
+            EngineLoop.SetArrayCount(typeof(Combat2), "rightFormation", 9);
+            EngineLoop.SetArrayCount(typeof(Combat2), "weaponPanels", 3);   // Weapon1..3
+            EngineLoop.SetArrayCount(typeof(CombatEndPanelUnityUI), "ratings", 5);   // the reply's Rating, 0..4
+            EngineLoop.SetArrayCount(typeof(CombatEndPanelUnityUI), "pnlPlayerShipList", 5);   // a fleet's 5 ships
+            EngineLoop.SetArrayCount(typeof(CombatEndPanelUnityUI), "pnlEnemyShipList", 5);
+            foreach (string f in new[] { "PhysicalWeaponSpawnLocation", "EnergyWeaponSpawnLocation", "ExplosiveWeaponSpawnLocation" })
+                EngineLoop.SetArrayCount(typeof(ShipPrefabScript), f, 1);
+        }
+
+        // ---- scenes, in build order ----
+        static void Scenes()
+        {
+            Scene("preload_assets", typeof(AudioManager), typeof(PreloadAssetBundlesController), typeof(PreloadSoundToggleButton));
+            Scene("preload", typeof(PreloadController));   // build index 1: preload_assets loads index + 1
+            Scene("prologue", typeof(CallPreload));
+            Scene("main_menu", typeof(CallPreload), typeof(MainMenuController), typeof(MainMenuTutorialController), typeof(ResourcesPanel),
+                typeof(SettingsController), typeof(ChangeMusicVolume), typeof(ChangeSoundVolume), typeof(TestingController),
+                typeof(RatingsController), typeof(RenameController), typeof(ReferralController), typeof(AccountsLinkCtrl),
+                typeof(ClickCalbeviaLink), typeof(UtilityShopController), typeof(StorageController), typeof(GachaController),
+                typeof(GuildController), typeof(InboxController), typeof(AchievementSystemController), typeof(GoogleAchievementController),
+                typeof(ObjectivesController), typeof(CollectionsController), typeof(ObjectivesSystemController), typeof(DailyLoginRewardController),
+                typeof(AnnouncementController), typeof(InfamyPanelController), typeof(PhotonChatUI.ChatUI), typeof(ShareController),
+                typeof(MainMenuShipsCameraRotate));
+            Scene("fleet_manage", typeof(CallPreload), typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController),
+                typeof(ShipyardController), typeof(ResourcesPanel));
+            Scene("explore_combined", typeof(CallPreload), typeof(CombinedExploreController), typeof(CombinedExploreFleetManagement),
+                typeof(SearchEventController), typeof(ResourceNodeController), typeof(GetMoreController), typeof(ObjectivesController),
+                typeof(CollectionsController), typeof(ResourcesPanel));
+            Scene("combat2", typeof(CallPreload), typeof(Combat2), typeof(CombatUIUtil), typeof(CombatEndPanelUnityUI), typeof(CombatEndClick), typeof(LootPanelUnityUI),
+                typeof(ShareController));
+            Scene("explore_area", typeof(CallPreload));   // no controller of the game's own is known for it
+        }
+
+        // Every scene of the build also holds the UI's EventSystem; SceneWiring comes first, to join objects before any awakes.
+        static void Scene(string name, params Type[] components)
+        {
+            EngineLoop.RegisterScene(name, new[] { typeof(SceneWiring) }.Concat(components).Concat(new[] { typeof(EventSystem) }).ToArray());
+        }
+
+        /// <summary>A scene field whose object carries a game component (owner, field, component): templates the code clones,
+        /// buttons with a handler of their own.</summary>
+        static readonly object[][] Carried =
+        {
+            new object[] { typeof(EquipmentController), "upgradeShipButton", typeof(OpenPowerupPanelClick) },
+            new object[] { typeof(EquipmentController), "equipmentNewGUIIconPrefab", typeof(EquipmentNewGUIIcon) },
+            new object[] { typeof(EquipmentController), "shipIconPrefab", typeof(HangarShipIcon) },
+            new object[] { typeof(ShipyardController), "shipIconPrefab", typeof(ShipyardShipIcon) },
+            new object[] { typeof(StorageController), "inventoryIconPrefab", typeof(EquipmentNewGUIIcon) },
+            new object[] { typeof(ObjectivesController), "missionPanelPrefab", typeof(ObjectivesMissionPanel) },
+            new object[] { typeof(CombatEndPanelUnityUI), "prefabCrew", typeof(EquipmentNewGUIIcon) },
+            new object[] { typeof(CombinedExploreController), "npcMarkers", typeof(Button) },
+            new object[] { typeof(CombinedExploreController), "bountyMarkers", typeof(Button) },
+            new object[] { typeof(CombinedExploreController), "markerShipsIcons", typeof(CombinedExploreShipIcon) },
+        };
+
+        internal static void WireScene(string scene)
+        {
+            foreach (object[] t in Carried)
+                foreach (Object owner in Object.FindObjectsOfType((Type)t[0]))
+                {
+                    object v = ((Type)t[0]).GetField((string)t[1]).GetValue(owner);
+                    foreach (object o in v as Array ?? new[] { v })   // one object, or each element of an array
+                    {
+                        GameObject go = o as GameObject ?? ((Component)o).gameObject;
+                        EngineLoop.FillSerializedFields(go.AddComponent((Type)t[2]));
+                    }
+                }
+            // Storage icons are not equippable (set in the editor; the code never sets it).
+            StorageController storage = Object.FindObjectOfType<StorageController>();
+            if (storage != null) storage.inventoryIconPrefab.GetComponent<EquipmentNewGUIIcon>().isEquippable = false;
+            Action wire;
+            if (Wiring.TryGetValue(scene, out wire)) wire();
+        }
+
+        /// <summary>Scene objects that share a GameObject in the editor's scene, joined before anything awakes.</summary>
+        internal static readonly Dictionary<string, Action> Wiring = new Dictionary<string, Action>
+        {
+            // The menu's ship display: a 3x3 grid of holders under shipHolder.
+            { "main_menu", () =>
+                {
+                    Transform ships = Object.FindObjectOfType<MainMenuController>().shipHolder.transform;
+                    for (int row = 0; row < 3; row++)
+                        for (int col = 0; col < 3; col++) new GameObject("Ship_Grid_row" + row + "_col" + col).transform.SetParent(ships, false);
+                } },
+            // The fleet panel is the object that carries CombinedExploreFleetManagement, with its CanvasGroup.
+            { "explore_combined", () =>
+                {
+                    CombinedExploreFleetManagement fleet = Object.FindObjectOfType<CombinedExploreFleetManagement>();
+                    fleet.gameObject.AddComponent<CanvasGroup>();
+                    Object.FindObjectOfType<CombinedExploreController>().fleetPanel = fleet.gameObject;
+                } },
+            // The battle's action panels are skill buttons bound to the battle's handlers.
+            { "combat2", () =>
+                {
+                    Combat2 combat = Object.FindObjectOfType<Combat2>();
+                    SkillButton(combat.basicAtkPanel, () => combat.ToggleShipAction(1));
+                    SkillButton(combat.ultiPanel, () => combat.ToggleShipAction(2));
+                    SkillButton(combat.defendPanel, () => combat.ToggleShipAction(4));
+                    for (int i = 0; i < combat.weaponPanels.Length; i++)
+                    {
+                        int weapon = i;
+                        SkillButton(combat.weaponPanels[i], () => combat.ToggleWeaponActivation(weapon));
+                    }
+                    CombatEndPanelUnityUI end = Object.FindObjectOfType<CombatEndPanelUnityUI>();
+                    foreach (GameObject row in end.pnlPlayerShipList.Concat(end.pnlEnemyShipList))
+                        EngineLoop.FillSerializedFields(row.AddComponent<CombatEndPlayerShipUnityUI>());
+                } },
+        };
+
+        static void SkillButton(GameObject panel, UnityAction onClick)
+        {
+            Button button = panel.AddComponent<Button>();
+            button.onClick.AddListener(onClick);
+            SkillBtnUnityUI skill = panel.AddComponent<SkillBtnUnityUI>();
+            skill.btn = button;
+            EngineLoop.FillSerializedFields(skill);
+        }
+
+        // ---- Resources prefabs ----
+        static void Prefabs()
+        {
+            // The loading and message canvases are kept across scene loads (the code keeps static references to them).
+            Resources.RegisterPrefab("GUI/Panels/SceneLoaderCanvas", typeof(Canvas), typeof(SceneLoaderInstance), typeof(KeepAcrossScenes));
+            Resources.RegisterPrefab("GUI/Panels/MessageCanvas", typeof(Canvas), typeof(MessageControllerInstance), typeof(KeepAcrossScenes));
+            Resources.RegisterPrefab("GUI/Panels/ShopPopupCanvas", typeof(Canvas), typeof(ShopPopupInstance));
+            Resources.RegisterPrefab("GUI/Panels/ItemDetailsCanvas", typeof(Canvas), typeof(DetailsControllerInstance));
+            Resources.RegisterPrefab("GUI/Panels/IAPManagerInstance", typeof(Canvas), typeof(IAPManagerInstance));
+            Resources.RegisterPrefab("GUI/Panels/AchievementItemPanel", typeof(AchievementItemPanel));
+            Resources.RegisterPrefab("GUI/Guild/MemberPanel", typeof(GuildMemberPanel));
+            Resources.RegisterPrefab("GUI/Guild/GuildSearchPanel", typeof(GuildSearchPanel));
+            Resources.RegisterPrefab("GUI/CombatShipStatusUnity", typeof(CombatShipStatusUnityUIScript));
+            Resources.RegisterPrefab("GUI/PopupTextUnityUI", typeof(PopupTextUnityScript));
+            Resources.RegisterPrefab("GUI/ExploreCombined/Stage Node Marker Button", typeof(Button), typeof(StageNodeMarker));
+            Resources.RegisterPrefab("GUI/ExploreCombined/Resource Node Marker Button", typeof(Button), typeof(ResourceNodeMarker));
+            Resources.RegisterPrefab("GUI/ExploreCombined/Formation Ship Icon Holder", typeof(Image), typeof(FleetManageShipIcon), typeof(FleetManageShipDrop));
+            Resources.RegisterPrefab("GUI/ExploreCombined/Formation Ship Icon", typeof(Image), typeof(CanvasGroup), typeof(FleetManageShipIcon), typeof(FleetManageShipDrag));
+
+            // Ship models: every ship of the game data, the fallback model and the bomber the specials pool.
+            foreach (string ship in DataNames("ship", "ShipPrefab").Concat(new[] { "VonHoeppner", "MolochHeavyBomber" }))
+            {
+                Resources.RegisterPrefab("Ships/" + ship, typeof(ShipPrefabScript));
+                AddInside<ShipColliderScript>(Root<ShipPrefabScript>("Ships/" + ship).ShipCollider);
+            }
+            Resources.RegisterPrefab("Ships/RayStormHelper", typeof(RayStormScript));
+            Resources.RegisterPrefab("Ships/RayStormOnHitHelper", typeof(RayStormOnHitHelper));
+            Resources.RegisterPrefab("Ships/MechaSpecialHelper", typeof(MechaSpecialScript));
+            foreach (string fx in DataNames("weapon", "PrefabWeapon").Concat(new[] { "fx_CannonProjectile", "fx_CannonProjectile2", "fx_CannonProjectile3", "fx_Missile", "fx_Missile2", "fx_Fireball2" }))
+                Resources.RegisterPrefab("FX/" + fx, typeof(ProjectilePrefabScript));
+            foreach (string shield in DataNames("shield", "ShieldPrefab"))
+                Resources.RegisterPrefab("FX/Shield/" + shield, typeof(ShipShieldColliderScript));
+
+            // The picture tip: one child per language, named by its code.
+            CustomTipPanel tips = AddInside<CustomTipPanel>(Root<SceneLoaderInstance>("GUI/Panels/SceneLoaderCanvas").customTipsContainerPanel);
+            string[] codes = Constants.SupportedLanguages.Values.ToArray();
+            for (int i = 0; i < tips.langObj.Length; i++) tips.langObj[i].name = codes[i];
+
+            // The shop: each tab holds an item for the first package of its kind.
+            ShopPopupInstance shop = Root<ShopPopupInstance>("GUI/Panels/ShopPopupCanvas");
+            ShopItem(shop.creditsTabPanel, ShopPopupController.PACKAGE_IDS.credits_10k);
+            ShopItem(shop.fuelTabPanel, ShopPopupController.PACKAGE_IDS.fuel_50);
+            ShopItem(shop.bountyTabPanel, ShopPopupController.PACKAGE_IDS.bounty_3);
+            ShopItem(shop.mineralsTabPanel, ShopPopupController.PACKAGE_IDS.mineral_50);
+            ShopItem(shop.gasTabPanel, ShopPopupController.PACKAGE_IDS.gas_50);
+        }
+
+        static T Root<T>(string path) where T : Component { return ((GameObject)Resources.Load(path)).GetComponent<T>(); }
+
+        // Adds a component to an object inside a prefab, its serialized fields filled as the prefab's are.
+        static T AddInside<T>(GameObject inside) where T : Component
+        {
+            T c = inside.AddComponent<T>();
+            EngineLoop.FillSerializedFields(c);
+            return c;
+        }
+
+        static void ShopItem(GameObject tab, ShopPopupController.PACKAGE_IDS package)
+        {
+            AddInside<ShopItemPanel>(tab).packageId = package;
+        }
+
+        // The distinct values of one key in a table of the game server stand-in's data (data/<table>.json).
+        static IEnumerable<string> DataNames(string table, string key)
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "data", table + ".json");
+            if (!File.Exists(file)) return new string[0];
+            List<string> names = new List<string>();
+            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file)))
+                foreach (JsonElement row in doc.RootElement.EnumerateArray())
+                {
+                    JsonElement v;
+                    if (row.TryGetProperty(key, out v) && v.ValueKind == JsonValueKind.String && v.GetString() != "") names.Add(v.GetString());
+                }
+            return names.Distinct().ToList();
+        }
+    }
+
+    /// <summary>On a prefab's root: the instance survives scene loads (DontDestroyOnLoad), as the game's canvases expect.</summary>
+    public class KeepAcrossScenes : MonoBehaviour
+    {
+        void Awake() { DontDestroyOnLoad(gameObject); }
+    }
+
+    /// <summary>First object of every scene: joins its objects (GameTables.WireScene) once every field is filled.</summary>
+    public class SceneWiring : MonoBehaviour
+    {
+        void Awake() { GameTables.WireScene(SceneManager.GetActiveScene().name); }
+    }
+}
