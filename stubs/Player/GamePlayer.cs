@@ -32,6 +32,7 @@ namespace PlayerStandIn
         public static GamePlayer Start(string serverAddress = null, string prefsFile = "PlayerPrefs.json")
         {
             EngineLoop.Reset();
+            ReloadStatics();
             GamePlayer p = new GamePlayer();
             if (serverAddress == null)
             {
@@ -45,6 +46,41 @@ namespace PlayerStandIn
             SceneManager.LoadScene(0);
             EngineLoop.Step();
             return p;
+        }
+
+        // The game's static fields as they stood before it first ran: each start begins from them, as entering
+        // play mode reloads the scripts. Values are put back; collections are refilled with their first contents.
+        static List<KeyValuePair<FieldInfo, object>> s_Statics;
+
+        static void ReloadStatics()
+        {
+            if (s_Statics == null)
+            {
+                s_Statics = new List<KeyValuePair<FieldInfo, object>>();
+                foreach (System.Type t in typeof(BgServer).Assembly.GetTypes())
+                {
+                    if (t.IsGenericTypeDefinition) continue;
+                    try { System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle); } catch (Exception) { continue; }
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (f.IsLiteral || f.IsInitOnly) continue;
+                        object v = f.GetValue(null);
+                        if (v is IList && !(v is Array)) v = new ArrayList((IList)v);
+                        else if (v is IDictionary) v = new Hashtable((IDictionary)v);
+                        else if (v is Array) v = ((Array)v).Clone();
+                        s_Statics.Add(new KeyValuePair<FieldInfo, object>(f, v));
+                    }
+                }
+                return;
+            }
+            foreach (KeyValuePair<FieldInfo, object> kv in s_Statics)
+            {
+                object now = kv.Key.GetValue(null), first = kv.Value;
+                if (first is ArrayList && now is IList) { IList l = (IList)now; l.Clear(); foreach (object o in (ArrayList)first) l.Add(o); }
+                else if (first is Hashtable && now is IDictionary) { IDictionary d = (IDictionary)now; d.Clear(); foreach (DictionaryEntry e in (Hashtable)first) d.Add(e.Key, e.Value); }
+                else if (first is Array) kv.Key.SetValue(null, ((Array)first).Clone());
+                else kv.Key.SetValue(null, first);
+            }
         }
 
         public void Stop()
