@@ -54,7 +54,9 @@ namespace GameServerStandIn
         public StandInServer(string dataDir = null)
         {
             this.dataDir = dataDir ?? Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "data");
-            AddBootRoutes();
+            // Each area's file adds its paths in a method named Add<Area>Routes.
+            foreach (var m in typeof(StandInServer).GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (m.Name.StartsWith("Add") && m.Name.EndsWith("Routes") && m.GetParameters().Length == 0) m.Invoke(this, null);
         }
 
         /// <summary>Listens on 127.0.0.1, on the given port or (0) a free one.</summary>
