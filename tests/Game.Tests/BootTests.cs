@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using PlayerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -11,10 +13,11 @@ public class BootTests
 		using (Session s = Session.NewDevice())
 		{
 			Assert.Equal("preload", s.Scene);   // the asset check found nothing to download
+			Assert.Equal(s.Server.Now, GameState.serverTimeStamp, 5.0);   // the clock was synced
+			Assert.True(((System.Collections.Hashtable)GameState.configs["Ship"]).Count > 0);   // the configs were synced
 			s.Do("click PreloadController.GuestLoginButtonClick");
 			Assert.NotNull(GameState.me);
 			Assert.Equal(1, GameState.me.tutorial);
-			Assert.NotNull(s.Server.PlayerByToken(GameState.token));
 			Assert.Equal(PlayerPrefs.GetString("DeviceToken"), s.Server.PlayerByToken(GameState.token).Login.Substring(4));
 			s.Do("click PreloadController.StartButtonClick");
 			Assert.Equal("prologue", s.Scene);
@@ -31,6 +34,101 @@ public class BootTests
 			Assert.Equal((string)s.Account.Me["Name"], GameState.me.name);
 			Assert.Equal(s.Account.Data["Ships"].Count(), GameState.me.ships.Count);
 			Assert.Equal(s.Account.Data["Inventories"].Count(), GameState.me.inventory.Count);
+		}
+	}
+
+	[Fact]
+	public void TheSoundToggleOnTheFirstScreenMutesAndRestoresBothVolumes()
+	{
+		GamePlayer p = GamePlayer.Start(null, Path.GetTempFileName());
+		try
+		{
+			p.Execute("click PreloadSoundToggleButton.OnClick");
+			Assert.Equal(0f, AudioManager.current.bgm_volume);
+			Assert.Equal(0f, AudioManager.current.sfx_volume);
+			p.Execute("click PreloadSoundToggleButton.OnClick");
+			Assert.Equal(0.3f, AudioManager.current.bgm_volume);
+			Assert.Equal(1f, AudioManager.current.sfx_volume);
+		}
+		finally { p.Stop(); }
+	}
+
+	[Fact]
+	public void TheGameClockTicksOnceASecondAfterTheSync()
+	{
+		using (Session s = Session.NewDevice())
+		{
+			double synced = GameState.serverTimeStamp;
+			s.Do("wait 10");
+			Assert.Equal(synced + 10, GameState.serverTimeStamp, 1.0);
+		}
+	}
+
+	[Fact]
+	public void AServerVersionAboveThePackageAsksForTheDownloadAndStops()
+	{
+		using (Session s = Session.NewDevice(dir =>
+		{
+			string f = Path.Combine(dir, "properties.json");
+			File.WriteAllText(f, File.ReadAllText(f).Replace("\"version_android\",\"PropertyValue\":188", "\"version_android\",\"PropertyValue\":189"));
+		}))
+		{
+			Assert.Equal(189, GameState.version);
+			Assert.Contains("New Version Available", s.Do("screen"));
+			Assert.Null(GameState.configs["Ship"]);
+		}
+	}
+
+	[Fact]
+	public void FuelRegeneratesWhenTheCountdownEnds()
+	{
+		using (Session s = Session.Returning(a => a.Me["Energy"] = 10))
+		{
+			s.Account.Me["RegenStarted"] = s.Server.Now - 290;
+			GameState.me.regenStarted = s.Server.Now - 290;
+			s.Server.ClockShift = 20;
+			s.Do("wait 15");
+			Assert.Equal(11, GameState.me.energy);
+			Assert.Equal(11, (int)s.Account.Me["Energy"]);
+		}
+	}
+
+	[Fact]
+	public void TheLoadingScreenShowsATipBetweenScenes()
+	{
+		using (Session s = Session.Returning())
+		{
+			string tips = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Data", "tips.json"));
+			SceneLoaderInstance loader = EngineLoop.AllGameObjects.Select(g => g.GetComponent<SceneLoaderInstance>()).First(c => c != null);
+			Assert.False(string.IsNullOrEmpty(loader.tipsText.text));
+			Assert.Contains(loader.tipsText.text, tips);
+		}
+	}
+
+	[Fact]
+	public void AnErrorReplyShowsItsMessageInADialogThatCloses()
+	{
+		using (Session s = Session.NewDevice())
+		{
+			Assert.Null(BgServer.HasError("{\"error\":1,\"msg\":\"Fleet not found\"}"));
+			s.Do("wait 1");
+			Assert.Contains("Fleet not found", s.Do("screen"));
+			s.Do("key Escape");
+			Assert.DoesNotContain("Fleet not found", s.Do("screen"));
+			Assert.NotNull(BgServer.HasError("{\"Status\":1}"));
+		}
+	}
+
+	[Fact]
+	public void PortalAndFacebookSignInEndWithNobodySignedInAndTheGuestLoginStillWorks()
+	{
+		using (Session s = Session.NewDevice())
+		{
+			s.Do("click PreloadController.FacebookLoginButtonClick");
+			s.Do("click PreloadController.CalbeviaLoginButtonClick");
+			Assert.True(string.IsNullOrEmpty(GameState.token));
+			s.Do("click PreloadController.GuestLoginButtonClick");
+			Assert.False(string.IsNullOrEmpty(GameState.token));
 		}
 	}
 }

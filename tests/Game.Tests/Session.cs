@@ -18,11 +18,12 @@ public sealed class Session : IDisposable
 
 	Session() { }
 
-	/// <summary>A device that never ran the game, at the login screen of the preload.</summary>
-	public static Session NewDevice()
+	/// <summary>A device that never ran the game, at the login screen of the preload; editData may change a copy of
+	/// the server's data folder first.</summary>
+	public static Session NewDevice(Action<string> editData = null)
 	{
 		Session s = new Session();
-		s.StartServer();
+		s.StartServer(editData);
 		s.StartGame();
 		s.Player.Execute("wait 3");
 		return s;
@@ -49,9 +50,18 @@ public sealed class Session : IDisposable
 		return s;
 	}
 
-	void StartServer()
+	void StartServer(Action<string> editData = null)
 	{
-		Server = new StandInServer();
+		string data = null;
+		if (editData != null)
+		{
+			data = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+				File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+			editData(data);
+		}
+		Server = new StandInServer(data);
 		Server.Start();
 	}
 
