@@ -24,6 +24,10 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener {
 
 	public Text unobtainiumText;
 	public Text statusText;
+	/// <summary>
+	/// One line per pack: the unobtainium it buys and the store's price.
+	/// </summary>
+	public Text packsText;
 
 	private IStoreController storeController;
 	private IExtensionProvider storeExtensions;
@@ -56,6 +60,13 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener {
 	{
 		InitializePurchasing();
 		UpdateUnobtainiumDisplay();
+		List<string> packs = new List<string>();
+		foreach (KeyValuePair<string, int> pack in PRODUCTS)
+		{
+			Product product = isInitialized ? storeController.products.WithID(pack.Key) : null;
+			packs.Add(string.Format("{0:n0} {1} {2}", pack.Value, Language.Get("UNOBTAINIUM", "General"), product != null ? product.metadata.localizedPriceString : string.Empty));
+		}
+		packsText.text = string.Join("\n", packs.ToArray());
 		statusText.text = isInitialized ? string.Empty : Language.Get("STORE_UNAVAILABLE", "General", "The store is not available.");
 	}
 

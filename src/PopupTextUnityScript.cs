@@ -18,10 +18,9 @@ public class PopupTextUnityScript : MonoBehaviour
 	public CanvasGroup popupCanvasGroup;
 
 	/// <summary>
-	/// Not serialized, so the inspector never sets this; it has to be assigned from code at
-	/// runtime.
+	/// A pre-set object of the prefab: where the label drifts to (Combat2.PopupTextMove). It must be
+	/// serialized for the prefab to keep it; nothing assigns it from code.
 	/// </summary>
-	[NonSerialized]
 	/* Pre-set objects */
 	public GameObject tweenTargetPosition;
 }

@@ -77,10 +77,11 @@ namespace PlayerStandIn
             Scene("explore_area", typeof(CallPreload));   // no controller of the game's own is known for it
         }
 
-        // Every scene of the build also holds the UI's EventSystem; SceneWiring comes first, to join objects before any awakes.
+        // Every scene of the build also holds the UI's Canvas (which popups hide and restore) and EventSystem; SceneWiring
+        // comes first, to join objects before any awakes.
         static void Scene(string name, params Type[] components)
         {
-            EngineLoop.RegisterScene(name, new[] { typeof(SceneWiring) }.Concat(components).Concat(new[] { typeof(EventSystem) }).ToArray());
+            EngineLoop.RegisterScene(name, new[] { typeof(SceneWiring) }.Concat(components).Concat(new[] { typeof(Canvas), typeof(EventSystem) }).ToArray());
         }
 
         /// <summary>A scene field whose object carries a game component (owner, field, component): templates the code clones,
