@@ -1,19 +1,18 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using SimpleJSON;
+using UniRx;
 
 /// <summary>
-/// Main-menu news panel. No announcement source exists on the server, so the list stays empty:
-/// the daily popup then shows nothing, and the button opens the panel with a "no news" line.
+/// Main-menu news panel: the notices of announcement/get ([{"Id","Title","Message","Date"}]), shown
+/// by the announcement button, and once a day by the main menu (isDailyPopup), then only when there is news.
 /// </summary>
 public class AnnouncementController : MonoBehaviour {
 	public static AnnouncementController current;
 	public GameObject mainPanel;
 	public Button announcementButton;
 	public Text announcementText;
-	/// <summary>
-	/// Set by the main menu for the once-a-day popup, which opens only when there is news.
-	/// </summary>
 	public bool isDailyPopup = false;
 	public List<string> announcements = new List<string>();
 
@@ -36,21 +35,32 @@ public class AnnouncementController : MonoBehaviour {
 		mainPanel.SetActive(false);
 	}
 
-	/// <summary>
-	/// Shows what announcements there are; the button is usable again afterwards.
-	/// </summary>
 	public void PullAnnouncements()
 	{
-		if (announcementButton != null)
-		{
+		WWWForm form = new WWWForm();
+		form.AddField("token", GameState.token);
+		BgServer.CreatePost("announcement/get", form).Subscribe(ShowAnnouncements, ex => {
 			announcementButton.interactable = true;
-		}
+			BgServer.ErrorResponse(ex, "Error PullAnnouncements", false);
+		});
+	}
 
-		if (isDailyPopup)
+	/// <summary>
+	/// The button is usable again once the notices have arrived.
+	/// </summary>
+	void ShowAnnouncements(string result)
+	{
+		if (this == null) return;
+		announcementButton.interactable = true;
+		JSONArray notices = BgServer.HasError(result, !isDailyPopup) as JSONArray;
+		announcements.Clear();
+		if (notices != null)
 		{
-			isDailyPopup = false;
-			if (announcements.Count == 0) return;
+			foreach (JSONNode n in notices) announcements.Add(n["Date"].Value + " " + n["Title"].Value + "\n" + n["Message"].Value);
 		}
+		bool daily = isDailyPopup;
+		isDailyPopup = false;
+		if (daily && announcements.Count == 0) return;
 
 		announcementText.text = announcements.Count == 0
 			? LocalizationPackage.Language.Get("NO_ANNOUNCEMENTS", "General", "No announcements.")

@@ -478,6 +478,8 @@ public partial class Combat2 : MonoBehaviour
 				}
 			case CombatUtil.QueuedActionType.None:
 			case CombatUtil.QueuedActionType.ActionCooldown:
+			// A defend waits out the cooldown gauge QueueNextShipAction gives it; then the ship takes commands again.
+			case CombatUtil.QueuedActionType.Defend:
 				{
 					int tmpEffectsTurnCount = c.effectStartTurn.Count;
 

@@ -30,7 +30,7 @@ public class DailyLoginRewardController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Day n of the login count shows the reward whose id is n; with no such reward the text is empty.
+	/// Day n of the login count shows the reward whose id is n, e.g. "Day 1: 1,000 Credit"; with no such reward the text is empty.
 	/// </summary>
 	public void Show()
 	{
@@ -40,7 +40,14 @@ public class DailyLoginRewardController : MonoBehaviour {
 		{
 			reward = rewards[GameState.me.dailyLoginCnt] as DailyLoginReward;
 		}
-		rewardText.text = reward == null ? string.Empty : reward.type + " x" + reward.qty;
+		if (reward == null) { rewardText.text = string.Empty; }
+		else
+		{
+			// An item reward is named after the item; the others after their kind (Credit, Mineral...).
+			Item item = reward.itemId > 0 ? (GameState.configs["Item"] as Hashtable)[reward.itemId] as Item : null;
+			rewardText.text = LocalizationPackage.Language.Get("DAY", "General", "Day") + " " + GameState.me.dailyLoginCnt + ": "
+				+ string.Format("{0:n0}", reward.qty) + " " + (item != null ? item.translatedName() : reward.type);
+		}
 		mainPanel.SetActive(true);
 		mainPanel.transform.SetAsLastSibling();
 	}

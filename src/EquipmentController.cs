@@ -1790,7 +1790,7 @@ public class EquipmentController : MonoBehaviour
                         shipIcon.levelText.text = playerShip.level.ToString();
                     }
                     // Selects the first owned ship in sorted order as the initial selection.
-                    if(selectedShipCounter == 0)
+                    if(selectedPlayerShipId == 0)
                     {
                         selectedShipCounter = i;
                         selectedPlayerShipId = playerShip.id;
@@ -2731,6 +2731,7 @@ public class EquipmentController : MonoBehaviour
             tempPlayerShipSkin.userId = GameState.me.id;
             tempPlayerShipSkin.skin = displayedShipSkin;
             GameState.me.shipSkins.Add(tempPlayerShipSkin.id, tempPlayerShipSkin);
+            displayedPlayerShipSkinId = tempPlayerShipSkin.id;
         }
 
         // Currency is deducted locally with the skin's listed costs after the server confirms. The

@@ -44,7 +44,7 @@ public class EquipmentNewGUIIcon :  MonoBehaviour, IPointerClickHandler{
 
 	public void ShowItemDetailsButtonLongPress()
 	{
-		DetailsController.ShowInventoryDetails(this.inventoryId, null);
+		DetailsController.ShowInventoryDetails(this.inventoryId, !isEquippable && StorageController.current != null ? StorageController.current.RemoveItem : (SellCallBack)null);
 	}
 
 	public void OnPointerClick(PointerEventData eventData)

@@ -1347,7 +1347,7 @@ public class GuildController : MonoBehaviour
 		}
 
 		GameState.me.guildMember.guild_id 	= data["NewGuild"]["Id"].AsInt;
-		GameState.me.guildMember.rank 		= Server.GUILD_MEMBER_RANK_LEADER;
+		GameState.me.guildMember.rank 		= Server.GUILD_MEMBER_RANK_MEMBER;
 
 		ShowMainGuildPanelButtonClick();
 	}

@@ -100,7 +100,8 @@ public class MessageControllerNew : MonoBehaviour
     }
 
     /// <summary>
-    /// Canvases named DialogueCanvas and the message canvas itself are never hidden. hiddenCanvases
+    /// Canvases named DialogueCanvas, the scene loader (hiding it would stop the scene load it runs)
+    /// and the message canvas itself are never hidden. hiddenCanvases
     /// is replaced on every call, so anything recorded earlier and not yet restored is forgotten.
     /// </summary>
     public static void HideOtherUI(bool deactivateOtherUI = true)
@@ -109,7 +110,7 @@ public class MessageControllerNew : MonoBehaviour
         hiddenCanvases = new List<Canvas>();
         foreach (Canvas c in canvases)
         {
-            if (c.name == "DialogueCanvas")
+            if (c.name == "DialogueCanvas" || c.name == "SceneLoaderCanvas")
             {
                 continue;
             }

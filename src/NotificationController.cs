@@ -20,8 +20,10 @@ public static class NotificationController
 
 	public static void SetNotificationsState(bool newState)
 	{
-		// Reminders are scheduled before the flag is saved. This only works because the flag is
-		// still enabled, or absent, at that point.
+		// The flag is saved first: SetEnergyNotifications schedules nothing while it is off.
+		int state = newState == false ? 0 : 1;
+		PlayerPrefs.SetInt("Notifications", state);
+
 		if (newState == true)
 		{
 			SetEnergyNotifications();
@@ -30,9 +32,6 @@ public static class NotificationController
 		{
 			ClearAllNotifications();
 		}
-
-		int state = newState == false ? 0 : 1;
-		PlayerPrefs.SetInt("Notifications", state);
 	}
 
 	public static void ClearAllNotifications()

@@ -105,6 +105,7 @@ public class ObjectivesController : MonoBehaviour {
         progressSlider.value = 0;
         progressSlider.maxValue = DAILY_BOUNTY_WINS_NEEDED;
         progressText.text = LocalizationPackage.Language.Get("PROGRESS", "Objectives") + ": " + LocalizationPackage.Language.Get("LOADING", "General") + "...";
+        CheckProgress();
 
 
         if (!mainPanel.activeInHierarchy)

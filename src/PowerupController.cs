@@ -1363,7 +1363,7 @@ public class PowerupController : MonoBehaviour {
         {
             PlayerInventory pInventory = GameState.me.inventory[enhanceObject.id];
             maxLevel = Rarity.GetMaxLevel(pInventory.rarity);
-            enhanceObject.stats = pInventory.GetStats();
+            enhanceObject.stats = pInventory.GetStats(0, 0, false);
         }
 
         if (gainedLevel > maxLevel)
@@ -1490,7 +1490,7 @@ public class PowerupController : MonoBehaviour {
                 }
                 else
                 {
-                    tempBuffedStats = pInventory.GetStats(gainedLevel);
+                    tempBuffedStats = pInventory.GetStats(gainedLevel, 0, false);
                 }
             }
         }

@@ -55,9 +55,7 @@ public class UtilityShopController : MonoBehaviour
                 break;
 
             case StorageController.StorageType.Parts:
-                // This branch compares crewsInventoryMax, not a parts value, against the parts
-                // limit, so the parts check follows the crew slot count.
-                if (GameState.me.crewsInventoryMax >= MAX_PARTS_STORAGE_SLOTS)
+                if (GameState.me.partsInventoryMax >= MAX_PARTS_STORAGE_SLOTS)
                 {
                     MessageControllerNew.ShowMessage("You have reached the storage slot limit.", MessageControllerNew.Type.Close);
                     return;

@@ -59,8 +59,9 @@ namespace GameServerStandIn
 
         object PlayerData(Request r)
         {
+            SearchEvents(r.Player);   // a new player's first search event opens
             var data = (JObject)r.Player.Data.DeepClone();
-            data["Matchups"] = Matchups(r.Player);
+            data["Matchups"] = PvpMatchups(r.Player);
             return data;
         }
 
@@ -69,12 +70,6 @@ namespace GameServerStandIn
             JObject me = r.Player.Me;
             Regen(r.Player);
             return new JObject { { "NewEnergy", me["Energy"] }, { "NewRegen", me["RegenStarted"] }, { "NewEnergyPvp", me["EnergyPvp"] }, { "NewRegenPvp", me["RegenStartedPvp"] } };
-        }
-
-        /// <summary>Bounty targets offered with player/data (PlayerCombatFleet records); none until the PvP endpoints exist.</summary>
-        JArray Matchups(Account a)
-        {
-            return new JArray();
         }
 
         /// <summary>Makes an account from data/newplayer.json: profile, starter ships and items (equipped where the

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using GameServerStandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -15,8 +16,8 @@ using Object = UnityEngine.Object;
 namespace PlayerStandIn
 {
     /// <summary>
-    /// The game as a device runs it, driven by commands: screen, click Type[@object].Method [args], press Button/path,
-    /// show Type.member, type Type.field text, key Escape, wait seconds, quit. One player at a time (the engine is global).
+    /// The game as a device runs it, driven by commands: screen, click Type[@object or @field=value].Method [args], press Button/path,
+    /// show Type.member, type Type.field text, drag Type x1 x2, key Escape, wait seconds, quit. One player at a time (the engine is global).
     /// </summary>
     public class GamePlayer
     {
@@ -114,6 +115,7 @@ namespace PlayerStandIn
                 case "type": return TypeText(rest);
                 case "press": return Press(rest);
                 case "show": return Show(rest);
+                case "drag": return Drag(rest);
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
                     EngineLoop.Run(SettleSeconds);
@@ -124,14 +126,16 @@ namespace PlayerStandIn
                 case "quit":
                     Quit = true;
                     return "bye";
-                default: return "unknown command: " + verb + " (screen, click Type.Method [arg], press Button/path, show Type.member, type Type.field text, key Escape, wait seconds, quit)";
+                default: return "unknown command: " + verb + " (screen, click Type.Method [arg], press Button/path, show Type.member, type Type.field text, drag Type x1 x2, key Escape, wait seconds, quit)";
             }
         }
 
-        // ---- screen: the scene and every active Text, InputField and Button, by path ----
+        // ---- screen: the scene and every active Text, InputField, Button and Toggle, by path ----
         public string Screen()
         {
             StringBuilder sb = new StringBuilder("scene: " + SceneManager.GetActiveScene().name);
+            if (PixelCrushers.DialogueSystem.DialogueManager.IsConversationActive)
+                sb.Append("\nconversation: ").Append(PixelCrushers.DialogueSystem.DialogueManager.ActiveConversation);
             foreach (GameObject go in EngineLoop.AllGameObjects.ToList())
                 if (go.transform.parent == null) Walk(go, go.name, sb);
             return sb.ToString();
@@ -149,6 +153,7 @@ namespace PlayerStandIn
                 sb.Append("\nbutton ").Append(path).Append(label != null ? ": " + OneLine(label.text) : "");
             }
             else if (input != null && input.enabled) sb.Append("\ninput ").Append(path).Append(": ").Append(OneLine(input.text));
+            else if (go.GetComponent<Toggle>() != null && go.GetComponent<Toggle>().enabled) sb.Append("\ntoggle ").Append(path).Append(go.GetComponent<Toggle>().isOn ? ": on" : ": off");
             else if (text != null && text.enabled && text.text != "" && go.GetComponentInParent<Button>() == null && go.GetComponentInParent<InputField>() == null)
                 sb.Append("\ntext ").Append(path).Append(": ").Append(OneLine(text.text));
             foreach (Transform child in go.transform.Cast<Transform>().ToList()) Walk(child.gameObject, path + "/" + child.name, sb);
@@ -216,19 +221,26 @@ namespace PlayerStandIn
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
 
-        // ---- press path: a pointer click on the active Button whose path (as screen shows it) ends so ----
+        // ---- press path: a pointer click on the active Button (or Toggle) whose path (as screen shows it) ends so ----
         string Press(string path)
         {
-            foreach (Button b in Object.FindObjectsOfType<Button>())
+            foreach (Selectable b in Object.FindObjectsOfType<Selectable>().Where(x => x is Button || x is Toggle))   // a toggle is pressed on/off
             {
                 string full = b.name;
                 for (Transform t = b.transform.parent; t != null; t = t.parent) full = t.name + "/" + full;
                 if (full != path && !full.EndsWith("/" + path)) continue;
                 if (!b.enabled || !b.IsInteractable()) return "button " + full + " is not interactable";
-                try { b.OnPointerClick(null); }
+                try { ((IPointerClickHandler)b).OnPointerClick(null); }
                 catch (Exception e) { EngineLoop.Errors.Add(e); Debug.LogException(e); }
                 EngineLoop.Run(SettleSeconds);
                 return "pressed " + full + "; scene " + SceneManager.GetActiveScene().name;
+            }
+            // Else an on-screen (OnGUI) button of that label, if some live script draws one.
+            if (Object.FindObjectsOfType<MonoBehaviour>().Any(m => m.GetType().GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null))
+            {
+                GUI.PressedButton = path;
+                EngineLoop.Run(SettleSeconds);
+                return "pressed on-screen " + path + "; scene " + SceneManager.GetActiveScene().name;
             }
             return "no active button " + path;
         }
@@ -251,7 +263,22 @@ namespace PlayerStandIn
             return target + " = " + (v is string || list == null ? (v ?? "null").ToString() : "[" + string.Join(", ", list.Cast<object>()) + "]");
         }
 
-        // ---- type Type.field text: sets the text of that InputField of the active component ----
+        // ---- drag Type x1 x2: a pointer pressed on that component at x1, moved to x2 and released ----
+        string Drag(string rest)
+        {
+            string[] w = Words(rest);
+            System.Type type = w.Length == 3 ? FindType(w[0]) : null;
+            Component c = type == null ? null : FindComponent(type);
+            if (c == null) return "usage: drag Type x1 x2 (on an active component)";
+            Func<string, PointerEventData> at = x => new PointerEventData(null) { position = new Vector2(float.Parse(x, CultureInfo.InvariantCulture), 0) };
+            if (c is IPointerDownHandler) ((IPointerDownHandler)c).OnPointerDown(at(w[1]));
+            if (c is IDragHandler) ((IDragHandler)c).OnDrag(at(w[2]));
+            if (c is IPointerUpHandler) ((IPointerUpHandler)c).OnPointerUp(at(w[2]));
+            EngineLoop.Step();
+            return "dragged " + w[0] + " from " + w[1] + " to " + w[2];
+        }
+
+        // ---- type Type.field text: sets the text of that InputField (a Slider's value, a Toggle's on/off) of the active component ----
         string TypeText(string rest)
         {
             int sp = rest.IndexOf(' ');
@@ -265,8 +292,16 @@ namespace PlayerStandIn
             Component c = type == null ? null : FindComponent(type, objName);
             if (c == null) return "no active " + typeName;
             FieldInfo f = FindField(type, target.Substring(dot + 1));
-            InputField input = f == null ? null : f.GetValue(c) as InputField;
-            if (input == null) return "no InputField " + target;
+            object field = f == null ? null : f.GetValue(c);
+            InputField input = field as InputField;
+            if (field is Slider || field is Toggle)   // a slider's value, a toggle's true/false
+            {
+                if (field is Slider) ((Slider)field).value = float.Parse(text, CultureInfo.InvariantCulture);
+                else ((Toggle)field).isOn = bool.Parse(text);
+                EngineLoop.Run(SettleSeconds);
+                return "set " + target + ": " + text;
+            }
+            if (input == null) return "no InputField, Slider or Toggle " + target;
             input.text = text;
             EngineLoop.Step();
             return "typed " + target + ": " + input.text;
@@ -302,11 +337,19 @@ namespace PlayerStandIn
             foreach (Object o in Object.FindObjectsOfType(type))
             {
                 Component c = (Component)o;
-                if (objectName != null && c.gameObject.name != objectName) continue;
+                if (objectName != null && c.gameObject.name != objectName && !HasFieldValue(c, objectName)) continue;
                 if (!(c is Behaviour) || ((Behaviour)c).enabled) return c;
                 if (found == null) found = c;
             }
             return found;
+        }
+
+        // "field=value": the component's field (e.g. an icon's inventoryId) has that value, as the object's name would tell.
+        static bool HasFieldValue(Component c, string selector)
+        {
+            int eq = selector.IndexOf('=');
+            FieldInfo f = eq > 0 ? FindField(c.GetType(), selector.Substring(0, eq)) : null;
+            return f != null && System.Convert.ToString(f.GetValue(c), CultureInfo.InvariantCulture) == selector.Substring(eq + 1);
         }
 
         static FieldInfo FindField(System.Type type, string name)

@@ -50,6 +50,8 @@ namespace UnityEngine
                 RunInvokes();
                 RunCoroutines(false);
                 RunUpdate("LateUpdate");
+                RunUpdate("OnGUI");   // once a frame (no layout/repaint events); GUI.Button is true for the pressed label
+                GUI.PressedButton = null;
                 s_InEndOfFrame = true;
                 RunCoroutines(true);
                 foreach (KeyValuePair<Object, float> d in s_PendingDestroy.ToArray())

@@ -226,7 +226,9 @@ namespace UnityEngine
     public static class GUI
     {
         public static int depth { get; set; }
-        public static bool Button(Rect position, string text) { return false; }
+        // Stand-in only: the label of the on-screen (OnGUI) button the player presses in the next frame's OnGUI.
+        public static string PressedButton;
+        public static bool Button(Rect position, string text) { return text != null && text == PressedButton; }
         public static void Label(Rect position, string text) { }
     }
 

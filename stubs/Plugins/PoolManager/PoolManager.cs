@@ -30,10 +30,10 @@ public class PoolManager
         return pool;
     }
 
-    // Makes the initial instances of every pool.
+    // Makes the initial instances of every pool whose prefab still exists (an earlier run's may be gone).
     public void Preload()
     {
-        foreach (ObjectPool pool in pools.Values) pool.Fill();
+        foreach (ObjectPool pool in pools.Values) if (pool.Prefab != null) pool.Fill();
     }
 
     public class ObjectPool

@@ -66,9 +66,13 @@ namespace VoxelBusters.NativePlugins
 
     public class Sharing
     {
+        // The last sheet shown (what the player would have shared).
+        public ShareSheet Shown;
+
         // No share view on this device: the view ends closed at once.
         public void ShowView(ShareSheet sheet, Action<eShareResult> onCompletion)
         {
+            Shown = sheet;
             if (onCompletion != null) onCompletion(eShareResult.CLOSED);
         }
     }

@@ -1,0 +1,359 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServerStandIn;
+using Newtonsoft.Json.Linq;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+// The combat2 battle jobs (issue 16), from the sortie's hand-over to the result screens.
+public class CombatTests
+{
+	// Ships of the stage's AI fleet and the player's, placed on both grids with status panels, full gauges of hp and shield.
+	[Fact]
+	public void ABattleIsBuiltFromCombatState()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			Assert.Equal("combat2", s.Scene);
+			Assert.Equal(new long[] { 2001, 2002 }, CombatState.rightChars.Select(c => c.id));
+			Assert.Equal(s.Account.Data["Ships"].Select(x => (long)x["Id"]), CombatState.leftChars.Select(c => c.id));
+			Assert.All(CombatState.chars, c => { Assert.NotNull(c.go); Assert.NotNull(c.shipStatusScript); Assert.Equal(c.hpMax, c.hp); });
+			Assert.Same(CombatState.rightChars[1], CombatState.rightFormationGrid[1, 1]);
+			Assert.Equal(4, Combat2.current.shipStatusPanel.transform.childCount);
+		}
+	}
+
+	// Gauges fill by speed until a ship's turn; the AI acts for the enemies and, with auto-play on, for the player.
+	[Fact]
+	public void TheLoopFillsGaugesBySpeedAndTheAiActs()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			ShipCombat fast = CombatState.chars.OrderByDescending(c => c.speed).First(), slow = CombatState.chars.OrderBy(c => c.speed).First();
+			s.Do("wait 1.5");
+			Assert.True(fast.action > slow.action);
+			Assert.True(EngineLoop.RunUntil(() => Battle.Flag<bool>("isAwaitingPlayerCommand"), 60));   // a player ship's turn
+			s.Do("click Combat2.ToggleAutoPlay");
+			Assert.False(Battle.Flag<bool>("isAwaitingPlayerCommand"));
+			s.Do("wait 30");
+			Assert.Contains(CombatState.leftChars, c => c.hp + c.shieldHp < c.hpMax + c.shieldHpMax);   // the enemies fired
+			Assert.Contains(CombatState.rightChars, c => c.hp < c.hpMax);   // and so did the player's ships
+		}
+	}
+
+	// On its turn the active ship's action is chosen with the action panels; weapons toggle; a tap on another column retargets.
+	[Fact]
+	public void ThePlayerChoosesTheActionWeaponsAndTarget()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 2);
+			Battle.PlayerTurn();
+			ShipCombat c = Battle.Active();
+			Assert.Equal(1, c.currentQueuedActionType);   // basic attack is preselected
+			s.Do("press weaponPanels0");
+			Assert.False(c.shipEquips[0].isSelectedForActivation);
+			s.Do("press weaponPanels0");
+			Assert.True(c.shipEquips[0].isSelectedForActivation);
+			ShipCombat right = CombatState.rightFormationGrid[0, 2];
+			s.Do("click Combat2.OnGridSelect rightFormation2");
+			Assert.Same(right, c.target);
+			s.Do("press defendPanel");
+			Assert.Equal(4, c.currentQueuedActionType);
+			Assert.Equal("Defend", Combat2.current.actionNameLabel.text);
+			s.Do("press defendPanel");   // the chosen action again: the ship defends, the battle goes on
+			Assert.Equal(0.2f, c.defendEvasionBonus);
+			for (int turn = 0; turn < 5 && Battle.Active() == c; turn++) Battle.PlayerTurn();
+			for (int turn = 0; turn < 5 && Battle.Active() != c; turn++)   // the other ship attacks; then c is commanded again
+			{
+				s.Do("press basicAtkPanel");
+				Battle.PlayerTurn();
+			}
+			Assert.Same(c, Battle.Active());
+		}
+	}
+
+	// A confirmed basic attack hits the target's shield, then its hull, and pops up the damage.
+	[Fact]
+	public void ABasicAttackDamagesTheTargetAndShowsPopups()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			Battle.PlayerTurn();
+			ShipCombat c = Battle.Active(), t = c.target;
+			float before = t.hp + t.shieldHp;
+			s.Do("press basicAtkPanel");
+			Assert.True(EngineLoop.RunUntil(() => t.hp + t.shieldHp < before, 20));
+			EngineLoop.RunUntil(() => Combat2.current.popupTextPanel.GetComponentsInChildren<PopupTextUnityScript>().Any(), 10);
+			Assert.Contains(Combat2.current.popupTextPanel.GetComponentsInChildren<PopupTextUnityScript>(), p => p.popupMainLabel.text != "");
+		}
+	}
+
+	// The action panel describes the chosen action; a tap on a ship that cannot be targeted lists the skill effects on it.
+	[Fact]
+	public void InfoPanelsDescribeActionsAndSkillEffects()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			Battle.PlayerTurn();
+			Assert.Equal("Attack", Combat2.current.actionNameLabel.text);
+			s.Do("click Combat2.OnGridSelect leftFormation0");   // an own ship: not a target
+			Assert.True(Combat2.current.SkillEffectPanel.activeSelf);
+			Assert.NotEqual("", Combat2.current.SkillEffectText.text);
+			s.Do("click Combat2.CloseSkillEffectUI");
+			Assert.False(Combat2.current.SkillEffectPanel.activeSelf);
+		}
+	}
+
+	// Speed, cutscenes and the action timer are kept in PlayerPrefs; pause stops time; quitting leaves to the return scene.
+	[Fact]
+	public void BattleOptionsAndQuitting()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			s.Do("wait 3");   // the loading screen fades
+			s.Do("click Combat2.ToggleCombatSpeed");
+			Assert.Equal(Time.timeScale, PlayerPrefs.GetFloat("combat_speed"));
+			Assert.Equal("x" + Time.timeScale, Combat2.current.combatSpeedLabel.text);
+			s.Do("click Combat2.ToggleCutsceneSettings");
+			Assert.Equal("OPTION_CUTSCENE_REDUCED", Combat2.current.toggleCutsceneBtnLabel.text);
+			s.Do("click Combat2.ToggleActionTimerSettings");
+			Assert.Equal(0, PlayerPrefs.GetInt("action_timer_settings"));
+			s.Do("click Combat2.PauseCombat");
+			Assert.Equal(0, Time.timeScale);
+			s.Do("click Combat2.ResumeCombat");
+			s.Do("click Combat2.ConfirmExitCombat");
+			Assert.Equal(0, Time.timeScale);
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			EngineLoop.RunUntil(() => s.Scene == "explore_combined", 10);
+			Assert.Equal("explore_combined", s.Scene);
+			Assert.False(CombatBackup.HasBackup());
+		}
+	}
+
+	// Won with auto-play: explore/end2 applies xp, credits, stage score and the first-clear loot, and the panel shows them.
+	[Fact]
+	public void AWonSortieIsReportedAndApplied()
+	{
+		using (Session s = Session.Returning())
+		{
+			int xp = GameState.me.xp, credits = GameState.me.credits, items = s.Account.Data["Inventories"].Count();
+			Battle.Enter(s, 1, Battle.Team(s, 25));
+			Battle.AutoPlayToEnd(s);
+			JObject stage = s.Account.Data["Stages"].Children<JObject>().First(x => (int)x["StageId"] == 1);
+			Assert.Equal(1, (int)stage["Status"]);
+			Assert.Equal(CombatState.selectedStage.score, (int)stage["Score"]);
+			Assert.Equal(xp + 40, GameState.me.xp);
+			Assert.Equal(xp + 40, (int)s.Account.Me["Xp"]);
+			Assert.Equal(2, GameState.me.level);   // 2040 xp: level 2 on both sides
+			Assert.Equal(2, (int)s.Account.Me["Level"]);
+			Assert.Equal((int)s.Account.Me["CurrencyIngame"], GameState.me.credits);
+			Assert.True(GameState.me.credits > credits);
+			Assert.Equal(items + 1, s.Account.Data["Inventories"].Count());
+			Assert.Contains("labelPlayerXpGain: +40", s.Do("screen"));
+			Assert.Contains("lootName: Light Blaster", s.Do("screen"));
+		}
+	}
+
+	// A bounty battle won: pvp/end3 applies the pvp points, shown on the result panel.
+	[Fact]
+	public void AWonBountyIsReportedAndApplied()
+	{
+		using (Session s = Session.Returning())
+		{
+			int points = GameState.me.pvpPoint;
+			Battle.Enter(s, 1, Battle.Team(s, 25), "pvp");
+			Battle.AutoPlayToEnd(s);
+			Assert.Equal(points + 10, GameState.me.pvpPoint);
+			Assert.Equal(points + 10, (int)s.Account.Me["PvpPoint"]);
+			Assert.Contains("labelInfamyGain: 10", s.Do("screen"));
+			Assert.Null(CombatState.selectedMatchup);
+		}
+	}
+
+	// The server's end rules: a lost battle gives nothing but counts the attempt; a battle ends once; an unknown key fails.
+	[Fact]
+	public void ABattleEndsOnceAndALossGivesNothing()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 3);
+			Battle.AutoPlayToEnd(s);
+			Assert.True(Combat2.current.cep.sprtDefeat.gameObject.activeSelf);
+			JObject stage = s.Account.Data["Stages"].Children<JObject>().First(x => (int)x["StageId"] == 3);
+			Assert.Equal(1, (int)stage["Attempt"]);
+			Assert.Equal(0, (int)stage["Status"]);
+			Assert.Equal(2000, (int)s.Account.Me["Xp"]);
+			string again = Post(s, "explore/end2", "key=" + CombatState.key + "&isSpecial=0&combatDetails={}");
+			Assert.Contains("\"error\"", again);
+			Assert.Contains("\"error\"", Post(s, "pvp/end3", "key=nothing&isSpecial=0&combatDetails={}"));
+		}
+	}
+
+	static string Post(Session s, string path, string form)
+	{
+		using (var http = new System.Net.Http.HttpClient())
+			return http.PostAsync(s.Server.Address + path, new System.Net.Http.StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
+	}
+
+	// The end panel's Next steps through loot and summary, then leaves to the scene the sortie set.
+	[Fact]
+	public void TheResultScreensLeadBackToTheMap()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1, Battle.Team(s, 25));
+			Battle.AutoPlayToEnd(s);
+			s.Do("click CombatEndClick.ProcessEndFlow");
+			Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
+			s.Do("click CombatEndClick.ProcessEndFlow");
+			Assert.Equal("summary", Combat2.combatEndState);
+			Assert.Equal(1f, Combat2.current.cep.panelSummary.alpha);
+			s.Do("click CombatEndClick.ProcessEndFlow");
+			EngineLoop.RunUntil(() => s.Scene == "explore_combined", 10);
+			Assert.Equal("explore_combined", s.Scene);
+		}
+	}
+
+	// A battle interrupted on the device is offered again in the main menu and resumes from its backup.
+	[Fact]
+	public void AnInterruptedBattleResumesFromTheBackup()
+	{
+		using (Session s = Session.Returning())
+		{
+			Battle.Enter(s, 1);
+			string key = CombatState.key;
+			s.Do("click SceneLoaderController.CallSceneLoader main_menu");
+			EngineLoop.RunUntil(() => s.Scene == "main_menu", 10);
+			CombatState.InitCombat(JSON.Parse("{\"Key\":\"\",\"Team\":[],\"Enemy\":[]}"));   // what a restart forgets
+			s.Do("wait 3");   // the loading screen fades
+			Assert.Contains("Resume battle?", s.Do("screen"));
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 10);
+			Assert.Equal("combat2", s.Scene);
+			Assert.Equal(key, CombatState.key);
+			Assert.Equal(2, CombatState.rightChars.Length);
+		}
+	}
+
+	// The two scripted tutorial battles, played as a new player would, end with the canned result and no server call.
+	[Fact]
+	public void TheTutorialBattlesRunToTheirEnd()
+	{
+		using (Session s = Session.Returning())
+		{
+			s.Do("click TutorialController.StartCombatTutorial");
+			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 20);
+			Battle.PlayTutorial(s);
+			s.Do("click TutorialController.StartCombatTutorial2 x");
+			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 20);
+			Battle.PlayTutorial(s);
+			Assert.Equal("combatTutorial2", CombatState.state);
+		}
+	}
+}
+
+/// <summary>A battle entered as the sortie map hands over: a start_str reply built from the account and the server's AI
+/// tables, CombatState filled from it as CombinedExploreController.ResExplore does, then combat2 loaded.</summary>
+public static class Battle
+{
+	static string Data(string table)
+	{
+		return File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "data", table + ".json"));
+	}
+
+	static JArray Parts(JArray rows, long shipId, string shipKey)
+	{
+		return new JArray(rows.Children<JObject>().Where(i => (long)i[shipKey] == shipId).Select(i => (JObject)i.DeepClone()));
+	}
+
+	/// <summary>The player's ships in the front row with their parts; a level above 0 is given to ships and parts alike.</summary>
+	public static JArray Team(Session s, int level = 0)
+	{
+		JArray team = new JArray();
+		int col = 0;
+		JArray inv = (JArray)s.Account.Data["Inventories"];
+		foreach (JObject ship in s.Account.Data["Ships"])
+		{
+			JObject t = new JObject { { "PlayerShipId", ship["Id"] }, { "ShipId", ship["ShipId"] }, { "Level", ship["Level"] }, { "Xp", ship["Xp"] },
+				{ "SkinId", 0 }, { "Row", 0 }, { "Col", col++ }, { "Parts", Parts(inv, (long)ship["Id"], "ShipId") } };
+			if (level > 0) foreach (JObject o in t["Parts"].Concat(new[] { t })) o["Level"] = level;
+			team.Add(t);
+		}
+		return team;
+	}
+
+	/// <summary>The start reply: the player's ships (or the given team) against the stage's AI fleet.</summary>
+	public static JObject Reply(Session s, int stageId, JArray team = null)
+	{
+		team = team ?? Team(s);
+		JObject stage = JArray.Parse(Data("stage")).Children<JObject>().First(x => (int)x["Id"] == stageId);
+		JArray aiShips = JArray.Parse(Data("aiship")), aiInv = JArray.Parse(Data("aiinventory")), enemy = new JArray();
+		foreach (JObject f in JArray.Parse(Data("aifleetship")).Children<JObject>().Where(x => (int)x["FleetId"] == (int)stage["FleetId"]))
+		{
+			JObject ai = aiShips.Children<JObject>().First(x => (long)x["Id"] == (long)f["ShipId"]);
+			enemy.Add(new JObject { { "PlayerShipId", ai["Id"] }, { "ShipId", ai["ShipId"] }, { "Level", ai["Level"] }, { "Xp", ai["Xp"] },
+				{ "SkinId", ai["SkinId"] }, { "Row", f["Row"] }, { "Col", f["Col"] }, { "Parts", Parts(aiInv, (long)ai["Id"], "ShipId") } });
+		}
+		return new JObject { { "Key", "KEY" + Guid.NewGuid().ToString("N") }, { "Team", team }, { "Enemy", enemy }, { "RegenStarted", 0 } };
+	}
+
+	/// <summary>Fills CombatState as ResExplore (or ResPvpStart, the stage's fleet standing in for the bounty's) does with
+	/// the reply, and loads combat2 until the battle is set up.</summary>
+	public static void Enter(Session s, int stageId, JArray team = null, string state = "explore")
+	{
+		JObject reply = Reply(s, stageId, team);
+		s.Server.RecordBattle(s.Account, (string)reply["Key"], state, stageId);
+		string res = reply.ToString();
+		CombatState.selectedStage = state == "explore" ? GameState.me.stages.Values.First(x => x.stage.id == stageId) : null;
+		CombatState.selectedMatchup = state == "pvp" ? new PlayerCombatFleet { name = "Rival" } : null;
+		CombatState.state = state;
+		CombatState.returnSceneOverride = "explore_combined";
+		CombatBackup.SetBackup(res, CombatState.state, "combat2");
+		CombatState.InitCombat(JSON.Parse(res));
+		SceneLoaderController.CallSceneLoader("combat2", string.Empty, true);
+		EngineLoop.RunUntil(() => Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20);
+	}
+
+	public static T Flag<T>(string field)
+	{
+		return (T)typeof(Combat2).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).GetValue(Combat2.current);
+	}
+
+	/// <summary>The ship whose turn it is.</summary>
+	public static ShipCombat Active() { return CombatState.chars[Flag<int>("char_active")]; }
+
+	/// <summary>Runs the battle until a player ship awaits its command.</summary>
+	public static void PlayerTurn()
+	{
+		Assert.True(EngineLoop.RunUntil(() => Flag<bool>("isAwaitingPlayerCommand"), 60));
+	}
+
+	/// <summary>Auto-play at the highest speed with reduced cutscenes, until the result is shown.</summary>
+	public static void AutoPlayToEnd(Session s)
+	{
+		s.Do("click Combat2.ToggleAutoPlay");
+		s.Do("click Combat2.ToggleCutsceneSettings");
+		Assert.True(EngineLoop.RunUntil(() => Combat2.current.GetState() == "end_display", 900));
+		s.Do("wait 1");
+	}
+
+	/// <summary>A tutorial battle as the player is led through it: each action panel, then auto-play to the end.</summary>
+	public static void PlayTutorial(Session s)
+	{
+		foreach (string panel in new[] { "basicAtkPanel", "defendPanel", "ultiPanel" })
+		{
+			PlayerTurn();
+			s.Do("press " + panel);
+			s.Do("press " + panel);
+		}
+		AutoPlayToEnd(s);
+	}
+}

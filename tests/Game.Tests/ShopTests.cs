@@ -1,0 +1,111 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+// The shop jobs (issue 8), run from the start through the player and the game server stand-in.
+public class ShopTests
+{
+	[Fact]
+	public void FuelIsBoughtWithPremiumCurrencyAndTooLittleLeadsToTheBuyMorePath()
+	{
+		using (Session s = Session.Returning(a => a.Me["CurrencyPremium"] = 90))
+		{
+			int fuel = GameState.me.energy;
+			s.Do("click MainMenuController.FuelBarClick");
+			Assert.True(ShopPopupController.isActive);
+			s.Do("click ShopItemPanel@fuelTabPanel.OnPointerClick null");
+			Assert.Contains("Purchase 50 Fuel with 50 Unobtainium?", s.Do("screen"));
+			Assert.Equal(90, GameState.me.unobtanium);   // nothing changes before the server's reply
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			Assert.Equal(40, GameState.me.unobtanium);
+			Assert.Equal(fuel + 50, GameState.me.energy);
+			Assert.Equal(40, (int)s.Account.Me["CurrencyPremium"]);
+			Assert.Equal(fuel + 50, (int)s.Account.Me["Energy"]);
+			Assert.Contains("ResourcesPanel/unobtainiumText: 40", s.Do("screen"));
+
+			s.Do("click MessageControllerInstance.HideButtonClick");
+			s.Do("click ShopItemPanel@fuelTabPanel.OnPointerClick null");   // 50 again, with 40 left
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			Assert.True(IAPManager.isActive);
+			Assert.Equal(40, GameState.me.unobtanium);
+		}
+	}
+
+	[Fact]
+	public void TheStoreShowsItsPacksEveryPurchaseEndsUnpaidAndOnlyAPaidOneIsCredited()
+	{
+		using (Session s = Session.Returning())
+		{
+			s.Do("click ResourcesPanel.ShowPurchasePanel");
+			Assert.True(IAPManager.isActive);
+			Assert.Contains("550 UNOBTAINIUM", s.Do("screen").ToUpperInvariant());
+			int premium = GameState.me.unobtanium;
+			s.Do("click IAPManagerInstance.BuyConsumable unobtainium_550");
+			Assert.Contains("Purchase failed: PurchasingUnavailable", s.Do("screen"));
+			Assert.Equal(premium, GameState.me.unobtanium);
+
+			Assert.Equal(PurchaseProcessingResult.Complete, UnityPurchasing.StandInReportPaid("unobtainium_550"));
+			s.Do("wait 2");
+			Assert.Equal(premium + 550, GameState.me.unobtanium);
+			Assert.Equal(550, GameState.me.currencyPremiumPurchased);
+			Assert.Contains("unobtainiumText: " + string.Format("{0:n0}", premium + 550), s.Do("screen"));
+		}
+	}
+
+	[Fact]
+	public void CrewStorageIsExpandedByOneLevelForFiftyPremium()
+	{
+		using (Session s = Session.Returning(a => a.Me["CurrencyPremium"] = 120))
+		{
+			s.Do("click StorageController.OpenStoragePanel Crew");
+			s.Do("press crewInventoryScrollContainer/Expand Storage Button");
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			Assert.Equal(1, GameState.me.crewsInventoryLevel);
+			Assert.Equal(70, GameState.me.unobtanium);
+			Assert.Equal(1, (int)s.Account.Me["CrewsInventoryLevel"]);
+			Assert.Equal(70, (int)s.Account.Me["CurrencyPremium"]);
+			Assert.Contains("Slots expanded by 5.", s.Do("screen"));
+			Assert.Contains(" / 25", s.Do("screen"));
+		}
+	}
+
+	[Fact]
+	public void TheTestingToolsAreOnlyForAnAdmin()
+	{
+		using (Session s = Session.Returning())
+		{
+			Assert.False(SettingsController.current.testingButton.activeSelf);
+		}
+		using (Session s = Session.Returning(a => a.Me["Status"] = 10))
+		{
+			Assert.True(SettingsController.current.testingButton.activeSelf);
+			s.Do("click SettingsController.SelectSettingsButtonClick Testing");
+			s.Do("click TestingController.SetZeroFuelButtonClick");
+			Assert.Equal(0, GameState.me.energy);
+			Assert.Equal(0, GameState.me.energyPvp);
+			s.Do("click TestingController.PlayUnityVideoAdsButtonClick");
+			Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
+			s.Do("click TestingController.ClearPlayerPrefsButtonClick");
+			Assert.False(PlayerPrefs.HasKey("DeviceToken"));
+		}
+	}
+
+	[Fact]
+	public void StorageIsNotExpandedPastTwoHundredSlotsNorWithoutFiftyPremium()
+	{
+		using (Session s = Session.Returning(a => { a.Me["CrewsInventoryLevel"] = 36; a.Me["CurrencyPremium"] = 60; }))   // 200 crew slots
+		{
+			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Crew);
+			Assert.Contains("You have reached the storage slot limit.", s.Do("screen"));
+			s.Do("click StorageController.OpenStoragePanel Parts");   // parts storage has its own limit
+			s.Do("press partsInventoryScrollContainer/Expand Storage Button");
+			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			Assert.Equal(1, GameState.me.partsInventoryLevel);
+			Assert.Equal(10, GameState.me.unobtanium);
+			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Parts);
+			Assert.Contains("You have insufficient unobtainium.", s.Do("screen"));
+			Assert.Equal(1, (int)s.Account.Me["PartsInventoryLevel"]);
+			Assert.Equal(10, (int)s.Account.Me["CurrencyPremium"]);
+		}
+	}
+}
