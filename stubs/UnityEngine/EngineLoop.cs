@@ -301,6 +301,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!IsSerialized(f) || f.GetValue(target) != null) continue;
+                    if (f.FieldType == target.GetType() && target is Component) continue;   // a link to another of its kind is set at run time
                     int count;
                     if (!s_ArrayCounts.TryGetValue(target.GetType().FullName + "." + f.Name, out count)
                         && !s_ArrayCounts.TryGetValue(t.FullName + "." + f.Name, out count)) count = 0;

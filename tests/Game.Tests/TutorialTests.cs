@@ -84,8 +84,11 @@ public class TutorialTests
 		{
 			s.Do("click MainMenuController.ShowSubMenu null Sortie");
 			Assert.Equal("SortieMapTutorial1", DialogueManager.ActiveConversation);
-			// The map's tutorial marker starts it (ConfirmAttack at step 6 flies the flagship there).
-			s.Do("click TutorialController.StartCombatTutorial2 formation");
+			// The map's first marker opens the tutorial formation; attacking flies the flagship there and starts it.
+			s.Do("click CombinedExploreMarker@npcMarkers0.OnClick");
+			s.Do("click CombinedExploreController.ConfirmAttack");
+			EngineLoop.RunUntil(() => s.Scene == "combat2", 30);
+			s.Do("wait 2");
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(3, CombatState.leftChars.Length);
 			s.Do("click Combat2.ToggleAutoPlay");
