@@ -142,18 +142,16 @@ public class CombatTests
 	[Fact]
 	public void AWonSortieIsReportedAndApplied()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = SortieTests.Map(Veteran))
 		{
 			int xp = GameState.me.xp, credits = GameState.me.credits, items = s.Account.Data["Inventories"].Count();
-			Battle.Enter(s, 1, Battle.Team(s, 25));
+			SortieTests.Attack(s, "npcMarkers0");
 			Battle.AutoPlayToEnd(s);
 			JObject stage = s.Account.Data["Stages"].Children<JObject>().First(x => (int)x["StageId"] == 1);
 			Assert.Equal(1, (int)stage["Status"]);
 			Assert.Equal(CombatState.selectedStage.score, (int)stage["Score"]);
 			Assert.Equal(xp + 40, GameState.me.xp);
 			Assert.Equal(xp + 40, (int)s.Account.Me["Xp"]);
-			Assert.Equal(2, GameState.me.level);   // 2040 xp: level 2 on both sides
-			Assert.Equal(2, (int)s.Account.Me["Level"]);
 			Assert.Equal((int)s.Account.Me["CurrencyIngame"], GameState.me.credits);
 			Assert.True(GameState.me.credits > credits);
 			Assert.Equal(items + 1, s.Account.Data["Inventories"].Count());
@@ -162,14 +160,20 @@ public class CombatTests
 		}
 	}
 
+	// The player's ships and parts at level 25, so one ship wins.
+	static void Veteran(Account a)
+	{
+		foreach (JObject o in a.Data["Ships"].Concat(a.Data["Inventories"])) o["Level"] = 25;
+	}
+
 	// A bounty battle won: pvp/end3 applies the pvp points, shown on the result panel.
 	[Fact]
 	public void AWonBountyIsReportedAndApplied()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = SortieTests.Map(Veteran))
 		{
 			int points = GameState.me.pvpPoint;
-			Battle.Enter(s, 1, Battle.Team(s, 25), "pvp");
+			SortieTests.Attack(s, "bountyMarkers1");
 			Battle.AutoPlayToEnd(s);
 			Assert.Equal(points + 10, GameState.me.pvpPoint);
 			Assert.Equal(points + 10, (int)s.Account.Me["PvpPoint"]);

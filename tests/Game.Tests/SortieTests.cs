@@ -14,7 +14,7 @@ public class SortieTests
 	static CombinedExploreController C { get { return CombinedExploreController.current; } }
 	static CombinedExploreFleetManagement F { get { return CombinedExploreFleetManagement.current; } }
 
-	static Session Map(Action<Account> setup = null)
+	internal static Session Map(Action<Account> setup = null)
 	{
 		Session s = Session.Returning(a => { a.Me["Level"] = 12; if (setup != null) setup(a); });
 		s.Do("click MainMenuController.ShowSubMenu null Sortie");
@@ -35,7 +35,7 @@ public class SortieTests
 	static FleetManageShipDrop Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipDrop>(); }
 
 	// Selects the marker, puts the pool's first ship in the middle cell and attacks, up to the battle scene.
-	static void Attack(Session s, string marker)
+	internal static void Attack(Session s, string marker)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
 		Drop(s, Pool()[0], Cell(1, 1));
