@@ -49,6 +49,7 @@ namespace GameServerStandIn
             {
                 int points = win ? (int)Math.Round(10 * Prop("pvp_point_multi")) : 0;
                 a.Me["PvpPoint"] = (int)a.Me["PvpPoint"] + points;
+                if (win) CountDailyTask(a, "DailyPVP");
                 reply["XpGain"] = 0;
                 reply["CreditsGain"] = 0;
                 reply["PvpPointGain"] = points;

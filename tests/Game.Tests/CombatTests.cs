@@ -177,6 +177,7 @@ public class CombatTests
 			Battle.AutoPlayToEnd(s);
 			Assert.Equal(points + 10, GameState.me.pvpPoint);
 			Assert.Equal(points + 10, (int)s.Account.Me["PvpPoint"]);
+			Assert.Equal(1, (int)s.Account.Data["DailyTasks"]["DailyPVP"]);   // the day's bounty task counts it
 			Assert.Contains("labelInfamyGain: 10", s.Do("screen"));
 			Assert.Null(CombatState.selectedMatchup);
 		}
