@@ -201,4 +201,19 @@ public class TutorialTests
 			Assert.True(Stage(s) >= 11);
 		}
 	}
+
+	[Fact]
+	public void ANewGuestWalksTheWholeTutorialFromTypedCommands()
+	{
+		using (Session s = Session.NewDevice())
+		{
+			// The commands a player types from the login screen to the end of the tutorial (data/tutorial-walk.txt).
+			foreach (string line in System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data", "tutorial-walk.txt")))
+				Assert.DoesNotContain("not interactable", Do(s, line));
+			Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, (int)s.Server.PlayerByToken(GameState.token).Me["TutorialStage"]);
+			Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
+			Assert.Equal("main_menu", s.Scene);
+			Assert.False(DialogueManager.IsConversationActive);   // the main menu starts no tutorial any more
+		}
+	}
 }
