@@ -205,6 +205,7 @@ namespace PlayerStandIn
                     OpenPowerupPanelClick upgrade = ec.upgradeShipButton.GetComponent<OpenPowerupPanelClick>();
                     upgrade.enhanceType = PowerupController.EnhanceType.Ship;
                     upgrade.enhanceMode = PowerupController.EnhanceMode.Upgrade;
+                    ec.shipyardButton.onClick.AddListener(Object.FindObjectOfType<ShipyardController>().ShowButtonClick);
                     foreach (Button b in new[] { ec.inventoryPanelPowerUpButton, ec.inventoryPanelSetAsLeaderButton })
                         new GameObject("Text", typeof(Text)).transform.SetParent(b.transform, false);   // the button's label
                     GameObject scroll = new GameObject("inventoryScrollView", typeof(ScrollRect));
