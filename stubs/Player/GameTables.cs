@@ -383,6 +383,13 @@ namespace PlayerStandIn
             string[] codes = Constants.SupportedLanguages.Values.ToArray();
             for (int i = 0; i < tips.langObj.Length; i++) tips.langObj[i].name = codes[i];
 
+            // The message dialog's buttons call its handlers, as the prefab wires them.
+            MessageControllerInstance message = Root<MessageControllerInstance>("GUI/Panels/MessageCanvas");
+            message.yesButton.onClick.AddListener(message.ConfirmButtonClick);
+            message.noButton.onClick.AddListener(message.CancelButtonClick);
+            message.closeButton.onClick.AddListener(message.HideButtonClick);
+            message.downloadButton.onClick.AddListener(message.DownloadNewVersionButtonClick);
+
             // The shop: each tab holds an item for the first package of its kind.
             ShopPopupInstance shop = Root<ShopPopupInstance>("GUI/Panels/ShopPopupCanvas");
             ShopItem(shop.creditsTabPanel, ShopPopupController.PACKAGE_IDS.credits_10k);

@@ -447,6 +447,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || !(engine || IsSerialized(f))) continue;
+                    if (f.GetValue(src) is Events.UnityEvent) { ((Events.UnityEvent)f.GetValue(src)).CopyCallsTo((Events.UnityEvent)f.GetValue(dst), map); continue; }
                     object v;
                     if (CloneValue(f.GetValue(src), map, engine, 0, out v)) f.SetValue(dst, v);
                 }

@@ -13,6 +13,15 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         public void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in m_Calls.ToArray()) a(); }
+
+        // Instantiate keeps the calls wired inside the copied hierarchy, bound to the copies (the engine's persistent calls).
+        internal void CopyCallsTo(UnityEvent copy, Dictionary<object, object> map)
+        {
+            object target;
+            foreach (UnityAction a in m_Calls)
+                if (a.Target != null && map.TryGetValue(a.Target, out target))
+                    copy.AddListener((UnityAction)System.Delegate.CreateDelegate(typeof(UnityAction), target, a.Method));
+        }
     }
 
     public abstract class UnityEvent<T0>

@@ -112,7 +112,7 @@ public class AchievementTests
 			s.Do("wait 1");
 			Assert.Contains("sellButtonText: SELL", s.Do("screen"));
 			s.Do("click DetailsControllerInstance.SellButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.False(GameState.me.inventory.ContainsKey(id));
 			Assert.Equal(credits + price, GameState.me.credits);
 			Assert.Equal(credits + price, (int)s.Account.Me["CurrencyIngame"]);

@@ -131,7 +131,7 @@ public class CombatTests
 			s.Do("click Combat2.ResumeCombat");
 			s.Do("click Combat2.ConfirmExitCombat");
 			Assert.Equal(0, Time.timeScale);
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			EngineLoop.RunUntil(() => s.Scene == "explore_combined", 10);
 			Assert.Equal("explore_combined", s.Scene);
 			Assert.False(CombatBackup.HasBackup());
@@ -240,7 +240,7 @@ public class CombatTests
 			CombatState.InitCombat(JSON.Parse("{\"Key\":\"\",\"Team\":[],\"Enemy\":[]}"));   // what a restart forgets
 			s.Do("wait 3");   // the loading screen fades
 			Assert.Contains("Resume battle?", s.Do("screen"));
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 10);
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(key, CombatState.key);

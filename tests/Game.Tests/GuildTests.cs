@@ -152,7 +152,7 @@ public class GuildTests
 			s.Do("click GuildController.ShowMainGuildPanelButtonClick");
 			s.Do("click GuildSearchPanel.ViewButtonClick");
 			s.Do("click GuildController.JoinGuildButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(GuildId(wolf), GameState.me.guildMember.guild_id);
 			Assert.Equal(Guild.GUILD_MEMBER_RANK_MEMBER, GameState.me.guildMember.rank);
 			Assert.Equal(Guild.GUILD_MEMBER_RANK_MEMBER, (int)s.Account.Data["GuildMember"]["Rank"]);
@@ -168,7 +168,7 @@ public class GuildTests
 			Account wolf = Someone(s);
 			Post(s, wolf, "guild/join", "guild_id", GuildId(s.Account).ToString());
 			s.Do("click GuildController.LeaveGuildButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(0, GameState.me.guildMember.guild_id);
 			Assert.Null(s.Account.Data["GuildMember"]);
 			Assert.Equal(1f, G.searchGuildCanvasGroup.alpha);
@@ -198,7 +198,7 @@ public class GuildTests
 			s.Do("wait 1");
 			Assert.Equal(Guild.GUILD_MEMBER_RANK_MEMBER, (int)wolf.Data["GuildMember"]["Rank"]);
 			row.KickButtonClick();
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Null(wolf.Data["GuildMember"]);
 			Assert.Single(G.membersPanelsHolder.GetComponentsInChildren<GuildMemberPanel>());
 		}
@@ -270,7 +270,7 @@ public class GuildTests
 			row.PromoteButtonClick();
 			s.Do("wait 1");
 			row.PromoteButtonClick();
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(Guild.GUILD_MEMBER_RANK_OFFICER, GameState.me.guildMember.rank);
 			Assert.Equal(Guild.GUILD_MEMBER_RANK_LEADER, (int)wolf.Data["GuildMember"]["Rank"]);
 			GuildMemberPanel leader = G.membersPanelsHolder.GetComponentsInChildren<GuildMemberPanel>().First(r => r.userId == (long)wolf.Me["Id"]);

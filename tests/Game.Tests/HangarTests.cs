@@ -175,7 +175,7 @@ public class HangarTests
 			Assert.Equal("Style: " + (Array.IndexOf(styles, 3) + 2) + "/3 : Nightfall Raider", ec.shipSkinNumberText.text);
 			Assert.Equal("1,500", ec.shipSkinCostMineralText.text);
 			s.Do("click EquipmentController.UnlockShipSkinButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(500, GameState.me.mineral);
 			Assert.Equal(500, (int)s.Account.Me["Mineral"]);
 			Assert.Equal(3, GameState.me.shipSkins.Values.Single().skinId);
@@ -188,7 +188,7 @@ public class HangarTests
 			s.Do("click EquipmentController.UnlockShipSkinButtonClick");   // 8,000 credits of 5,000
 			Assert.Contains("button MessageCanvas/yesButton", s.Do("screen"));   // "not enough credits, buy more now?"
 			Assert.True(ShopPopupController.didPlayerAttemptPurchaseWithInsufficientCredits);
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.True(ShopPopupController.isActive);
 			Assert.Single(s.Account.Data["ShipSkins"]);
 			Assert.Equal(5000, GameState.me.credits);
@@ -205,7 +205,7 @@ public class HangarTests
 			s.Do("click ShipyardShipIcon@shipIndex=" + stinger + ".OnPointerClick null");
 			Assert.Equal("1,000", ShipyardController.current.shipPriceText.text);
 			s.Do("click ShipyardController.UnlockShipButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			PlayerShip bought = GameState.me.ships.Values.Single(p => p.ship.id == 1);
 			Assert.Equal(4000, GameState.me.credits);
 			Assert.Equal(4000, (int)s.Account.Me["CurrencyIngame"]);

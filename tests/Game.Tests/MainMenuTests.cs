@@ -147,7 +147,7 @@ public class MainMenuTests
 			CombatBackup.SetBackup(fleet, "explore", "combat2");
 			s.Do("click SceneLoaderController.CallSceneLoader main_menu");
 			s.Do("wait 2");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			EngineLoop.RunUntil(() => s.Scene == "combat2", 10);
 			Assert.Equal("combat2", s.Scene);
 		}

@@ -58,7 +58,7 @@ public class SettingsTests
 		{
 			s.Do("press SettingsButton");
 			s.Do("click SettingsController.ChangeQualityClick High");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal((int)GameState.GameQuality.High, PlayerPrefs.GetInt("quality"));
 			s.Do("click SettingsController.ChangeQualityClick Medium");
 			Assert.Equal(GameState.GameQuality.Medium, GameState.quality);

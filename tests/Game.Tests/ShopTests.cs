@@ -16,7 +16,7 @@ public class ShopTests
 			s.Do("click ShopItemPanel@fuelTabPanel.OnPointerClick null");
 			Assert.Contains("Purchase 50 Fuel with 50 Unobtainium?", s.Do("screen"));
 			Assert.Equal(90, GameState.me.unobtanium);   // nothing changes before the server's reply
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(40, GameState.me.unobtanium);
 			Assert.Equal(fuel + 50, GameState.me.energy);
 			Assert.Equal(40, (int)s.Account.Me["CurrencyPremium"]);
@@ -25,7 +25,7 @@ public class ShopTests
 
 			s.Do("click MessageControllerInstance.HideButtonClick");
 			s.Do("click ShopItemPanel@fuelTabPanel.OnPointerClick null");   // 50 again, with 40 left
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.True(IAPManager.isActive);
 			Assert.Equal(40, GameState.me.unobtanium);
 		}
@@ -59,7 +59,7 @@ public class ShopTests
 		{
 			s.Do("click StorageController.OpenStoragePanel Crew");
 			s.Do("press crewInventoryScrollContainer/Expand Storage Button");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(1, GameState.me.crewsInventoryLevel);
 			Assert.Equal(70, GameState.me.unobtanium);
 			Assert.Equal(1, (int)s.Account.Me["CrewsInventoryLevel"]);
@@ -99,7 +99,7 @@ public class ShopTests
 			Assert.Contains("You have reached the storage slot limit.", s.Do("screen"));
 			s.Do("click StorageController.OpenStoragePanel Parts");   // parts storage has its own limit
 			s.Do("press partsInventoryScrollContainer/Expand Storage Button");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(1, GameState.me.partsInventoryLevel);
 			Assert.Equal(10, GameState.me.unobtanium);
 			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Parts);

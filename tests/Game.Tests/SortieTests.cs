@@ -160,7 +160,7 @@ public class SortieTests
 			s.Do("click CombinedExploreMarker@bountyMarkers0.OnClick");
 			Assert.Equal("1,200", C.resetBountyTargetsCostText.text);   // level 12 x 100
 			s.Do("click CombinedExploreController.ResetBountyTargetsSubmitButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(3800, GameState.me.credits);
 			Assert.Equal(3800, (int)s.Account.Me["CurrencyIngame"]);
 			Assert.Contains("creditsText: 3,800", s.Do("screen"));

@@ -51,7 +51,7 @@ public class StorageGachaTests
 			Assert.Contains("sellQuantityText: 2 / 10", s.Do("screen"));
 			s.Do("click StorageController.SellButtonClick");
 			Assert.Contains("SELL_A_B_FOR_C_CREDITS", s.Do("screen"));
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 
 			Assert.Equal(5200, GameState.me.credits);
 			Assert.Equal(5200, (int)s.Account.Me["CurrencyIngame"]);
@@ -88,7 +88,7 @@ public class StorageGachaTests
 		{
 			s.Do("click StorageController.OpenResearchPanel");
 			s.Do("click StorageController.UpgradeCreditsCapacityButtonClick");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.Equal(150000, GameState.me.creditsCapacity);
 			Assert.Equal(3000, GameState.me.credits);
 			Assert.Equal(150000, (int)s.Account.Me["CurrencyIngameCapacity"]);
@@ -130,7 +130,7 @@ public class StorageGachaTests
 			long[] before = GameState.me.inventory.Keys.ToArray();
 			s.Do("click GachaController.OpenGacha Item Item_Standard_Crate 1");
 			Assert.Contains("IT_WILL_COST_X", s.Do("screen"));
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 
 			PlayerInventory got = GameState.me.inventory.Values.Single(i => !before.Contains(i.id));
 			JToken crate = JArray.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "data", "gacha.json"))).First(g => (int)g["Id"] == 296);
@@ -161,7 +161,7 @@ public class StorageGachaTests
 			Assert.False(GachaController.current.gachaResultPanel.activeSelf);
 			s.Do("click GachaController.OpenGacha Crew Crew_Elite_Buy 1");
 			Assert.Contains("YOU_DO_NOT_HAVE_ENOUGH_X", s.Do("screen"));
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			Assert.True(IAPManager.isActive);
 			Assert.Equal(100, (int)s.Account.Me["CurrencyPremium"]);
 		}
@@ -174,7 +174,7 @@ public class StorageGachaTests
 		{
 			s.Do("click MainMenuController.ShowSubMenu GachaController Shops");
 			s.Do("click GachaController.OpenGacha Crew Crew_Regular 1");
-			s.Do("click MessageControllerInstance.ConfirmButtonClick");
+			s.Do("press yesButton");
 			s.Do("click CrewAnimEventHandler.PlayTeleportSound");   // the event of the crew's "TeleportIn" animation
 			Assert.Equal("ui/sfx_ui_gacha_crew_appear", AudioManager.current.sfxPlayed.Last());
 
