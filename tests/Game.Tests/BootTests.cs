@@ -101,7 +101,7 @@ public class BootTests
 			string tips = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Data", "tips.json"));
 			SceneLoaderInstance loader = EngineLoop.AllGameObjects.Select(g => g.GetComponent<SceneLoaderInstance>()).First(c => c != null);
 			if (loader.customTipsContainerPanel.activeSelf)   // the picture tip, in the player's language
-				Assert.Contains(loader.customTipsContainerPanel.GetComponentInChildren<CustomTipPanel>().langObj, o => o.name == "EN" && o.activeSelf);
+				Assert.Contains(loader.customTipsContainerPanel.GetComponentInChildren<CustomTipPanel>(true).langObj, o => o.name == "EN" && o.activeSelf);
 			else
 				Assert.Contains(loader.tipsText.text, tips);
 		}
