@@ -2,6 +2,9 @@
 using System;
 using System.Collections.Generic;
 
+// StandInReportPaid is internal: only the tests may report a purchase paid, never a command typed to the player.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Game.Tests")]
+
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable, NonConsumable, Subscription }
@@ -21,24 +24,13 @@ namespace UnityEngine.Purchasing
     public class ProductDefinition
     {
         public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
-        public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
-        public ProductDefinition(string id, ProductType type) : this(id, id, type) { }
+        internal ProductDefinition(string id) { this.id = id; }
     }
 
-    // No store answers, so there is no price or title: the texts are empty and the price 0.
+    // No store answers, so there is no price: its text is empty.
     public class ProductMetadata
     {
-        public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
-        public string isoCurrencyCode { get; private set; }
-        public decimal localizedPrice { get; private set; }
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal price)
-        {
-            localizedPriceString = priceString; localizedTitle = title; localizedDescription = description; isoCurrencyCode = currencyCode; localizedPrice = price;
-        }
+        public string localizedPriceString { get { return string.Empty; } }
     }
 
     public class Product
@@ -46,13 +38,10 @@ namespace UnityEngine.Purchasing
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
         public bool availableToPurchase { get; internal set; }
-        public string transactionID { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
-        public string receipt { get; internal set; }
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            metadata = new ProductMetadata(string.Empty, string.Empty, string.Empty, string.Empty, 0m);
+            metadata = new ProductMetadata();
             availableToPurchase = true;
         }
     }
@@ -61,9 +50,7 @@ namespace UnityEngine.Purchasing
     {
         readonly Product[] m_All;
         internal ProductCollection(Product[] all) { m_All = all; }
-        public Product[] all { get { return m_All; } }
         public Product WithID(string id) { return Array.Find(m_All, p => p.definition.id == id); }
-        public Product WithStoreSpecificID(string id) { return Array.Find(m_All, p => p.definition.storeSpecificId == id); }
     }
 
     public class ConfigurationBuilder
@@ -75,7 +62,7 @@ namespace UnityEngine.Purchasing
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
             m_Products.RemoveWhere(p => p.id == id);
-            m_Products.Add(new ProductDefinition(id, type));
+            m_Products.Add(new ProductDefinition(id));
             return this;
         }
     }
@@ -91,7 +78,6 @@ namespace UnityEngine.Purchasing
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
         void InitiatePurchase(string productId);
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IExtensionProvider
@@ -113,7 +99,7 @@ namespace UnityEngine.Purchasing
         {
             internal IStoreListener listener;
             internal ProductCollection collection;
-            // Paid purchases the listener answered Pending to, until confirmed.
+            // Paid purchases the listener answered Pending to (the game confirms none).
             internal readonly List<Product> pending = new List<Product>();
 
             public ProductCollection products { get { return collection; } }
@@ -127,7 +113,6 @@ namespace UnityEngine.Purchasing
                 else
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.PurchasingUnavailable);   // no billing service
             }
-            public void ConfirmPendingPurchase(Product product) { pending.Remove(product); }
             public T GetExtension<T>() where T : IStoreExtension { return default(T); }
         }
 
@@ -144,17 +129,13 @@ namespace UnityEngine.Purchasing
             listener.OnInitialized(s_Store, s_Store);
         }
 
-        public static void ClearTransactionLog() { if (s_Store != null) s_Store.pending.Clear(); }
-
-        // Stand-in only, for tests: the store reports a paid purchase of that product to the last initialized listener.
+        // Stand-in only, for tests (internal, see InternalsVisibleTo above): the store reports a paid purchase of that product to the last initialized listener.
         // Returns the listener's answer; throws when nothing is initialized or the product is unknown.
-        public static PurchaseProcessingResult StandInReportPaid(string productId)
+        internal static PurchaseProcessingResult StandInReportPaid(string productId)
         {
             if (s_Store == null) throw new InvalidOperationException("UnityPurchasing.Initialize has not been called");
             Product product = s_Store.collection.WithID(productId);
             if (product == null) throw new ArgumentException("unknown product " + productId);
-            product.transactionID = Guid.NewGuid().ToString("N");
-            product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"\"}";
             PurchaseProcessingResult result = s_Store.listener.ProcessPurchase(new PurchaseEventArgs(product));
             if (result == PurchaseProcessingResult.Pending && !s_Store.pending.Contains(product)) s_Store.pending.Add(product);
             return result;

@@ -43,6 +43,8 @@ public class ShopTests
 			s.Do("click IAPManagerInstance.BuyConsumable unobtainium_550");
 			Assert.Contains("Purchase failed: PurchasingUnavailable", s.Do("screen"));
 			Assert.Equal(premium, GameState.me.unobtanium);
+			Assert.StartsWith("no public", s.Player.Execute("click UnityPurchasing.StandInReportPaid unobtainium_550"));   // a typed command pays nothing
+			Assert.Equal(premium, GameState.me.unobtanium);
 
 			Assert.Equal(PurchaseProcessingResult.Complete, UnityPurchasing.StandInReportPaid("unobtainium_550"));
 			s.Do("wait 2");
