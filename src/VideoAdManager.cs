@@ -7,7 +7,7 @@ using UnityEngine.Advertisements;
 /// </summary>
 public class VideoAdManager : MonoBehaviour {
 	// The game's id on the ad service.
-	public const string GAME_ID = "starbattleships";
+	public const string GAME_ID = "0000000";
 
 	static VideoAdManager instance;
 
