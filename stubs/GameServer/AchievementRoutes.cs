@@ -86,11 +86,11 @@ namespace GameServerStandIn
             tasks[task] = ((int?)tasks[task] ?? 0) + 1;
         }
 
-        /// <summary>The items the player holds, each once with its best rarity; {"Status":1,"PlayerItemUnlockResult":[{"Id","Rarity"}]}.</summary>
+        /// <summary>Every item the player ever obtained (sold or not), each once with its best rarity;
+        /// {"Status":1,"PlayerItemUnlockResult":[{"Id","Rarity"}]}.</summary>
         object ItemUnlocks(Request r)
         {
-            var unlocks = List(r.Player, "Inventories").Children<JObject>().GroupBy(i => (int)i["ItemId"])
-                .Select(g => new JObject { { "Id", g.Key }, { "Rarity", g.Max(i => (int)i["ItemRarity"]) } });
+            var unlocks = r.Player.Unlocked.Select(u => new JObject { { "Id", u.Key }, { "Rarity", u.Value } });
             return new JObject { { "Status", 1 }, { "PlayerItemUnlockResult", new JArray(unlocks) } };
         }
     }

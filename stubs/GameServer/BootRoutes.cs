@@ -127,9 +127,17 @@ namespace GameServerStandIn
                 { "ItemRarity", rarity > 0 ? rarity : (int?)item["Rarity"] ?? 1 }, { "Status", shipId > 0 ? 2 : 1 },
                 { "ItemOrder", itemOrder }, { "ShipId", shipId } };
             List(a, "Inventories").Add(row);
+            Unlock(a, row);
             foreach (JObject s in Table("itemskill").Children<JObject>().Where(s => (int)s["ItemId"] == itemId))
                 List(a, "Skills").Add(new JObject { { "Id", NewId() }, { "InventoryId", row["Id"] }, { "SkillId", s["SkillId"] }, { "SkillLevel", 1 } });
             return row;
+        }
+
+        /// <summary>Keeps an inventory row's item in the player's collection, at the best rarity it reached.</summary>
+        static void Unlock(Account a, JObject row)
+        {
+            int itemId = (int)row["ItemId"], rarity = (int)row["ItemRarity"], best;
+            if (!a.Unlocked.TryGetValue(itemId, out best) || rarity > best) a.Unlocked[itemId] = rarity;
         }
 
         /// <summary>Gives the player an area row, and a row for each of its stages, for every area whose MinLevel the

@@ -179,6 +179,7 @@ namespace GameServerStandIn
             me["CurrencyIngame"] = (int)me["CurrencyIngame"] - step * 200;
             me["Mineral"] = (int)me["Mineral"] - step * 5;
             target["ItemRarity"] = rarity + 1;
+            Unlock(r.Player, target);
             target["Level"] = 1;
             target["Xp"] = 0;
             return new JObject { { "EvolveId", targetId } };

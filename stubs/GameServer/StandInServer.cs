@@ -20,6 +20,8 @@ namespace GameServerStandIn
         public string Login;   // "DEV:<device id>" or "<platform>:<platform token>"
         public JObject Me;
         public JObject Data;
+        /// <summary>Each item id the player ever obtained → its best rarity (the item collection).</summary>
+        public Dictionary<int, int> Unlocked = new Dictionary<int, int>();
     }
 
     /// <summary>The form (and query) fields of one request, and the account its "token" field names.</summary>

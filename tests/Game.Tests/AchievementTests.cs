@@ -84,13 +84,21 @@ public class AchievementTests
 	}
 
 	[Fact]
-	public void TheCollectionShowsTheItemsHeldAndOpensTheirDetails()
+	public void TheCollectionShowsTheItemsObtainedEvenWhenSoldAndOpensTheirDetails()
 	{
 		using (Session s = Session.Returning())
 		{
+			int held = GameState.me.inventory.Values.Where(i => i.itemType >= 1 && i.itemType <= 4).Select(i => i.itemId).Distinct().Count();
+			s.Do("click StorageController.OpenStoragePanel Parts");   // sell the only one of a part
+			EquipmentNewGUIIcon icon = UnityEngine.Object.FindObjectsOfType<EquipmentNewGUIIcon>().First(i => i.inventoryId > 0
+				&& GameState.me.inventory[i.inventoryId].shipId == 0 && GameState.me.inventory.Values.Count(v => v.itemId == GameState.me.inventory[i.inventoryId].itemId) == 1);
+			icon.ShowItemDetailsButtonLongPress();
+			s.Do("wait 1");
+			s.Do("click DetailsControllerInstance.SellButtonClick");
+			s.Do("press yesButton");
+			Assert.False(GameState.me.inventory.ContainsKey(icon.inventoryId));
 			s.Do("click ObjectivesController.ShowButtonClick");
 			s.Do("click CollectionsController.ShowTab Item");
-			int held = GameState.me.inventory.Values.Where(i => i.itemType >= 1 && i.itemType <= 4).Select(i => i.itemId).Distinct().Count();
 			Assert.Contains("titleText: COLLECTED: " + held + " / ", s.Do("screen"));
 			CollectionFrame frame = UnityEngine.Object.FindObjectsOfType<CollectionFrame>().First(f => f.itemUnlock != null);
 			s.Do("click CollectionFrame@" + frame.name + ".OnPointerClick null");
