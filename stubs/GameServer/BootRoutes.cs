@@ -27,10 +27,37 @@ namespace GameServerStandIn
         {
             if (string.IsNullOrEmpty(r["platform_type"]) || string.IsNullOrEmpty(r["platform_token"])) return Error("Missing platform token.");
             Account a;
-            if (byLogin.TryGetValue(r["platform_type"] + ":" + r["platform_token"], out a)) return new JObject { { "token", a.Token } };
+            if (byLogin.TryGetValue(r["platform_type"] + ":" + r["platform_token"], out a))
+            {
+                DailyLogin(a);
+                return new JObject { { "token", a.Token } };
+            }
             string register = Guid.NewGuid().ToString("N");
             registers.Add(register);
             return new JObject { { "register", register } };
+        }
+
+        // A daily login reward's Type: the user/me key it adds to (an "Item" reward gives the item instead).
+        static readonly Dictionary<string, string> loginRewardKeys = new Dictionary<string, string> {
+            { "Credit", "CurrencyIngame" }, { "Mineral", "Mineral" }, { "Gas", "Gas" }, { "Unobtainium", "CurrencyPremium" } };
+
+        /// <summary>The first sign-in of a new UTC day moves DailyLogin on to the next row of the DailyLoginReward
+        /// table (after the last, the first again) and credits that day's reward.</summary>
+        void DailyLogin(Account a)
+        {
+            string today = IsoTime(Now).Substring(0, 10);
+            if (a.LoginDay == today) return;
+            a.LoginDay = today;
+            JObject reward = Row("dailyloginreward", (int)a.Me["DailyLogin"] + 1) ?? (JObject)Table("dailyloginreward").First;
+            a.Me["DailyLogin"] = reward["Id"];
+            int qty = (int)reward["Qty"];
+            if ((string)reward["Type"] == "Item")
+                for (int n = 0; n < qty; n++) GiveItem(a, (int)reward["ItemId"], 0, 0, 0);
+            else
+            {
+                string key = loginRewardKeys[(string)reward["Type"]];
+                a.Me[key] = (int)a.Me[key] + qty;
+            }
         }
 
         /// <summary>Sign-up with a generated name: a guest by "device", else by the portal fields.</summary>
@@ -88,6 +115,7 @@ namespace GameServerStandIn
                 me["Code"] = "SB" + uid;
                 me["Language"] = string.IsNullOrEmpty(lang) ? "EN" : lang;
                 me["CreatedDate"] = IsoTime(Now);
+                a.LoginDay = IsoTime(Now).Substring(0, 10);   // the sign-up day is day 1
                 me["Energy"] = MaxFuel((int)me["Level"]);
                 me["RegenStarted"] = 0;
                 me["EnergyPvp"] = MaxBounty((int)me["Level"]);

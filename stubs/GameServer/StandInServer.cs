@@ -22,6 +22,8 @@ namespace GameServerStandIn
         public JObject Data;
         /// <summary>Each item id the player ever obtained → its best rarity (the item collection).</summary>
         public Dictionary<int, int> Unlocked = new Dictionary<int, int>();
+        /// <summary>The UTC day ("yyyy-MM-dd") of the last sign-in, for the daily login count.</summary>
+        public string LoginDay;
     }
 
     /// <summary>The form (and query) fields of one request, and the account its "token" field names.</summary>

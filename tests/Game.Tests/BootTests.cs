@@ -34,6 +34,18 @@ public class BootTests
 			Assert.Equal((string)s.Account.Me["Name"], GameState.me.name);
 			Assert.Equal(s.Account.Data["Ships"].Count(), GameState.me.ships.Count);
 			Assert.Equal(s.Account.Data["Inventories"].Count(), GameState.me.inventory.Count);
+			Assert.Equal(1, GameState.me.dailyLoginCnt);
+
+			// Signing in again the next day (UTC) is day 2 of the daily login, and its reward (200 mineral) is credited.
+			int mineral = GameState.me.mineral;
+			s.Server.ClockShift = 86400;
+			s.Player = GamePlayer.Start(s.Server.Address, s.Prefs);
+			s.Do("wait 3");
+			s.Do("click PreloadController.StartButtonClick");
+			EngineLoop.RunUntil(() => s.Scene == "main_menu", 10);
+			Assert.Equal(2, GameState.me.dailyLoginCnt);
+			Assert.Contains("mineralText: " + string.Format("{0:n0}", mineral + 200), s.Do("screen"));
+			Assert.Equal(mineral + 200, (int)s.Account.Me["Mineral"]);
 		}
 	}
 
