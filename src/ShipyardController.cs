@@ -78,7 +78,7 @@ public class ShipyardController : MonoBehaviour {
 			ship.shipListIndex = ships.Count;
 			foreach (KeyValuePair<long, PlayerShip> owned in GameState.me.ships)
 			{
-				if (owned.Value.shipId == s.id) { ship.owned = true; break; }
+				if (owned.Value.ship == s) { ship.owned = true; break; }
 			}
 
 			GameObject ui = Instantiate(shipIconPrefab) as GameObject;

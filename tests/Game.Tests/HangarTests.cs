@@ -201,6 +201,8 @@ public class HangarTests
 		using (Session s = Hangar())
 		{
 			s.Do("click ShipyardController.ShowButtonClick");
+			s.Do("click ShipyardShipIcon@shipIndex=" + ShipyardController.current.ships.FindIndex(y => y.ship.id == 20) + ".OnPointerClick null");
+			Assert.Equal("Owned", ShipyardController.current.shipPriceText.text);   // the Raider the player has
 			int stinger = ShipyardController.current.ships.FindIndex(y => y.ship.id == 1);
 			s.Do("click ShipyardShipIcon@shipIndex=" + stinger + ".OnPointerClick null");
 			Assert.Equal("1,000", ShipyardController.current.shipPriceText.text);
