@@ -49,7 +49,8 @@ namespace GameServerStandIn
         }
 
         /// <summary>Form {token, shipId}: gives the player the ship (once), paying its Credits, Mineral, Gas and
-        /// Unobtainium as the client deducts them; {"status":1,"id":player ship id,"items":[]} (the ship brings no parts).
+        /// Unobtainium as the client deducts them, and its starting parts (the ship row's Items) fitted to it;
+        /// {"status":1,"id":player ship id,"items":[those inventory rows, with Skills]}.
         /// As the client's checks: an open ship must have no premium unlock price, a locked one needs the player to
         /// have bought at least that much premium currency.</summary>
         object UnlockShip3(Request r)
@@ -65,7 +66,10 @@ namespace GameServerStandIn
             foreach (string[] c in costs) me[c[0]] = (int)me[c[0]] - (int)ship[c[1]];
             long id = NewId();
             List(r.Player, "Ships").Add(new JObject { { "Id", id }, { "ShipId", ship["Id"] }, { "SkinId", 0 }, { "Xp", 0 }, { "Level", 1 }, { "Status", 1 } });
-            return new JObject { { "status", 1 }, { "id", id }, { "items", new JArray() } };
+            var items = new JArray();
+            foreach (JObject i in ship["Items"] ?? new JArray())
+                items.Add(LootRow(r.Player, GiveItem(r.Player, (int)i["ItemId"], 0, id, (int)i["ItemOrder"])));
+            return new JObject { { "status", 1 }, { "id", id }, { "items", items } };
         }
     }
 }

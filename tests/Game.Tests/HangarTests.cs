@@ -217,6 +217,10 @@ public class HangarTests
 			s.Do("click HangarShipIcon@shipIndex=1.OnPointerClick null");
 			Assert.Equal(bought.id, EquipmentController.current.selectedPlayerShipId);
 			Assert.Contains("shipNameText: Stinger", s.Do("screen"));
+			// It came with its starting parts (the ship table's Items): weapon 1, armor, shield and engine are fitted.
+			bool[] filled = EquipmentController.current.equipContainers.Select(c => c.GetComponent<EquipmentIconEquippedHolder>().itemHolderIcon.gameObject.activeSelf).ToArray();
+			Assert.Equal(new[] { true, false, false, true, true, true, false, false }, filled);
+			Assert.Equal(4, s.Account.Data["Inventories"].Count(i => (long)i["ShipId"] == bought.id && (int)i["Status"] == 2));
 		}
 	}
 
