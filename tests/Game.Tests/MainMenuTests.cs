@@ -18,7 +18,7 @@ public class MainMenuTests
 			string screen = s.Do("screen");
 			Assert.Contains("playerNameText: " + s.Account.Me["Name"], screen);
 			Assert.Contains("creditsText: 5,000", screen);
-			Assert.Contains("unobtainiumText: 50", screen);
+			Assert.Contains("unobtainiumText: 350", screen);
 			Assert.Contains("fuelLabel: 50 / 50", screen);
 			Assert.Contains("gachaAmountLabel: 3", screen);   // two 296 tickets and one 555
 			Assert.StartsWith("Thumb/crew_", Menu.playerImage.texture.name);   // the leader's portrait

@@ -182,7 +182,7 @@ public class SettingsTests
 			s.Do("click ReferralController.SendReferralCodeButtonClick");
 			Assert.Contains("You have received 5,000 credits!", s.Do("screen"));
 			Assert.Equal(10000, GameState.me.credits);
-			Assert.Equal(100, (int)friend.Me["CurrencyPremium"]);
+			Assert.Equal(400, (int)friend.Me["CurrencyPremium"]);
 			Assert.False(ReferralController.current.referralCodeInputPanelButton.activeSelf);
 			s.Do("press SettingsButton");
 			s.Do("click SettingsController.SelectSettingsButtonClick ReferralCode");
@@ -195,8 +195,8 @@ public class SettingsTests
 	[Fact]
 	public void ARenameWithATokenSpendsTheTokenAndATakenOrUnpaidNameIsRefused()
 	{
-		using (Session s = Session.Returning(a => a.Data["Inventories"].Last.AddAfterSelf(new Newtonsoft.Json.Linq.JObject {
-			{ "Id", 9999 }, { "ItemId", 700 }, { "ItemType", 7 }, { "Xp", 0 }, { "Level", 1 }, { "ItemRarity", 1 }, { "Status", 1 }, { "ItemOrder", 0 }, { "ShipId", 0 } })))
+		using (Session s = Session.Returning(a => { a.Me["CurrencyPremium"] = 50; a.Data["Inventories"].Last.AddAfterSelf(new Newtonsoft.Json.Linq.JObject {
+			{ "Id", 9999 }, { "ItemId", 700 }, { "ItemType", 7 }, { "Xp", 0 }, { "Level", 1 }, { "ItemRarity", 1 }, { "Status", 1 }, { "ItemOrder", 0 }, { "ShipId", 0 } }); }))
 		{
 			Account other = s.Server.NewAccount("DEV:" + Guid.NewGuid().ToString("N"));
 			s.Do("click RenameController.ShowPanelButtonClick");

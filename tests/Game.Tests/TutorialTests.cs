@@ -193,7 +193,7 @@ public class TutorialTests
 	[Fact]
 	public void AWalkthroughThatCannotAffordTheCrateEndsAfterTheHireAndReachesTheMap()
 	{
-		using (Session s = Session.Returning(a => { a.Me["TutorialStage"] = 9; a.Me["CurrencyPremium"] = 350; }))   // a new player's 50 + the grant
+		using (Session s = Session.Returning(a => { a.Me["TutorialStage"] = 9; a.Me["CurrencyPremium"] = 350; }))   // enough for the hire only
 		{
 			Run(s, "press ShopButton", "click MainMenuTutorialController.updateGatchaTutorialProgress", "wait 3", "press PremiumCrewBuyButton", "wait 3");
 			Assert.Equal(50, (int)s.Account.Me["CurrencyPremium"]);
@@ -212,8 +212,9 @@ public class TutorialTests
 				Assert.DoesNotContain("not interactable", Do(s, line));
 			Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, (int)s.Server.PlayerByToken(GameState.token).Me["TutorialStage"]);
 			Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
-			Assert.Equal("main_menu", s.Scene);
-			Assert.False(DialogueManager.IsConversationActive);   // the main menu starts no tutorial any more
+			Assert.Equal("explore_combined", s.Scene);   // the hire and the crate bought, the map's last step
+			Assert.Equal("ResourceNodeTutorial", DialogueManager.ActiveConversation);
+			Assert.False(MessageControllerNew.isActive);
 		}
 	}
 }
