@@ -524,7 +524,7 @@ public class GachaController : MonoBehaviour
         //show crew gacha panel
         ResetGachaItemDetails();
 
-        Dictionary<string, string> details = p.GetStats(formatted: true);
+        Dictionary<string, string> details = p.GetStats(overrideLevel: Rarity.GetMaxLevel(p.rarity));
         int statCounter = 1;
         foreach (KeyValuePair<string, string> kv in details)
         {
@@ -802,7 +802,7 @@ public class GachaController : MonoBehaviour
         gachaResultNameLabel.text = p.item.translatedName();
         gachaResultDescriptionLabel.text = p.item.translatedDescription();
 
-        Dictionary<string, string> details = p.GetStats(formatted: true);
+        Dictionary<string, string> details = p.GetStats(overrideLevel: Rarity.GetMaxLevel(p.rarity));
         int statCounter = 1;
         foreach (KeyValuePair<string, string> kv in details)
         {

@@ -142,6 +142,7 @@ public class StorageGachaTests
 			Assert.Equal(1, s.Account.Data["Inventories"].Count(i => (int)i["ItemId"] == 296));
 			Assert.True(GachaController.current.gachaResultPanel.activeSelf);
 			Assert.Contains("gachaResultNameLabel: " + got.item.name, s.Do("screen"));
+			Assert.Equal(got.GetStats(Rarity.GetMaxLevel(got.rarity)).Values.First(), GachaController.current.stat1ValueText.text);   // at its level cap
 		}
 	}
 
@@ -151,11 +152,14 @@ public class StorageGachaTests
 		using (Session s = Session.Returning(a => a.Me["CurrencyPremium"] = 400))
 		{
 			s.Do("click MainMenuController.ShowSubMenu GachaController Shops");
+			long[] before = GameState.me.inventory.Keys.ToArray();
 			s.Do("click GachaController.OpenGacha Crew Crew_Elite_Buy 1");
 			Assert.Equal(100, GameState.me.unobtanium);
 			Assert.Equal(100, (int)s.Account.Me["CurrencyPremium"]);
 			Assert.Equal(3, GameState.me.inventory.Values.Count(i => i.itemType == 5 && i.status == 1));
 			Assert.True(GachaController.current.crewGachaAvatarSpriteHolder.gameObject.activeSelf);
+			PlayerInventory hired = GameState.me.inventory.Values.Single(i => !before.Contains(i.id));
+			Assert.Equal(hired.GetStats(Rarity.GetMaxLevel(hired.rarity))["HP"], GachaController.current.stat1ValueText.text);   // at the crew's level cap
 
 			s.Do("key Escape");   // continue: the result closes
 			Assert.False(GachaController.current.gachaResultPanel.activeSelf);
