@@ -54,6 +54,10 @@ public class TutorialTests
 			Assert.Equal("main_menu", s.Scene);
 			Assert.Equal(2, GameState.me.tutorial);
 			Assert.Equal("StoryCutscene1", DialogueManager.ActiveConversation);
+			// The flagship's special (fed by its physical weapons) has something to fire, as the hangar reckons it.
+			PlayerShip flagship = GameState.me.ships.Values.Single(p => p.ship.id == GameState.me.flagship);
+			flagship.CombineInventoryStats(flagship.GetStatsVal());
+			Assert.True(ShipSpecialUtil.CalculateSpecialValueForHangar(flagship.ship.special.id, flagship.GetStatsVal(), flagship.invstats) > 0);
 		}
 	}
 
