@@ -1,9 +1,8 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// The sound player that lives across scenes. Volumes are kept in PlayerPrefs. The first use
-/// creates it when no scene holds one. What is playing is recorded (bgm track, recent sfx).
+/// creates it when no scene holds one. No sound plays here.
 /// </summary>
 public class AudioManager : MonoBehaviour
 {
@@ -12,8 +11,6 @@ public class AudioManager : MonoBehaviour
 	// The volumes the sound toggle turns on.
 	const float DEFAULT_BGM_VOLUME = 0.3f;
 	const float DEFAULT_SFX_VOLUME = 1f;
-	// How many recent effects are kept in sfxPlayed.
-	const int SFX_HISTORY = 50;
 
 	static AudioManager instance;
 
@@ -28,12 +25,6 @@ public class AudioManager : MonoBehaviour
 			return instance;
 		}
 	}
-
-	// Track now playing (null when stopped) and whether it loops.
-	public string bgmPlaying;
-	public bool bgmLoop;
-	// Effects played, oldest first, at most SFX_HISTORY.
-	public List<string> sfxPlayed = new List<string>();
 
 	// Read from PlayerPrefs in Awake; set_*_volume saves at once, and a value written straight to
 	// the field is saved at the end of that frame.
@@ -91,29 +82,15 @@ public class AudioManager : MonoBehaviour
 		SaveVolumes();
 	}
 
-	/// <summary>
-	/// The same looping track already playing is not restarted.
-	/// </summary>
 	public void play_bgm(string track, bool loop)
 	{
-		if (bgmPlaying == track && bgmLoop && loop) return;
-		bgmPlaying = track;
-		bgmLoop = loop;
 	}
 
 	public void stop_bgm()
 	{
-		bgmPlaying = null;
-		bgmLoop = false;
 	}
 
 	public void play_sfx(string clip, bool loop = false)
 	{
-		if (string.IsNullOrEmpty(clip)) return;
-		sfxPlayed.Add(clip);
-		if (sfxPlayed.Count > SFX_HISTORY)
-		{
-			sfxPlayed.RemoveAt(0);
-		}
 	}
 }

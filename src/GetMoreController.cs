@@ -24,10 +24,6 @@ public class GetMoreController : MonoBehaviour {
 		switch (type)
 		{
 			case Constants.RESOURCE_TYPE.PVP_FUEL:		name = LocalizationPackage.Language.Get("BOUNTY_FUEL", "General", "Bounty Fuel"); break;
-			case Constants.RESOURCE_TYPE.CREDITS:		name = LocalizationPackage.Language.Get("CREDITS", "General", "Credits"); break;
-			case Constants.RESOURCE_TYPE.MINERAL:		name = LocalizationPackage.Language.Get("MINERAL", "General", "Mineral"); break;
-			case Constants.RESOURCE_TYPE.GAS:			name = LocalizationPackage.Language.Get("GAS", "General", "Gas"); break;
-			case Constants.RESOURCE_TYPE.UNOBTAINIUM:	name = LocalizationPackage.Language.Get("UNOBTAINIUM", "General", "Unobtainium"); break;
 			default:									name = LocalizationPackage.Language.Get("FUEL", "General", "Fuel"); break;
 		}
 		messageText.text = string.Format(LocalizationPackage.Language.Get("YOU_DO_NOT_HAVE_ENOUGH_X", "General", "You do not have enough {0}"), name) + ".";
@@ -53,10 +49,6 @@ public class GetMoreController : MonoBehaviour {
 		switch (resourceType)
 		{
 			case Constants.RESOURCE_TYPE.PVP_FUEL:		ShopPopupController.ShowBuyMoreBountyFuel(); break;
-			case Constants.RESOURCE_TYPE.CREDITS:		ShopPopupController.ShowBuyMoreCredits(); break;
-			case Constants.RESOURCE_TYPE.MINERAL:		ShopPopupController.ShowBuyMoreMineral(); break;
-			case Constants.RESOURCE_TYPE.GAS:			ShopPopupController.ShowBuyMoreGas(); break;
-			case Constants.RESOURCE_TYPE.UNOBTAINIUM:	IAPManager.Show(); break;
 			default:									ShopPopupController.ShowBuyMoreExploreFuel(); break;
 		}
 	}

@@ -30,7 +30,6 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener {
 	public Text packsText;
 
 	private IStoreController storeController;
-	private IExtensionProvider storeExtensions;
 
 	public bool isInitialized {
 		get { return storeController != null; }
@@ -102,7 +101,6 @@ public class IAPManagerInstance : MonoBehaviour, IStoreListener {
 	public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
 	{
 		storeController = controller;
-		storeExtensions = extensions;
 	}
 
 	public void OnInitializeFailed(InitializationFailureReason error)

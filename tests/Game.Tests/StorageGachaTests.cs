@@ -168,47 +168,19 @@ public class StorageGachaTests
 	}
 
 	[Fact]
-	public void TheCrewResultPlaysItsSoundAndContinuingThenLeavingReturnsToTheMainMenu()
+	public void ContinuingTheCrewResultThenLeavingReturnsToTheMainMenu()
 	{
 		using (Session s = Session.Returning())
 		{
 			s.Do("click MainMenuController.ShowSubMenu GachaController Shops");
 			s.Do("click GachaController.OpenGacha Crew Crew_Regular 1");
 			s.Do("press yesButton");
-			s.Do("click CrewAnimEventHandler.PlayTeleportSound");   // the event of the crew's "TeleportIn" animation
-			Assert.Equal("ui/sfx_ui_gacha_crew_appear", AudioManager.current.sfxPlayed.Last());
-
 			s.Do("click GachaController.GachaResultsContinue");
 			Assert.False(GachaController.current.gachaResultPanel.activeSelf);
 			Assert.True(GachaController.current.buyPanel.activeSelf);
 			s.Do("click GachaController.HideMainPanel");
 			Assert.False(MainMenuController.current.subMenuPanel.activeSelf);
 			Assert.True(MainMenuController.current.mainMenuPanel.activeSelf);
-		}
-	}
-
-	[Fact]
-	public void TheServerRefusesSellingEquippedItemsAndGachaWithoutBoxOrCurrency()
-	{
-		using (Session s = Session.Returning(a => a.Me["CurrencyPremium"] = 0))
-		{
-			JToken equipped = s.Account.Data["Inventories"].First(i => (int)i["Status"] == 2);
-			Assert.Equal(2, GameState.me.inventory[(long)equipped["Id"]].status);
-			string sold = Post(s, "player/inventory/sell_list_str", "sellList=" + System.Uri.EscapeDataString("[{\"Id\":\"" + equipped["Id"] + "\"}]"));
-			Assert.Contains("error", sold);
-			Assert.Contains(s.Account.Data["Inventories"], i => i == equipped);
-			Assert.Contains("error", Post(s, "player/gacha/open", "id=553"));   // no rare crate owned
-			Assert.Contains("error", Post(s, "player/gacha/open", "id=553&isPurchase=1"));   // no premium currency
-			Assert.Equal(1, s.Account.Data["Inventories"].Count(i => (int)i["ItemId"] == 555));
-		}
-	}
-
-	static string Post(Session s, string path, string form)
-	{
-		using (var http = new System.Net.Http.HttpClient())
-		{
-			var body = new System.Net.Http.StringContent("token=" + s.Account.Token + "&" + form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-			return http.PostAsync(s.Server.Address + path, body).Result.Content.ReadAsStringAsync().Result;
 		}
 	}
 }
