@@ -89,12 +89,6 @@ namespace GameServerStandIn
             lock (gate) { Account a; return token != null && byToken.TryGetValue(token, out a) ? a : null; }
         }
 
-        /// <summary>The guest account signed in with this device id (PlayerPrefs "DeviceToken"), or null.</summary>
-        public Account PlayerByDevice(string deviceId)
-        {
-            lock (gate) { Account a; return byLogin.TryGetValue("DEV:" + deviceId, out a) ? a : null; }
-        }
-
         void Serve(HttpListener l)
         {
             while (l.IsListening)

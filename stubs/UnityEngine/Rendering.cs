@@ -90,7 +90,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color32[] m_Pixels;
-        byte[] m_Loaded;   // the encoded bytes given to LoadImage, until the pixels are written
 
         Texture2D() : this(2, 2) { }   // a blank asset for Resources.Load
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -101,24 +100,10 @@ namespace UnityEngine
         }
         public TextureFormat format { get; private set; }
 
-        // Keeps the bytes; a PNG's size is read from its header (other data keep the size they had).
-        public bool LoadImage(byte[] data)
-        {
-            if (data == null || data.Length == 0) return false;
-            if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
-            {
-                m_Width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-                m_Height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-                m_Pixels = new Color32[m_Width * m_Height];
-            }
-            m_Loaded = (byte[])data.Clone();
-            return true;
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            m_Pixels[y * m_Width + x] = color; m_Loaded = null;
+            m_Pixels[y * m_Width + x] = color;
         }
         public void ReadPixels(Rect source, int destX, int destY)
         {
@@ -130,7 +115,6 @@ namespace UnityEngine
         // An 8-bit RGBA PNG of the pixels (rows bottom-up in the texture, top-down in the file).
         public byte[] EncodeToPNG()
         {
-            if (m_Loaded != null) return (byte[])m_Loaded.Clone();
             MemoryStream raw = new MemoryStream();
             for (int y = m_Height - 1; y >= 0; y--)
             {
@@ -170,10 +154,9 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
         }
     }
 
@@ -194,7 +177,6 @@ namespace UnityEngine
     {
         Color m_Color = Color.white;
         public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() { return m_Color; }
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
         public float GetAlpha() { return m_Color.a; }
     }

@@ -50,7 +50,6 @@ namespace VoxelBusters.NativePlugins
             return notification.ID;
         }
 
-        public void CancelLocalNotification(string id) { Scheduled.RemoveAll(n => n.ID == id); }
         public void CancelAllLocalNotification() { Scheduled.Clear(); }
     }
 
