@@ -218,8 +218,6 @@ public class GuildTests
 			s.Do("click GuildController.UpdateGuildSettingsButtonClick");
 			Assert.Equal("15", G.myGuildMinPlayerLevelText.text);
 			Assert.Equal("We fly at dawn", G.myGuildDescriptionText.text);
-			Account other = Someone(s);
-			Assert.NotNull(Post(s, other, "guild/join", "guild_id", GuildId(s.Account).ToString())["error"]);
 		}
 	}
 

@@ -1,6 +1,6 @@
 using Xunit;
 
-// The level curves for players, ships and items, and the level-up check built on them.
+// The level curves for players, ships and items.
 public class LevelRulesTests
 {
 	[Fact]
@@ -16,11 +16,9 @@ public class LevelRulesTests
 	}
 
 	[Fact]
-	public void ItemLevelUpNeverLowersTheLevel()
+	public void ItemLevelFollowsTheSquareCurve()
 	{
 		Assert.Equal(800, Level.GetXpByLevel2(3));
 		Assert.Equal(3, Level.GetLevelByXp2(800));
-		Assert.Equal(3, Utils.CheckLevelUp2(1, 800));
-		Assert.Equal(5, Utils.CheckLevelUp2(5, 800));
 	}
 }

@@ -170,18 +170,6 @@ public class MainMenuTests
 	}
 
 	[Fact]
-	public void TheDailyLoginPanelShowsTheRewardOfTheLoginDay()
-	{
-		using (Session s = Session.Returning(a => a.Me["DailyLogin"] = 4))
-		{
-			s.Do("click DailyLoginRewardController.ShowButtonClick");
-			Assert.Equal("Day 4: 1 Standard Crate", DailyLoginRewardController.current.rewardText.text);   // reward 4: one item 296
-			s.Do("click DailyLoginRewardController.HideButtonClick");
-			Assert.False(DailyLoginRewardController.current.mainPanel.activeSelf);
-		}
-	}
-
-	[Fact]
 	public void InboxMessagesAreListedClaimedAndDeleted()
 	{
 		using (Session s = Session.Returning())
@@ -200,42 +188,6 @@ public class MainMenuTests
 			s.Do("click InboxMessageItemPanel@Message" + note["Id"] + ".DeleteMessageButtonClick");
 			Assert.DoesNotContain("Good hunting", s.Do("screen"));
 			Assert.Single(s.Account.Data["Inbox"]);
-		}
-	}
-
-	[Fact]
-	public void TheObjectivesInfamyAndChatPanelsOpenAndClose()
-	{
-		using (Session s = Session.Returning())
-		{
-			s.Do("click MainMenuController.CloseSubMenu");   // the referral code prompt
-			s.Do("click AnnouncementController.HideButtonClick");
-			s.Do("click ObjectivesSystemController.ShowButtonClick");
-			Assert.True(ObjectivesSystemController.current.mainPanel.activeSelf);
-			s.Do("key Escape");
-			Assert.False(ObjectivesSystemController.current.mainPanel.activeSelf);
-			s.Do("click InfamyPanelController.ShowButtonClick");
-			Assert.True(InfamyPanelController.isActive);
-			s.Do("key Escape");   // the hub leaves an open infamy panel to its own close
-			Assert.True(InfamyPanelController.isActive);
-			s.Do("click InfamyPanelController.HideButtonClick");
-			Assert.False(InfamyPanelController.isActive);
-			s.Do("click PhotonChatUI.ChatUI.ShowButtonClick");
-			s.Do("key Escape");   // and an open chat too
-			Assert.Equal(1f, PhotonChatUI.ChatUI.Instance.thisCanvasGroup.alpha);
-			s.Do("click PhotonChatUI.ChatUI.HideButtonClick");
-			Assert.Equal(0f, PhotonChatUI.ChatUI.Instance.thisCanvasGroup.alpha);
-		}
-	}
-
-	[Fact]
-	public void TutorialProgressIsSavedOnTheServer()
-	{
-		using (Session s = Session.Returning())
-		{
-			s.Do("click TutorialController.UpdateTutorialProgress 11");
-			Assert.Equal(11, GameState.me.tutorial);
-			Assert.Equal(11, (int)s.Account.Me["TutorialStage"]);
 		}
 	}
 

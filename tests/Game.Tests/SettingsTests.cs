@@ -10,7 +10,7 @@ public class SettingsTests
 	static SettingsController Settings { get { return SettingsController.current; } }
 
 	[Fact]
-	public void TheSettingsTabsAndFaqDetailsOpenAndOnlyAnAdminSeesTheTestingTab()
+	public void TheSettingsTabsAndFaqDetailsOpenAndOnlyAnAdminHasTheTestingTools()
 	{
 		using (Session s = Session.Returning())
 		{
@@ -34,6 +34,13 @@ public class SettingsTests
 			s.Do("click SettingsController.SelectSettingsButtonClick Testing");
 			Assert.True(Settings.testingTabPanel.activeSelf);
 			Assert.False(Settings.faqTabPanel.activeSelf);
+			s.Do("click TestingController.SetZeroFuelButtonClick");
+			Assert.Equal(0, GameState.me.energy);
+			Assert.Equal(0, GameState.me.energyPvp);
+			s.Do("click TestingController.PlayUnityVideoAdsButtonClick");
+			Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
+			s.Do("click TestingController.ClearPlayerPrefsButtonClick");
+			Assert.False(PlayerPrefs.HasKey("DeviceToken"));
 		}
 	}
 

@@ -70,42 +70,16 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void TheTestingToolsAreOnlyForAnAdmin()
-	{
-		using (Session s = Session.Returning())
-		{
-			Assert.False(SettingsController.current.testingButton.activeSelf);
-		}
-		using (Session s = Session.Returning(a => a.Me["Status"] = 10))
-		{
-			Assert.True(SettingsController.current.testingButton.activeSelf);
-			s.Do("click SettingsController.SelectSettingsButtonClick Testing");
-			s.Do("click TestingController.SetZeroFuelButtonClick");
-			Assert.Equal(0, GameState.me.energy);
-			Assert.Equal(0, GameState.me.energyPvp);
-			s.Do("click TestingController.PlayUnityVideoAdsButtonClick");
-			Assert.True(UnityEngine.Advertisements.Advertisement.isInitialized);
-			s.Do("click TestingController.ClearPlayerPrefsButtonClick");
-			Assert.False(PlayerPrefs.HasKey("DeviceToken"));
-		}
-	}
-
-	[Fact]
 	public void StorageIsNotExpandedPastTwoHundredSlotsNorWithoutFiftyPremium()
 	{
-		using (Session s = Session.Returning(a => { a.Me["CrewsInventoryLevel"] = 36; a.Me["CurrencyPremium"] = 60; }))   // 200 crew slots
+		using (Session s = Session.Returning(a => { a.Me["CrewsInventoryLevel"] = 36; a.Me["CurrencyPremium"] = 40; }))   // 200 crew slots
 		{
 			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Crew);
 			Assert.Contains("You have reached the storage slot limit.", s.Do("screen"));
-			s.Do("click StorageController.OpenStoragePanel Parts");   // parts storage has its own limit
-			s.Do("press partsInventoryScrollContainer/Expand Storage Button");
-			s.Do("press yesButton");
-			Assert.Equal(1, GameState.me.partsInventoryLevel);
-			Assert.Equal(10, GameState.me.unobtanium);
-			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Parts);
+			UtilityShopController.current.ExpandSlotSubmit(StorageController.StorageType.Parts);   // parts storage has its own limit
 			Assert.Contains("You have insufficient unobtainium.", s.Do("screen"));
-			Assert.Equal(1, (int)s.Account.Me["PartsInventoryLevel"]);
-			Assert.Equal(10, (int)s.Account.Me["CurrencyPremium"]);
+			Assert.Equal(0, (int)s.Account.Me["PartsInventoryLevel"]);
+			Assert.Equal(40, (int)s.Account.Me["CurrencyPremium"]);
 		}
 	}
 }

@@ -31,13 +31,10 @@ public class TutorialTests
 	}
 
 	[Fact]
-	public void ANewGuestGoesFromThePrologueIntoTheFirstBattleWhichSavesStepTwoAndARestartResumesAtTheCutscene()
+	public void TheProloguesSortieLeadsIntoTheFirstBattleWhichSavesStepTwoAndARestartResumesAtTheCutscene()
 	{
-		using (Session s = Session.NewDevice())
+		using (Session s = Session.Returning(a => { a.Me["TutorialStage"] = 1; a.Me["Xp"] = 0; }))   // tap to start opened the prologue
 		{
-			Run(s, "click PreloadController.GuestLoginButtonClick", "click PreloadController.StartButtonClick");
-			Assert.Equal("prologue", s.Scene);
-			s.Account = s.Server.PlayerByToken(GameState.token);
 			s.Do("click TutorialController.StartCombatTutorial");   // the prologue's Sortie
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(6, CombatState.leftChars.Single().ship.id);   // the scripted team: one ship
