@@ -21,8 +21,8 @@ namespace GameServerStandIn
         }
 
         /// <summary>Records a battle a start reply hands out under its "Key" (state "explore" with the stage id, or
-        /// "pvp"), so that its end can be applied once. The start endpoints (and tests standing in for them) call it.</summary>
-        public void RecordBattle(Account a, string key, string state, int stageId = 0)
+        /// "pvp"), so that its end can be applied once. The start endpoints call it.</summary>
+        void RecordBattle(Account a, string key, string state, int stageId = 0)
         {
             lock (gate) battles[key] = new OpenBattle { Player = a, State = state, StageId = stageId };
         }

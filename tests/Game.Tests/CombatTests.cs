@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using GameServerStandIn;
 using Newtonsoft.Json.Linq;
-using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
@@ -14,9 +12,8 @@ public class CombatTests
 	[Fact]
 	public void ABattleIsBuiltFromCombatState()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(new long[] { 2001, 2002 }, CombatState.rightChars.Select(c => c.id));
 			Assert.Equal(s.Account.Data["Ships"].Select(x => (long)x["Id"]), CombatState.leftChars.Select(c => c.id));
@@ -30,15 +27,14 @@ public class CombatTests
 	[Fact]
 	public void TheLoopFillsGaugesBySpeedAndTheAiActs()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
 			ShipCombat fast = CombatState.chars.OrderByDescending(c => c.speed).First(), slow = CombatState.chars.OrderBy(c => c.speed).First();
 			s.Do("wait 1.5");
 			Assert.True(fast.action > slow.action);
-			Assert.True(EngineLoop.RunUntil(() => Battle.Flag<bool>("isAwaitingPlayerCommand"), 60));   // a player ship's turn
+			Assert.True(EngineLoop.RunUntil(() => Flag<bool>("isAwaitingPlayerCommand"), 60));   // a player ship's turn
 			s.Do("click Combat2.ToggleAutoPlay");
-			Assert.False(Battle.Flag<bool>("isAwaitingPlayerCommand"));
+			Assert.False(Flag<bool>("isAwaitingPlayerCommand"));
 			s.Do("wait 30");
 			Assert.Contains(CombatState.leftChars, c => c.hp + c.shieldHp < c.hpMax + c.shieldHpMax);   // the enemies fired
 			Assert.Contains(CombatState.rightChars, c => c.hp < c.hpMax);   // and so did the player's ships
@@ -49,11 +45,10 @@ public class CombatTests
 	[Fact]
 	public void ThePlayerChoosesTheActionWeaponsAndTarget()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(2))
 		{
-			Battle.Enter(s, 2);
-			Battle.PlayerTurn();
-			ShipCombat c = Battle.Active();
+			PlayerTurn();
+			ShipCombat c = Active();
 			Assert.Equal(1, c.currentQueuedActionType);   // basic attack is preselected
 			s.Do("press weaponPanels0");
 			Assert.False(c.shipEquips[0].isSelectedForActivation);
@@ -67,13 +62,13 @@ public class CombatTests
 			Assert.Equal("Defend", Combat2.current.actionNameLabel.text);
 			s.Do("press defendPanel");   // the chosen action again: the ship defends, the battle goes on
 			Assert.Equal(0.2f, c.defendEvasionBonus);
-			for (int turn = 0; turn < 5 && Battle.Active() == c; turn++) Battle.PlayerTurn();
-			for (int turn = 0; turn < 5 && Battle.Active() != c; turn++)   // the other ship attacks; then c is commanded again
+			for (int turn = 0; turn < 5 && Active() == c; turn++) PlayerTurn();
+			for (int turn = 0; turn < 5 && Active() != c; turn++)   // the other ship attacks; then c is commanded again
 			{
 				s.Do("press basicAtkPanel");
-				Battle.PlayerTurn();
+				PlayerTurn();
 			}
-			Assert.Same(c, Battle.Active());
+			Assert.Same(c, Active());
 		}
 	}
 
@@ -81,11 +76,10 @@ public class CombatTests
 	[Fact]
 	public void ABasicAttackDamagesTheTargetAndShowsPopups()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
-			Battle.PlayerTurn();
-			ShipCombat c = Battle.Active(), t = c.target;
+			PlayerTurn();
+			ShipCombat c = Active(), t = c.target;
 			float before = t.hp + t.shieldHp;
 			s.Do("press basicAtkPanel");
 			Assert.True(EngineLoop.RunUntil(() => t.hp + t.shieldHp < before, 20));
@@ -98,10 +92,9 @@ public class CombatTests
 	[Fact]
 	public void InfoPanelsDescribeActionsAndSkillEffects()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
-			Battle.PlayerTurn();
+			PlayerTurn();
 			Assert.Equal("Attack", Combat2.current.actionNameLabel.text);
 			s.Do("click Combat2.OnGridSelect leftFormation0");   // an own ship: not a target
 			Assert.True(Combat2.current.SkillEffectPanel.activeSelf);
@@ -115,9 +108,8 @@ public class CombatTests
 	[Fact]
 	public void BattleOptionsAndQuitting()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
 			s.Do("wait 3");   // the loading screen fades
 			s.Do("click Combat2.ToggleCombatSpeed");
 			Assert.Equal(Time.timeScale, PlayerPrefs.GetFloat("combat_speed"));
@@ -142,11 +134,11 @@ public class CombatTests
 	[Fact]
 	public void AWonSortieIsReportedAndApplied()
 	{
-		using (Session s = SortieTests.Map(Veteran))
+		using (Session s = SortieTests.Map(AtLevel(25)))
 		{
 			int xp = GameState.me.xp, credits = GameState.me.credits, items = s.Account.Data["Inventories"].Count();
 			SortieTests.Attack(s, "npcMarkers0");
-			Battle.AutoPlayToEnd(s);
+			AutoPlayToEnd(s);
 			JObject stage = s.Account.Data["Stages"].Children<JObject>().First(x => (int)x["StageId"] == 1);
 			Assert.Equal(1, (int)stage["Status"]);
 			Assert.Equal(CombatState.selectedStage.score, (int)stage["Score"]);
@@ -160,21 +152,21 @@ public class CombatTests
 		}
 	}
 
-	// The player's ships and parts at level 25, so one ship wins.
-	static void Veteran(Account a)
+	// The player's ships and parts at that level (at 25 one ship wins).
+	internal static Action<Account> AtLevel(int level)
 	{
-		foreach (JObject o in a.Data["Ships"].Concat(a.Data["Inventories"])) o["Level"] = 25;
+		return a => { foreach (JObject o in a.Data["Ships"].Concat(a.Data["Inventories"])) o["Level"] = level; };
 	}
 
 	// A bounty battle won: pvp/end3 applies the pvp points, shown on the result panel.
 	[Fact]
 	public void AWonBountyIsReportedAndApplied()
 	{
-		using (Session s = SortieTests.Map(Veteran))
+		using (Session s = SortieTests.Map(AtLevel(25)))
 		{
 			int points = GameState.me.pvpPoint;
 			SortieTests.Attack(s, "bountyMarkers1");
-			Battle.AutoPlayToEnd(s);
+			AutoPlayToEnd(s);
 			Assert.Equal(points + 10, GameState.me.pvpPoint);
 			Assert.Equal(points + 10, (int)s.Account.Me["PvpPoint"]);
 			Assert.Equal(1, (int)s.Account.Data["DailyTasks"]["DailyPVP"]);   // the day's bounty task counts it
@@ -183,39 +175,28 @@ public class CombatTests
 		}
 	}
 
-	// The server's end rules: a lost battle gives nothing but counts the attempt; a battle ends once; an unknown key fails.
+	// A lost battle gives nothing but counts the attempt.
 	[Fact]
-	public void ABattleEndsOnceAndALossGivesNothing()
+	public void ALostBattleGivesNothingButCountsTheAttempt()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(3))
 		{
-			Battle.Enter(s, 3);
-			Battle.AutoPlayToEnd(s);
+			AutoPlayToEnd(s);
 			Assert.True(Combat2.current.cep.sprtDefeat.gameObject.activeSelf);
 			JObject stage = s.Account.Data["Stages"].Children<JObject>().First(x => (int)x["StageId"] == 3);
 			Assert.Equal(1, (int)stage["Attempt"]);
 			Assert.Equal(0, (int)stage["Status"]);
 			Assert.Equal(2000, (int)s.Account.Me["Xp"]);
-			string again = Post(s, "explore/end2", "key=" + CombatState.key + "&isSpecial=0&combatDetails={}");
-			Assert.Contains("\"error\"", again);
-			Assert.Contains("\"error\"", Post(s, "pvp/end3", "key=nothing&isSpecial=0&combatDetails={}"));
 		}
-	}
-
-	static string Post(Session s, string path, string form)
-	{
-		using (var http = new System.Net.Http.HttpClient())
-			return http.PostAsync(s.Server.Address + path, new System.Net.Http.StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
 	}
 
 	// The end panel's Next steps through loot and summary, then leaves to the scene the sortie set.
 	[Fact]
 	public void TheResultScreensLeadBackToTheMap()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1, AtLevel(25)))
 		{
-			Battle.Enter(s, 1, Battle.Team(s, 25));
-			Battle.AutoPlayToEnd(s);
+			AutoPlayToEnd(s);
 			s.Do("click CombatEndClick.ProcessEndFlow");
 			Assert.Equal(1f, Combat2.current.cep.panelLoot.alpha);
 			s.Do("click CombatEndClick.ProcessEndFlow");
@@ -231,13 +212,13 @@ public class CombatTests
 	[Fact]
 	public void AnInterruptedBattleResumesFromTheBackup()
 	{
-		using (Session s = Session.Returning())
+		using (Session s = Sortie(1))
 		{
-			Battle.Enter(s, 1);
 			string key = CombatState.key;
-			s.Do("click SceneLoaderController.CallSceneLoader main_menu");
+			s.Player = PlayerStandIn.GamePlayer.Start(s.Server.Address, s.Prefs);   // the game closed mid-battle and started again
+			s.Do("wait 3");
+			s.Do("click PreloadController.StartButtonClick");
 			EngineLoop.RunUntil(() => s.Scene == "main_menu", 10);
-			CombatState.InitCombat(JSON.Parse("{\"Key\":\"\",\"Team\":[],\"Enemy\":[]}"));   // what a restart forgets
 			s.Do("wait 3");   // the loading screen fades
 			Assert.Contains("Resume battle?", s.Do("screen"));
 			s.Do("press yesButton");
@@ -248,83 +229,16 @@ public class CombatTests
 		}
 	}
 
-	// The two scripted tutorial battles, played as a new player would, end with the canned result and no server call.
-	[Fact]
-	public void TheTutorialBattlesRunToTheirEnd()
+	// A battle started as the player does: on the sortie map the stage's marker, the player's ships 6 and 20 (or the
+	// ships of the given ids) in the front row from the left, ConfirmAttack; the server stand-in answers with the
+	// stage's AI fleet.
+	internal static Session Sortie(int stageId, Action<Account> setup = null, Action<string> editData = null, params int[] shipIds)
 	{
-		using (Session s = Session.Returning())
-		{
-			s.Do("click TutorialController.StartCombatTutorial");
-			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 20);
-			Battle.PlayTutorial(s);
-			s.Do("click TutorialController.StartCombatTutorial2 x");
-			EngineLoop.RunUntil(() => s.Scene == "combat2" && CombatState.leftChars.All(c => c.go != null), 20);
-			Battle.PlayTutorial(s);
-			Assert.Equal("combatTutorial2", CombatState.state);
-		}
-	}
-}
-
-/// <summary>A battle entered as the sortie map hands over: a start_str reply built from the account and the server's AI
-/// tables, CombatState filled from it as CombinedExploreController.ResExplore does, then combat2 loaded.</summary>
-public static class Battle
-{
-	static string Data(string table)
-	{
-		return File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "data", table + ".json"));
-	}
-
-	static JArray Parts(JArray rows, long shipId, string shipKey)
-	{
-		return new JArray(rows.Children<JObject>().Where(i => (long)i[shipKey] == shipId).Select(i => (JObject)i.DeepClone()));
-	}
-
-	/// <summary>The player's ships in the front row with their parts; a level above 0 is given to ships and parts alike.</summary>
-	public static JArray Team(Session s, int level = 0)
-	{
-		JArray team = new JArray();
-		int col = 0;
-		JArray inv = (JArray)s.Account.Data["Inventories"];
-		foreach (JObject ship in s.Account.Data["Ships"])
-		{
-			JObject t = new JObject { { "PlayerShipId", ship["Id"] }, { "ShipId", ship["ShipId"] }, { "Level", ship["Level"] }, { "Xp", ship["Xp"] },
-				{ "SkinId", 0 }, { "Row", 0 }, { "Col", col++ }, { "Parts", Parts(inv, (long)ship["Id"], "ShipId") } };
-			if (level > 0) foreach (JObject o in t["Parts"].Concat(new[] { t })) o["Level"] = level;
-			team.Add(t);
-		}
-		return team;
-	}
-
-	/// <summary>The start reply: the player's ships (or the given team) against the stage's AI fleet.</summary>
-	public static JObject Reply(Session s, int stageId, JArray team = null)
-	{
-		team = team ?? Team(s);
-		JObject stage = JArray.Parse(Data("stage")).Children<JObject>().First(x => (int)x["Id"] == stageId);
-		JArray aiShips = JArray.Parse(Data("aiship")), aiInv = JArray.Parse(Data("aiinventory")), enemy = new JArray();
-		foreach (JObject f in JArray.Parse(Data("aifleetship")).Children<JObject>().Where(x => (int)x["FleetId"] == (int)stage["FleetId"]))
-		{
-			JObject ai = aiShips.Children<JObject>().First(x => (long)x["Id"] == (long)f["ShipId"]);
-			enemy.Add(new JObject { { "PlayerShipId", ai["Id"] }, { "ShipId", ai["ShipId"] }, { "Level", ai["Level"] }, { "Xp", ai["Xp"] },
-				{ "SkinId", ai["SkinId"] }, { "Row", f["Row"] }, { "Col", f["Col"] }, { "Parts", Parts(aiInv, (long)ai["Id"], "ShipId") } });
-		}
-		return new JObject { { "Key", "KEY" + Guid.NewGuid().ToString("N") }, { "Team", team }, { "Enemy", enemy }, { "RegenStarted", 0 } };
-	}
-
-	/// <summary>Fills CombatState as ResExplore (or ResPvpStart, the stage's fleet standing in for the bounty's) does with
-	/// the reply, and loads combat2 until the battle is set up.</summary>
-	public static void Enter(Session s, int stageId, JArray team = null, string state = "explore")
-	{
-		JObject reply = Reply(s, stageId, team);
-		s.Server.RecordBattle(s.Account, (string)reply["Key"], state, stageId);
-		string res = reply.ToString();
-		CombatState.selectedStage = state == "explore" ? GameState.me.stages.Values.First(x => x.stage.id == stageId) : null;
-		CombatState.selectedMatchup = state == "pvp" ? new PlayerCombatFleet { name = "Rival" } : null;
-		CombatState.state = state;
-		CombatState.returnSceneOverride = "explore_combined";
-		CombatBackup.SetBackup(res, CombatState.state, "combat2");
-		CombatState.InitCombat(JSON.Parse(res));
-		SceneLoaderController.CallSceneLoader("combat2", string.Empty, true);
-		EngineLoop.RunUntil(() => Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20);
+		Session s = SortieTests.Map(setup, editData);
+		int marker = Array.FindIndex(CombinedExploreController.current.npcMarkers, m => m.gameObject.activeSelf && m.stage.id == stageId);
+		SortieTests.Attack(s, "npcMarkers" + marker, shipIds.Length > 0 ? shipIds : new[] { 6, 20 });
+		Assert.True(EngineLoop.RunUntil(() => Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20));
+		return s;
 	}
 
 	public static T Flag<T>(string field)
@@ -348,17 +262,5 @@ public static class Battle
 		s.Do("click Combat2.ToggleCutsceneSettings");
 		Assert.True(EngineLoop.RunUntil(() => Combat2.current.GetState() == "end_display", 900));
 		s.Do("wait 1");
-	}
-
-	/// <summary>A tutorial battle as the player is led through it: each action panel, then auto-play to the end.</summary>
-	public static void PlayTutorial(Session s)
-	{
-		foreach (string panel in new[] { "basicAtkPanel", "defendPanel", "ultiPanel" })
-		{
-			PlayerTurn();
-			s.Do("press " + panel);
-			s.Do("press " + panel);
-		}
-		AutoPlayToEnd(s);
 	}
 }

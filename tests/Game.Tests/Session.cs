@@ -29,12 +29,12 @@ public sealed class Session : IDisposable
 		return s;
 	}
 
-	/// <summary>A player whose device signed up before (setup may change the account first), signed in
-	/// automatically and past "tap to start", in the main menu.</summary>
-	public static Session Returning(Action<Account> setup = null)
+	/// <summary>A player whose device signed up before (setup may change the account first, editData the server's
+	/// data as for NewDevice), signed in automatically and past "tap to start", in the main menu.</summary>
+	public static Session Returning(Action<Account> setup = null, Action<string> editData = null)
 	{
 		Session s = new Session();
-		s.StartServer();
+		s.StartServer(editData);
 		string device = Guid.NewGuid().ToString("N");
 		s.Account = s.Server.NewAccount("DEV:" + device);
 		s.Account.Me["TutorialStage"] = TutorialController.COMPLETED_TUTORIAL_ID;

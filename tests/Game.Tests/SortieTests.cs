@@ -14,9 +14,9 @@ public class SortieTests
 	static CombinedExploreController C { get { return CombinedExploreController.current; } }
 	static CombinedExploreFleetManagement F { get { return CombinedExploreFleetManagement.current; } }
 
-	internal static Session Map(Action<Account> setup = null)
+	internal static Session Map(Action<Account> setup = null, Action<string> editData = null)
 	{
-		Session s = Session.Returning(a => { a.Me["Level"] = 12; if (setup != null) setup(a); });
+		Session s = Session.Returning(a => { a.Me["Level"] = 12; if (setup != null) setup(a); }, editData);
 		s.Do("click MainMenuController.ShowSubMenu null Sortie");
 		Assert.Equal("explore_combined", s.Scene);
 		return s;
@@ -34,11 +34,13 @@ public class SortieTests
 
 	static FleetManageShipDrop Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipDrop>(); }
 
-	// Selects the marker, puts the pool's first ship in the middle cell and attacks, up to the battle scene.
-	internal static void Attack(Session s, string marker)
+	// Selects the marker, puts the pool's first ship in the middle cell (or the ships of those ship ids in the front row,
+	// from the left) and attacks, up to the battle scene.
+	internal static void Attack(Session s, string marker, params int[] shipIds)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
-		Drop(s, Pool()[0], Cell(1, 1));
+		if (shipIds.Length == 0) Drop(s, Pool()[0], Cell(1, 1));
+		for (int i = 0; i < shipIds.Length; i++) Drop(s, Pool().First(p => p.ship.ship.id == shipIds[i]), Cell(0, i));
 		s.Do("click CombinedExploreController.ConfirmAttack");
 		s.Do("wait 4");
 	}

@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The ship specials (issue 17), each cast by the player's ship in a battle entered as the sortie hands over, grouped by
+// The ship specials (issue 17), each cast by the player's ship in a battle started from the sortie map, grouped by
 // the kind of effect. Each cast's cinematic (camera, fighters, projectiles) must play to its end for the battle to go on.
 public class SpecialsTests
 {
@@ -17,20 +18,20 @@ public class SpecialsTests
 	public void DamageToOneTarget()
 	{
 		foreach (int id in new[] { 88, 94, 112, 113, 119, 149, 185 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id))
 			{
-				Special.Result r = Special.Cast(s, id);
+				Special.Result r = Special.Cast(s);
 				Assert.Single(Hit(r));
 				Assert.Equal(0, r.Allies.Sum(c => r.Hull(c)));
 				Assert.Equal(string.Format(r.Caster.ship.special.translatedDescription(), ShipSpecialUtil.CalculateSpecialValueForCombat(id, r.Caster).ToString("N0")), r.Description);
-				Assert.Equal(Battle.Flag<Dictionary<int, float>>("HARDCODED_SHIP_SPECIAL_REQ_CAST_TIME")[id], r.Caster.ulti1.baseCastTime);
+				Assert.Equal(CombatTests.Flag<Dictionary<int, float>>("HARDCODED_SHIP_SPECIAL_REQ_CAST_TIME")[id], r.Caster.ulti1.baseCastTime);
 			}
 		// The lowest-HP enemy for Meteor Drive; a ship left standing after Super Mass Cannon stops its shot, Spectral Cannon
 		// bounces to a neighbour; Juggernaut Ram and Barrier Rush hurt the caster too.
 		foreach (int id in new[] { 132, 191, 89, 120 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id))
 			{
-				Special.Result r = Special.Cast(s, id);
+				Special.Result r = Special.Cast(s);
 				Assert.NotEmpty(Hit(r));
 				if (id == 89 || id == 120) Assert.True(r.Hull(r.Caster) + r.Shield(r.Caster) < 0 || r.Caster.shieldHp == 0);
 			}
@@ -44,9 +45,9 @@ public class SpecialsTests
 		var cases = new[] { new[] { 93, 3, 2 }, new[] { 92, 3, 3 }, new[] { 152, 3, 3 }, new[] { 189, 3, 3 }, new[] { 190, 3, 3 },
 			new[] { 87, 1, 2 }, new[] { 187, 1, 2 } };   // Ruby Ray and Bombing Run: down the target's column
 		foreach (int[] c in cases)
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(c[0], 10, c[1], c[0] == 92 || c[0] == 93 || c[0] == 189 ? 20 : 6))   // physical-weapon caster
 			{
-				Special.Result r = Special.Cast(s, c[0], null, 10, c[1], c[0] == 92 || c[0] == 93 || c[0] == 189 ? 20 : 6);   // physical-weapon caster
+				Special.Result r = Special.Cast(s);
 				Assert.Equal(c[2], Hit(r).Count());
 			}
 	}
@@ -55,9 +56,9 @@ public class SpecialsTests
 	public void DamageToAll()
 	{
 		foreach (int id in new[] { 91, 153, 186 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id))
 			{
-				Special.Result r = Special.Cast(s, id);
+				Special.Result r = Special.Cast(s);
 				Assert.Equal(r.Enemies.Count(c => r.Before[c][0] > 0), Hit(r).Count());
 			}
 	}
@@ -66,10 +67,10 @@ public class SpecialsTests
 	public void HealsAndShields()
 	{
 		foreach (int id in new[] { 90, 147, 150, 133, 148 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id, 1))
 			{
 				bool shield = id == 133 || id == 148;
-				Special.Result r = Special.Cast(s, id, () => CombatState.leftChars.Any(c => c.hp > 0 && (shield ? c.shieldHp < c.shieldHpMax : c.hp < c.hpMax)), 1);
+				Special.Result r = Special.Cast(s, () => CombatState.leftChars.Any(c => c.hp > 0 && (shield ? c.shieldHp < c.shieldHpMax : c.hp < c.hpMax)));
 				Assert.Contains(r.Allies, c => shield ? r.Shield(c) > 0 : r.Hull(c) > 0);
 				Assert.Empty(Hit(r));
 				if (id == 148) Assert.Equal(r.Caster.shieldHpMax, r.Caster.shieldHp);
@@ -81,9 +82,9 @@ public class SpecialsTests
 	{
 		// EMP drains every enemy's shield and gauge; Stinger and Juggernaut Ram halve the target's gauge; Abduct takes it.
 		foreach (int id in new[] { 114, 115, 89, 139 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id))
 			{
-				Special.Result r = Special.Cast(s, id);
+				Special.Result r = Special.Cast(s);
 				var slowed = r.Enemies.Where(c => c.action < r.Before[c][2]).ToList();
 				Assert.Equal(id == 114 ? r.Enemies.Count() : 1, slowed.Count);
 				if (id == 114) Assert.Contains(r.Enemies, c => r.Shield(c) < 0);
@@ -95,9 +96,9 @@ public class SpecialsTests
 	public void SummonedBombersStrikeAndLeave()
 	{
 		foreach (int id in new[] { 153, 187 })
-			using (Session s = Session.Returning())
+			using (Session s = Special.Sortie(id))
 			{
-				Special.Result r = Special.Cast(s, id);
+				Special.Result r = Special.Cast(s);
 				Assert.True(r.Bombers >= 4);   // a wave of four at least
 				Assert.NotEmpty(Hit(r));
 				s.Do("wait 6");   // each bomber goes back to its pool when its flight time is over
@@ -107,7 +108,8 @@ public class SpecialsTests
 }
 
 /// <summary>A special cast by the player: the caster's ship (a ship of the player's fleet) is given that special in the
-/// ship table, the battle is entered, and on the caster's turn the special panel is chosen and confirmed.</summary>
+/// server's ship table, the battle is started from the sortie map, and on the caster's turn the special panel is chosen
+/// and confirmed.</summary>
 public static class Special
 {
 	public class Result
@@ -122,26 +124,34 @@ public static class Special
 		public int Bombers;          // the most summoned bombers flying at once
 	}
 
-	/// <summary>Casts on the first turn of the caster when ready() (e.g. once allies are hurt), passing other turns by defending.</summary>
-	public static Result Cast(Session s, int specialId, Func<bool> ready = null, int teamLevel = 10, int stageId = 3, int shipId = 6)
+	/// <summary>The battle against the stage's fleet, the player's ships and parts at teamLevel, the caster (ship shipId,
+	/// given the special in the data) in the left lane and the other ship beside it.</summary>
+	public static Session Sortie(int specialId, int teamLevel = 10, int stageId = 3, int shipId = 6)
 	{
-		Ship ship = (Ship)((Hashtable)GameState.configs["Ship"])[shipId];
-		ship.skillUlti = specialId;
-		ship.special = (Skill)((Hashtable)GameState.configs["Skill"])[specialId];
-		JArray team = Battle.Team(s, teamLevel);
-		foreach (JObject t in team) t["Col"] = (int)t["ShipId"] == shipId ? 0 : 1;   // the caster in the left lane
-		Battle.Enter(s, stageId, team);
+		return CombatTests.Sortie(stageId, CombatTests.AtLevel(teamLevel), data =>
+		{
+			string file = Path.Combine(data, "ship.json");
+			JArray ships = JArray.Parse(File.ReadAllText(file));
+			ships.Children<JObject>().First(x => (int)x["Id"] == shipId)["SkillUlti"] = specialId;
+			File.WriteAllText(file, ships.ToString());
+		}, shipId, shipId == 6 ? 20 : 6);
+	}
+
+	/// <summary>Casts on the first turn of the caster when ready() (e.g. once allies are hurt), passing other turns by defending.</summary>
+	public static Result Cast(Session s, Func<bool> ready = null)
+	{
+		ShipCombat caster = CombatState.leftChars.First(c => c.col == 0);
 		Result r = new Result();
 		for (int turn = 0; ; turn++)
 		{
-			Battle.PlayerTurn();
-			if (Battle.Active().ship.id == shipId && (ready == null || ready())) break;
+			CombatTests.PlayerTurn();
+			if (CombatTests.Active() == caster && (ready == null || ready())) break;
 			Assert.True(turn < 30, "the caster never got a turn");
 			s.Do("press defendPanel");
 			s.Do("press defendPanel");
 		}
-		r.Caster = Battle.Active();
-		IList queued = Battle.Flag<IList>("queuedSpecialAtkList");
+		r.Caster = CombatTests.Active();
+		IList queued = CombatTests.Flag<IList>("queuedSpecialAtkList");
 		float settle = PlayerStandIn.GamePlayer.SettleSeconds;
 		PlayerStandIn.GamePlayer.SettleSeconds = 0;
 		s.Do("press ultiPanel");
@@ -154,7 +164,7 @@ public static class Special
 		{
 			Assert.True(turn < 15 && EngineLoop.RunUntil(() =>
 			{
-				if (r.Caster.ulti1.currentCooldownTime > 0 || Battle.Flag<bool>("isAwaitingPlayerCommand")) return true;
+				if (r.Caster.ulti1.currentCooldownTime > 0 || CombatTests.Flag<bool>("isAwaitingPlayerCommand")) return true;
 				foreach (ShipCombat c in CombatState.chars) r.Before[c] = new[] { (float)c.hp, c.shieldHp, c.action };
 				return false;
 			}, 60));
