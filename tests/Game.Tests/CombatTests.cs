@@ -237,7 +237,6 @@ public class CombatTests
 		Session s = SortieTests.Map(setup, editData);
 		int marker = Array.FindIndex(CombinedExploreController.current.npcMarkers, m => m.gameObject.activeSelf && m.stage.id == stageId);
 		SortieTests.Attack(s, "npcMarkers" + marker, shipIds.Length > 0 ? shipIds : new[] { 6, 20 });
-		Assert.True(EngineLoop.RunUntil(() => Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20));
 		return s;
 	}
 

@@ -35,14 +35,14 @@ public class SortieTests
 	static FleetManageShipDrop Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipDrop>(); }
 
 	// Selects the marker, puts the pool's first ship in the middle cell (or the ships of those ship ids in the front row,
-	// from the left) and attacks, up to the battle scene.
+	// from the left) and attacks, up to the battle set up in its scene.
 	internal static void Attack(Session s, string marker, params int[] shipIds)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
 		if (shipIds.Length == 0) Drop(s, Pool()[0], Cell(1, 1));
 		for (int i = 0; i < shipIds.Length; i++) Drop(s, Pool().First(p => p.ship.ship.id == shipIds[i]), Cell(0, i));
 		s.Do("click CombinedExploreController.ConfirmAttack");
-		s.Do("wait 4");
+		Assert.True(EngineLoop.RunUntil(() => s.Scene == "combat2" && Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20));
 	}
 
 	[Fact]
