@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Main-menu panel of the objectives system (opened by its menu button, closed by back).
+/// Main-menu panel of the objectives system (closed by back).
 /// </summary>
 public class ObjectivesSystemController : MonoBehaviour {
 	public static ObjectivesSystemController current;
@@ -11,13 +11,6 @@ public class ObjectivesSystemController : MonoBehaviour {
 	{
 		current = this;
 		mainPanel.SetActive(false);
-	}
-
-	public void ShowButtonClick()
-	{
-		AudioManager.current.play_sfx("UI/sfx_ui_click");
-		mainPanel.SetActive(true);
-		mainPanel.transform.SetAsLastSibling();
 	}
 
 	public void HideButtonClick()
