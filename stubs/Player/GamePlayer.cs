@@ -16,8 +16,8 @@ using Object = UnityEngine.Object;
 namespace PlayerStandIn
 {
     /// <summary>
-    /// The game as a device runs it, driven by commands: screen, click Type[@object or @field=value].Method [args], press Button/path,
-    /// show Type.member, type Type.field text, drag Type x1 x2, key Escape, wait seconds, quit. One player at a time (the engine is global).
+    /// The game as a device runs it, driven by commands: screen, click Type[@object or @field=value][#n].Method [args], press Button/path,
+    /// show Type.member, type Type.field text, drag Type [x1 x2] [OntoType], key Escape, wait seconds, quit. One player at a time (the engine is global).
     /// </summary>
     public class GamePlayer
     {
@@ -126,7 +126,7 @@ namespace PlayerStandIn
                 case "quit":
                     Quit = true;
                     return "bye";
-                default: return "unknown command: " + verb + " (screen, click Type.Method [arg], press Button/path, show Type.member, type Type.field text, drag Type x1 x2, key Escape, wait seconds, quit)";
+                default: return "unknown command: " + verb + " (screen, click Type.Method [arg], press Button/path, show Type.member, type Type.field text, drag Type [x1 x2] [OntoType], key Escape, wait seconds, quit)";
             }
         }
 
@@ -168,12 +168,10 @@ namespace PlayerStandIn
             string target = sp < 0 ? rest : rest.Substring(0, sp), arg = sp < 0 ? null : rest.Substring(sp + 1).Trim();
             int dot = target.LastIndexOf('.');
             if (dot <= 0) return "usage: click Type.Method [arg]";
-            string typeName = target.Substring(0, dot), method = target.Substring(dot + 1), objName = null;
-            int at = typeName.IndexOf('@');
-            if (at > 0) { objName = typeName.Substring(at + 1); typeName = typeName.Substring(0, at); }
-            System.Type type = FindType(typeName);
-            if (type == null) return "no type " + typeName;
-            Component c = FindComponent(type, objName);
+            string spec = target.Substring(0, dot), method = target.Substring(dot + 1);
+            System.Type type;
+            Component c = Named(spec, out type);
+            if (type == null) return "no type " + spec;
 
             foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy))
             {
@@ -192,8 +190,8 @@ namespace PlayerStandIn
                 return "clicked " + target + (arg != null ? " " + arg : "") + (result != null && routine == null ? " -> " + result : "")
                     + "; scene " + SceneManager.GetActiveScene().name;
             }
-            return c == null && typeof(Component).IsAssignableFrom(type) ? "no active " + typeName + (objName != null ? " on " + objName : "")
-                : "no public " + typeName + "." + method + " taking " + (arg == null ? "no argument" : "\"" + arg + "\"");
+            return c == null && typeof(Component).IsAssignableFrom(type) ? "no active " + spec
+                : "no public " + spec + "." + method + " taking " + (arg == null ? "no argument" : "\"" + arg + "\"");
         }
 
         // Arguments split at spaces, a "quoted text" being one.
@@ -263,19 +261,40 @@ namespace PlayerStandIn
             return target + " = " + (v is string || list == null ? (v ?? "null").ToString() : "[" + string.Join(", ", list.Cast<object>()) + "]");
         }
 
-        // ---- drag Type x1 x2: a pointer pressed on that component at x1, moved to x2 and released ----
+        // ---- drag From [x1 x2] [Onto]: the event system's part of a drag: pointer down and begin-drag on From's object at x1,
+        // drag to x2, pointer up, a drop on Onto's object (or the nearest parent that takes one), end-drag ----
         string Drag(string rest)
         {
             string[] w = Words(rest);
-            System.Type type = w.Length == 3 ? FindType(w[0]) : null;
-            Component c = type == null ? null : FindComponent(type);
-            if (c == null) return "usage: drag Type x1 x2 (on an active component)";
-            Func<string, PointerEventData> at = x => new PointerEventData(null) { position = new Vector2(float.Parse(x, CultureInfo.InvariantCulture), 0) };
-            if (c is IPointerDownHandler) ((IPointerDownHandler)c).OnPointerDown(at(w[1]));
-            if (c is IDragHandler) ((IDragHandler)c).OnDrag(at(w[2]));
-            if (c is IPointerUpHandler) ((IPointerUpHandler)c).OnPointerUp(at(w[2]));
+            float x;
+            bool moved = w.Length >= 3 && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x);
+            string x1 = moved ? w[1] : "0", x2 = moved ? w[2] : "0", ontoSpec = w.Length == (moved ? 4 : 2) ? w[w.Length - 1] : null;
+            System.Type type;
+            Component c = w.Length > 0 && w.Length <= (moved ? 4 : 2) ? Named(w[0], out type) : null, onto = ontoSpec == null ? null : Named(ontoSpec, out type);
+            if (c == null) return "usage: drag Type [x1 x2] [OntoType] (active components, named as click names them)";
+            if (ontoSpec != null && onto == null) return "no active " + ontoSpec;
+            GameObject go = c.gameObject;
+            Func<string, PointerEventData> at = p => new PointerEventData(EventSystem.current) { position = new Vector2(float.Parse(p, CultureInfo.InvariantCulture), 0), pointerDrag = go };
+            try
+            {
+                Send<IPointerDownHandler>(go, h => h.OnPointerDown(at(x1)));
+                Send<IBeginDragHandler>(go, h => h.OnBeginDrag(at(x1)));
+                Send<IDragHandler>(go, h => h.OnDrag(at(x2)));
+                Send<IPointerUpHandler>(go, h => h.OnPointerUp(at(x2)));
+                for (Transform t = onto == null ? null : onto.transform; t != null && !Send<IDropHandler>(t.gameObject, h => h.OnDrop(at(x2))); t = t.parent) { }
+                Send<IEndDragHandler>(go, h => h.OnEndDrag(at(x2)));
+            }
+            catch (Exception e) { EngineLoop.Errors.Add(e); Debug.LogException(e); }
             EngineLoop.Step();
-            return "dragged " + w[0] + " from " + w[1] + " to " + w[2];
+            return "dragged " + w[0] + (moved ? " from " + x1 + " to " + x2 : "") + (onto != null ? " onto " + ontoSpec : "");
+        }
+
+        // An event to every enabled handler on the object, as the event system sends it; false if none takes it.
+        static bool Send<T>(GameObject go, Action<T> call) where T : class
+        {
+            List<T> handlers = go.GetComponents<T>().Where(h => !(h is Behaviour) || ((Behaviour)(object)h).isActiveAndEnabled).ToList();
+            foreach (T h in handlers) call(h);
+            return handlers.Count > 0;
         }
 
         // ---- type Type.field text: sets the text of that InputField (a Slider's value, a Toggle's on/off) of the active component ----
@@ -285,12 +304,9 @@ namespace PlayerStandIn
             string target = sp < 0 ? rest : rest.Substring(0, sp), text = sp < 0 ? "" : rest.Substring(sp + 1);
             int dot = target.LastIndexOf('.');
             if (dot <= 0) return "usage: type Type.field text";
-            string typeName = target.Substring(0, dot), objName = null;
-            int at = typeName.IndexOf('@');
-            if (at > 0) { objName = typeName.Substring(at + 1); typeName = typeName.Substring(0, at); }
-            System.Type type = FindType(typeName);
-            Component c = type == null ? null : FindComponent(type, objName);
-            if (c == null) return "no active " + typeName;
+            System.Type type;
+            Component c = Named(target.Substring(0, dot), out type);
+            if (c == null) return "no active " + target.Substring(0, dot);
             FieldInfo f = FindField(type, target.Substring(dot + 1));
             object field = f == null ? null : f.GetValue(c);
             InputField input = field as InputField;
@@ -329,8 +345,20 @@ namespace PlayerStandIn
             return null;
         }
 
-        /// <summary>The active component of that type (an enabled one first), in the scene or kept across scenes.</summary>
-        public static Component FindComponent(System.Type type, string objectName = null)
+        // "Type[@object or @field=value][#n]": the type, and its active component so named; with #n the n-th enabled one (from 0,
+        // in scene order), as where several objects share a name (the formation's nine cells: FleetManageShipDrop#4 is the middle one).
+        static Component Named(string spec, out System.Type type)
+        {
+            int hash = spec.IndexOf('#'), index = hash > 0 ? int.Parse(spec.Substring(hash + 1)) : -1;
+            if (hash > 0) spec = spec.Substring(0, hash);
+            int at = spec.IndexOf('@');
+            type = FindType(at > 0 ? spec.Substring(0, at) : spec);
+            return type == null ? null : FindComponent(type, at > 0 ? spec.Substring(at + 1) : null, index);
+        }
+
+        /// <summary>The active component of that type (an enabled one first; index >= 0: the index-th enabled one), in the scene
+        /// or kept across scenes.</summary>
+        public static Component FindComponent(System.Type type, string objectName = null, int index = -1)
         {
             if (!typeof(Component).IsAssignableFrom(type)) return null;
             Component found = null;
@@ -338,6 +366,7 @@ namespace PlayerStandIn
             {
                 Component c = (Component)o;
                 if (objectName != null && c.gameObject.name != objectName && !HasFieldValue(c, objectName)) continue;
+                if (index >= 0) { if ((!(c is Behaviour) || ((Behaviour)c).enabled) && index-- == 0) return c; continue; }
                 if (!(c is Behaviour) || ((Behaviour)c).enabled) return c;
                 if (found == null) found = c;
             }

@@ -4,7 +4,6 @@ using GameServerStandIn;
 using Newtonsoft.Json.Linq;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // The sortie map's jobs (issue 15, scene explore_combined), from the start through the player and the game server
@@ -25,20 +24,13 @@ public class SortieTests
 	// The ships not in the formation, as the pool lists them.
 	static FleetManageShipIcon[] Pool() { return F.PlayerShipList.GetComponentsInChildren<FleetManageShipIcon>(); }
 
-	// A drag ended over a drop target: what the event system calls on it.
-	static void Drop(Session s, FleetManageShipIcon ship, IDropHandler target)
-	{
-		target.OnDrop(new PointerEventData(EventSystem.current) { pointerDrag = ship.gameObject });
-		s.Do("wait 0.1");
-	}
+	static FleetManageShipIcon Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipIcon>(); }
 
-	static FleetManageShipDrop Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipDrop>(); }
-
-	// Selects the marker, puts the pool's first ship in the middle cell and attacks, up to the battle scene.
+	// Selects the marker, drags the first ship into the middle cell (#4 of the nine) and attacks, up to the battle scene.
 	internal static void Attack(Session s, string marker)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
-		Drop(s, Pool()[0], Cell(1, 1));
+		s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
 		s.Do("click CombinedExploreController.ConfirmAttack");
 		s.Do("wait 4");
 	}
@@ -94,21 +86,22 @@ public class SortieTests
 		{
 			s.Do("click CombinedExploreMarker@npcMarkers0.OnClick");
 			string threat = F.lblPlayerThreatLevel.text;
-			FleetManageShipIcon first = Pool()[0], second = Pool()[1];
-			Drop(s, first, Cell(1, 1));
-			Drop(s, second, Cell(0, 0));
-			Assert.Equal("2 / 5", F.lblFleetCount.text);
+			FleetManageShipIcon first = Pool()[0], second = Pool()[1];   // ships #0 and #1
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");   // into the middle cell (row 1, col 1)
+			s.Do("drag FleetManageShipDrag#1 FleetManageShipDrop#0");
+			Assert.Contains("lblFleetCount: 2 / 5", s.Do("screen"));
 			Assert.NotEqual(threat, F.lblPlayerThreatLevel.text);
-			Drop(s, first, Cell(0, 0));   // onto an occupied cell: the two swap
-			Assert.Equal(first.ship, Cell(0, 0).GetComponent<FleetManageShipIcon>().ship);
-			Assert.Equal(second.ship, Cell(1, 1).GetComponent<FleetManageShipIcon>().ship);
-			Drop(s, second, F.PlayerShipList.GetComponent<FleetManageShipDropRemove>());   // back to the pool
-			Assert.Equal("1 / 5", F.lblFleetCount.text);
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#0");   // onto an occupied cell: the two swap
+			Assert.Equal(first.ship, Cell(0, 0).ship);
+			Assert.Equal(second.ship, Cell(1, 1).ship);
+			s.Do("drag FleetManageShipDrag#1 FleetManageShipDropRemove");   // back to the pool
+			Assert.Contains("lblFleetCount: 1 / 5", s.Do("screen"));
+			Assert.Contains(second, Pool());
 			Assert.True(F.btnAttack.interactable);
-			for (int i = 1; i <= 5; i++) Drop(s, Pool()[0], Cell(i / 3, i % 3));
+			for (int i = 1; i <= 5; i++) s.Do("drag FleetManageShipDrag#" + i + " FleetManageShipDrop#" + i);
 			Assert.Equal("6 / 5", F.lblFleetCount.text);
 			Assert.False(F.btnAttack.interactable);
-			Drop(s, Cell(1, 2).GetComponent<FleetManageShipIcon>().shiplink, F.PlayerShipList.GetComponent<FleetManageShipDropRemove>());
+			s.Do("drag FleetManageShipDrag#5 FleetManageShipDropRemove");
 			Assert.True(F.btnAttack.interactable);
 			Assert.Contains("{\"ShipId\":\"" + first.ship.id + "\",\"Row\":0,\"Col\":0}", F.FleetDataToJSONString());
 		}
@@ -195,7 +188,7 @@ public class SortieTests
 			Node(1).OnClick();
 			s.Do("wait 0.1");
 			Assert.Equal("Smuggler Convoy", C.markerNameLabel.text);
-			Drop(s, Pool()[0], Cell(1, 1));
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
 			s.Do("click CombinedExploreController.ConfirmAttack");
 			s.Do("wait 4");
 			Assert.Equal("combat2", s.Scene);
@@ -267,10 +260,7 @@ public class SortieTests
 			s.Do("click MessageControllerInstance.HideButtonClick");
 			// Fuel spent elsewhere: the server refuses the start and nothing is taken.
 			s.Account.Me["Energy"] = 1;
-			s.Do("click CombinedExploreMarker@npcMarkers0.OnClick");
-			Drop(s, Pool()[0], Cell(1, 1));
-			s.Do("click CombinedExploreController.ConfirmAttack");
-			s.Do("wait 4");
+			Attack(s, "npcMarkers0");
 			Assert.Contains("Error: Insufficient fuel. Need 3 fuel.", s.Do("screen"));
 			Assert.Equal("explore_combined", s.Scene);
 			Assert.Equal(50, GameState.me.energy);
