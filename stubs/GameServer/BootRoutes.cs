@@ -104,7 +104,7 @@ namespace GameServerStandIn
                         GiveItem(a, (int)i["ItemId"], (int?)i["ItemRarity"] ?? 0, ship == null ? 0 : (long)ship["Id"], (int?)i["ItemOrder"] ?? 0);
                 }
                 foreach (JObject n in t["ResourceNodes"])
-                    List(a, "ResourceNodes").Add(new JObject { { "ResourceNodeId", n["ResourceNodeId"] }, { "Level", n["Level"] }, { "CollectionTime", IsoTime(Now) }, { "InvadeStageId", 0 }, { "InvadeTime", "" } });
+                    HoldNode(a, (int)n["ResourceNodeId"], (int)n["Level"]);
                 foreach (JObject ach in Table("achievement"))
                     if ((string)ach["Achtype"] == "DAILY" || (string)ach["Achtype"] == "LONGTERM")
                         List(a, "Achievements").Add(new JObject { { "Id", NewId() }, { "UserId", uid }, { "AchievementId", ach["Id"] }, { "RewardClaimed", false }, { "Progress", 0 } });

@@ -30,7 +30,7 @@ namespace GameServerStandIn
         /// <summary>The result as CombatEndPanelUnityUI reads it. combatDetails holds each team ship's hp left (0..1): a
         /// battle is won while one of them lives. Rating 1..4 = 1 + special finish + no losses + unscathed; on a win the
         /// stage's RewardXp goes to the player and the team's crews, RewardCredits (x1, 1.3, 1.6, 2 by rating) to the player,
-        /// and a first clear of a stage gives the first part of its enemy fleet as loot. PvP wins give pvp points.</summary>
+        /// and a first clear of a stage gives the first part of its enemy fleet as loot, and resource nodes as below. PvP wins give pvp points.</summary>
         object EndBattle(Request r, string state)
         {
             OpenBattle b;
@@ -107,6 +107,19 @@ namespace GameServerStandIn
                     crew["Level"] = Math.Max((int)crew["Level"], Math.Max(1, (int)Math.Floor(Math.Sqrt((int)crew["Xp"] + 100) * 0.1)));
                 }
             }
+            // A won stage that the resource-node table ties to a node (StageId) gives that node; a won battle against a held
+            // node's invaders (its resourceNodeId sent, the stage its InvadeStageId) puts the next invasion InvadeTime seconds on.
+            var nodes = new JArray();
+            JArray held = List(a, "ResourceNodes");
+            JObject invaded = held.Children<JObject>().FirstOrDefault(h => (int)h["ResourceNodeId"] == r.Int("resourceNodeId") && (int)h["InvadeStageId"] == b.StageId);
+            if (win && invaded != null)
+            {
+                invaded["InvadeTime"] = IsoTime(Now + (int)Row("resourcenode", r.Int("resourceNodeId"))["InvadeTime"]);
+                nodes.Add(invaded.DeepClone());
+            }
+            foreach (JObject node in Table("resourcenode"))
+                if (win && (int)node["StageId"] == b.StageId && !held.Any(h => (int)h["ResourceNodeId"] == (int)node["Id"])) nodes.Add(HoldNode(a, (int)node["Id"], 1).DeepClone());
+            reply["NewResourceNodes"] = nodes;
             reply["VisibleStages"] = new JArray(List(a, "Stages").Children<JObject>().Where(s => (bool)s["Visible"]).Select(s => new JObject { { "Id", s["Id"] } }));
             return reply;
         }

@@ -194,6 +194,17 @@ namespace GameServerStandIn
             return reply;
         }
 
+        /// <summary>Gives the player a resource node (resourcenode row): collectable at once, and invaded by its InvadeStageId's
+        /// fleet InvadeTime seconds later.</summary>
+        JObject HoldNode(Account a, int nodeId, int level)
+        {
+            JObject node = Row("resourcenode", nodeId);
+            var held = new JObject { { "ResourceNodeId", nodeId }, { "Level", level }, { "CollectionTime", IsoTime(Now) },
+                { "InvadeStageId", node["InvadeStageId"] ?? 0 }, { "InvadeTime", IsoTime(Now + ((int?)node["InvadeTime"] ?? 0)) } };
+            List(a, "ResourceNodes").Add(held);
+            return held;
+        }
+
         /// <summary>Collects a held resource node whose CollectionTime has come: ResourceBase + ResourcePerLvl per level
         /// above 1 of its ResourceType (Constants.RESOURCE_TYPE: 1 credits, 2 fuel, 3 bounty, 4 mineral, 5 unobtainium,
         /// 6 gas); the next collection is CollectionTime seconds later.</summary>

@@ -26,13 +26,29 @@ public class SortieTests
 
 	static FleetManageShipIcon Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipIcon>(); }
 
-	// Selects the marker, drags the first ship into the middle cell (#4 of the nine) and attacks, up to the battle scene.
+	// Selects the marker, then attacks it.
 	internal static void Attack(Session s, string marker)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
+		Attack(s);
+	}
+
+	// Drags the first ship into the middle cell (#4 of the nine) and attacks the target chosen, up to the battle scene.
+	static void Attack(Session s)
+	{
 		s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
 		s.Do("click CombinedExploreController.ConfirmAttack");
 		s.Do("wait 4");
+	}
+
+	// Waits for the battle (auto-played, as the map's setting has it) to end and steps through its result screens back to the map.
+	static void WinAndReturn(Session s)
+	{
+		Assert.True(EngineLoop.RunUntil(() => Combat2.current.GetState() == "end_display", 900));
+		s.Do("wait 1");
+		for (int i = 0; i < 3; i++) s.Do("click CombatEndClick.ProcessEndFlow");
+		Assert.True(EngineLoop.RunUntil(() => s.Scene == "explore_combined", 10));
+		s.Do("wait 2");
 	}
 
 	[Fact]
@@ -169,7 +185,7 @@ public class SortieTests
 	}
 
 	[Fact]
-	public void AResourceNodeIsCollectedOrInvadedAndItsTutorialStepShowsIt()
+	public void AResourceNodeIsCollectedInvadedDefendedOrTakenAndItsTutorialStepShowsIt()
 	{
 		using (Session s = Map())
 		{
@@ -182,18 +198,34 @@ public class SortieTests
 			Assert.False(Node(1).isReadyForCollection);
 			Assert.NotEqual("", Node(1).timerText.text);
 		}
-		using (Session s = Map(a => { a.Data["ResourceNodes"][0]["InvadeStageId"] = 2; a.Data["ResourceNodes"][0]["InvadeTime"] = "2020-01-01T00:00:00Z"; }))
+		// A day after it was taken (resourcenode.json's InvadeTime) the node's InvadeStageId fleet invades it; beaten, it
+		// comes back a day later. Winning the stage the table ties to the Helium Gas Giant (StageId 2) takes that node.
+		using (Session s = Map(a => { foreach (JObject o in a.Data["Ships"].Concat(a.Data["Inventories"])) o["Level"] = 25; }))
 		{
+			Assert.False(Node(1).isReadyForInvasion);
+			s.Do("type CombinedExploreController.autoCombatToggle true");
+			s.Do("click CombinedExploreController.UpdateAutoCombatSettings");
+			s.Server.ClockShift = 86400;
+			s.Do("wait 300");   // the game syncs its clock with the server's every 300 s
 			Assert.True(Node(1).isReadyForInvasion);
-			Node(1).OnClick();
-			s.Do("wait 0.1");
-			Assert.Equal("Smuggler Convoy", C.markerNameLabel.text);
-			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
-			s.Do("click CombinedExploreController.ConfirmAttack");
-			s.Do("wait 4");
+			s.Do("click ResourceNodeMarker@id=1.OnClick");
+			Assert.Equal("Pirate Picket", C.markerNameLabel.text);
+			Attack(s);
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(1, CombatState.resourceNodeId);
-			Assert.Equal(3, CombatState.rightChars.Length);   // stage 2's fleet
+			WinAndReturn(s);
+			Assert.Equal((string)s.Account.Data["ResourceNodes"][0]["InvadeTime"], GameState.me.playerResourceNodes[1].invadeTime);
+			Assert.True(Node(1).isUnlockedByPlayer);
+			Assert.False(Node(1).isReadyForInvasion);
+			Assert.False(Node(2).isUnlockedByPlayer);
+			Attack(s, "npcMarkers0");   // the furthest open stage is now the Smuggler Convoy
+			Assert.Equal(2, CombatState.selectedStage.stage.id);
+			WinAndReturn(s);
+			Assert.True(Node(2).isUnlockedByPlayer);
+			Assert.Equal(2, s.Account.Data["ResourceNodes"].Count());
+			Node(2).OnClick();
+			s.Do("wait 4");
+			Assert.Equal(160, GameState.me.gas);   // its first 60 gas
 		}
 		using (Session s = Map(a => a.Me["TutorialStage"] = 11))
 		{
