@@ -50,6 +50,8 @@ namespace PlayerStandIn
             EngineLoop.SetArrayCount(typeof(Combat2), "leftFormation", 9);
             EngineLoop.SetArrayCount(typeof(Combat2), "rightFormation", 9);
             EngineLoop.SetArrayCount(typeof(Combat2), "weaponPanels", 3);   // Weapon1..3
+            EngineLoop.SetArrayCount(typeof(Combat2), "allDamageInfoArray", 3);   // a line per weapon of the attacker (infoIndex), or the special's name
+            EngineLoop.SetArrayCount(typeof(Combat2), "damageInfoTweenPosArray", 3);   // where those lines stack
             EngineLoop.SetArrayCount(typeof(ShipExplosionTest), "shipArray", 2);
             EngineLoop.SetArrayCount(typeof(CombatEndPanelUnityUI), "ratings", 5);   // the reply's Rating, 0..4
             EngineLoop.SetArrayCount(typeof(CombatEndPanelUnityUI), "pnlPlayerShipList", 5);   // a fleet's 5 ships
@@ -126,6 +128,7 @@ namespace PlayerStandIn
             new object[] { typeof(CombinedExploreController), "markerShipsIcons", typeof(CombinedExploreShipIcon) },
             new object[] { typeof(SearchEventController), "searchEventMarkerButtonsList", typeof(SearchEventMarker) },
             new object[] { typeof(SearchEventController), "resultsLootItemHolder", typeof(EquipmentNewGUIIcon) },
+            new object[] { typeof(Combat2), "allDamageInfoArray", typeof(DamageInfoUnityUIScript) },
         };
 
         internal static void WireScene(string scene)

@@ -248,6 +248,24 @@ public class CombatTests
 		}
 	}
 
+	// A weapon attack lists each weapon's name with its hit (HIT, MISS, CRITICAL or GLANCING) and damage on the damage-info panel.
+	[Fact]
+	public void AnAttackShowsItsDamageInfoLines()
+	{
+		using (Session s = SortieTests.Map())
+		{
+			SortieTests.Attack(s, "npcMarkers0");
+			s.Do("click Combat2.ToggleAutoPlay");
+			DamageInfoUnityUIScript[] lines = Combat2.current.allDamageInfoArray.Select(o => o.GetComponent<DamageInfoUnityUIScript>()).ToArray();
+			Assert.True(EngineLoop.RunUntil(() => lines[0].nameLabel.text != "" && lines[0].extraInfoLabel.text != "", 60));
+			Assert.Equal(1f, Combat2.current.damageInfoPanel.alpha);
+			Assert.Contains(lines[0].nameLabel.text, ((System.Collections.Hashtable)GameState.configs["Weapon"]).Values.Cast<Weapon>().Select(w => w.translatedName()));
+			Assert.Contains(lines[0].extraInfoLabel.text, new[] { "HIT", "MISS", "CRITICAL", "GLANCING" }.Select(k => LocalizationPackage.Language.Get(k, "General")));
+			Assert.Matches("^[0-9,]+$", lines[0].damageLabel.text);
+			Assert.Contains("allDamageInfoArray0/nameLabel: " + lines[0].nameLabel.text, s.Do("screen"));
+		}
+	}
+
 	// The two scripted tutorial battles, played as a new player would, end with the canned result and no server call.
 	[Fact]
 	public void TheTutorialBattlesRunToTheirEnd()
