@@ -206,6 +206,7 @@ public class CombinedExploreController : MonoBehaviour {
 		PreloadElements();
 		RandomizeNPCMarkers();
 		RandomizePVPMarkers();
+		PopulateStageNodes();
 		
 		current_scene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
 	}
@@ -785,6 +786,18 @@ public class CombinedExploreController : MonoBehaviour {
 			markerRightPanel.SetActive(false);
 		break;
 		
+		case CombinedExploreMarker.MarkerType.Node:
+			selectedStage = selectedMarker.stage;
+			bool open = selectedStage != null;
+			campaignNodeTitle.text = ((StageNodeMarker)selectedMarker).stageNode.translatedName();
+			campaignStageTitle.text = open ? selectedStage.translatedName() : string.Empty;
+			campaignDesc.text = open ? selectedStage.translatedDescription() : ((StageNodeMarker)selectedMarker).stageNode.description;
+			campaignYesFuelValueText.text = open ? selectedStage.fuelCost.ToString() : string.Empty;
+			campaignYesButton.SetActive(open);
+			campaignLockedButton.SetActive(!open);
+			campaignPanel.SetActive(true);
+		break;
+		
 		case CombinedExploreMarker.MarkerType.Resource:
                 Utils.DebugLog("clicked on resource node");
                 ResourceNodeMarker resMarker = selectedMarker as ResourceNodeMarker;
@@ -971,6 +984,7 @@ public class CombinedExploreController : MonoBehaviour {
 		
         switch (selectedMarker.markerType)
         {
+            case CombinedExploreMarker.MarkerType.Node:
             case CombinedExploreMarker.MarkerType.NPC:
             case CombinedExploreMarker.MarkerType.Bounty:
                 PostResourceCheckConfirmAttack();

@@ -79,12 +79,13 @@ namespace PlayerStandIn
                 typeof(MainMenuShipsCameraRotate));
             Scene("fleet_manage", typeof(CallPreload), typeof(EquipmentController), typeof(HangarTutorialController), typeof(PowerupController),
                 typeof(ShipyardController), typeof(ResourcesPanel));
-            Scene("explore_combined", typeof(CallPreload), typeof(CombinedExploreController), typeof(CombinedExploreFleetManagement),
+            Type[] map = { typeof(CallPreload), typeof(CombinedExploreController), typeof(CombinedExploreFleetManagement),
                 typeof(SearchEventController), typeof(ResourceNodeController), typeof(GetMoreController), typeof(ObjectivesController),
-                typeof(CollectionsController), typeof(ResourcesPanel));
+                typeof(CollectionsController), typeof(ResourcesPanel) };
+            Scene("explore_combined", map);
             Scene("combat2", typeof(CallPreload), typeof(Combat2), typeof(CombatUIUtil), typeof(CombatEndPanelUnityUI), typeof(CombatEndClick), typeof(LootPanelUnityUI),
                 typeof(ShareController));
-            Scene("explore_area", typeof(CallPreload));   // no controller of the game's own is known for it
+            Scene("explore_area", map);   // the campaign shortcut's: the map whose stage nodes open CombinedExploreController's campaign panel
             // The developers' test scenes (no game scene loads them), named after their scripts.
             Scene("TestScene", typeof(TestSceneScript));
             Scene("ShipSpecialTest", typeof(ShipSpecialTestScript));
@@ -147,7 +148,7 @@ namespace PlayerStandIn
             StorageController storage = Object.FindObjectOfType<StorageController>();
             if (storage != null) storage.inventoryIconPrefab.GetComponent<EquipmentNewGUIIcon>().isEquippable = false;
             Action wire;
-            if (Wiring.TryGetValue(scene, out wire)) wire();
+            if (Wiring.TryGetValue(scene == "explore_area" ? "explore_combined" : scene, out wire)) wire();   // the same map
         }
 
         /// <summary>Scene objects that share a GameObject in the editor's scene, joined before anything awakes.</summary>
@@ -189,8 +190,17 @@ namespace PlayerStandIn
                     // The map's objectives panel is saved closed (ObjectivesController only opens and closes it).
                     Object.FindObjectOfType<ObjectivesController>().mainPanel.SetActive(false);
                     // The bounty markers are set to that kind in the editor (the code never sets markerType).
-                    foreach (CombinedExploreMarker marker in Object.FindObjectOfType<CombinedExploreController>().bountyMarkers)
+                    CombinedExploreController map = Object.FindObjectOfType<CombinedExploreController>();
+                    foreach (CombinedExploreMarker marker in map.bountyMarkers)
                         marker.markerType = CombinedExploreMarker.MarkerType.Bounty;
+                    // The campaign panel holds its texts and buttons (Yes with its fuel cost, Locked); its Yes goes on to the fleet panel.
+                    foreach (Component part in new Component[] { map.campaignPanelImage, map.campaignStageTitle, map.campaignNodeTitle, map.campaignDesc,
+                        map.txtCampaignPanelCloseButton, map.campaignYesButton.transform, map.campaignLockedButton.transform })
+                        part.transform.SetParent(map.campaignPanel.transform, false);
+                    map.txtCampaignPanelYesUseButton.transform.SetParent(map.campaignYesButton.transform, false);
+                    map.campaignYesFuelValueText.transform.SetParent(map.campaignYesButton.transform, false);
+                    map.txtCampaignPanelLockedButton.transform.SetParent(map.campaignLockedButton.transform, false);
+                    map.campaignYesButton.AddComponent<Button>().onClick.AddListener(map.ShowFleetManage);
                 } },
             // The hangar: equipped slots by holder index, the scrolling inventory list, its sort buttons; the power-up
             // screen's six ingredient slots, its list's icon template and the result's seven stars.
@@ -363,6 +373,7 @@ namespace PlayerStandIn
             Resources.RegisterPrefab("GUI/CombatShipStatusUnity", typeof(CombatShipStatusUnityUIScript));
             Resources.RegisterPrefab("GUI/PopupTextUnityUI", typeof(PopupTextUnityScript));
             Resources.RegisterPrefab("GUI/ExploreCombined/Stage Node Marker Button", typeof(Button), typeof(StageNodeMarker));
+            Root<StageNodeMarker>("GUI/ExploreCombined/Stage Node Marker Button").markerType = CombinedExploreMarker.MarkerType.Node;   // set in the prefab
             Resources.RegisterPrefab("GUI/ExploreCombined/Resource Node Marker Button", typeof(Button), typeof(ResourceNodeMarker));
             Resources.RegisterPrefab("GUI/ExploreCombined/Formation Ship Icon Holder", typeof(Image), typeof(FleetManageShipIcon), typeof(FleetManageShipDrop));
             Resources.RegisterPrefab("GUI/ExploreCombined/Formation Ship Icon", typeof(Image), typeof(CanvasGroup), typeof(FleetManageShipIcon), typeof(FleetManageShipDrag));

@@ -234,6 +234,38 @@ public class SortieTests
 		}
 	}
 
+	// The main menu's campaign shortcut opens the map (explore_area) with its stage nodes: a node's marker opens the campaign
+	// panel with its open stage, whose Yes leads to the fleet panel and the attack; the map's back button leaves.
+	[Fact]
+	public void TheCampaignShortcutLeadsToTheStageNodesAndTheirBattles()
+	{
+		using (Session s = Session.Returning())
+		{
+			s.Do("press CoverExploreCampaign");
+			Assert.Equal("explore_area", s.Scene);
+			s.Do("click StageNodeMarker#0.OnClick");   // Nebula Gate: its stage is in an area not yet open
+			Assert.True(C.campaignLockedButton.activeSelf);
+			Assert.False(C.campaignYesButton.activeSelf);
+			s.Do("click CombinedExploreController.HideCampaignPanelButtonClick");
+			s.Do("click CombinedExploreController.GoToMainMenu");
+			Assert.Equal("main_menu", s.Scene);
+			s.Do("press CoverExploreCampaign");
+			s.Do("click StageNodeMarker#1.OnClick");
+			string screen = s.Do("screen");
+			Assert.Contains("campaignNodeTitle: Outpost Sigma", screen);
+			Assert.Contains("campaignStageTitle: Relief of Outpost Sigma", screen);
+			Assert.Contains("campaignPanel/campaignYesButton: USE", screen);
+			Assert.Equal("3", C.campaignYesFuelValueText.text);
+			s.Do("press campaignYesButton");
+			Assert.False(C.campaignPanel.activeSelf);
+			Assert.True(F.IsActive());
+			Attack(s);
+			Assert.Equal("combat2", s.Scene);
+			Assert.Equal(7, CombatState.selectedStage.stage.id);
+			Assert.Equal(2, CombatState.rightChars.Length);   // stage 7's fleet
+		}
+	}
+
 	[Fact]
 	public void SearchingAnEventSpendsFuelGivesItsFindAndOpensTheNext()
 	{
