@@ -4,7 +4,6 @@ using GameServerStandIn;
 using Newtonsoft.Json.Linq;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 // The sortie map's jobs (issue 15, scene explore_combined), from the start through the player and the game server
@@ -25,24 +24,35 @@ public class SortieTests
 	// The ships not in the formation, as the pool lists them.
 	static FleetManageShipIcon[] Pool() { return F.PlayerShipList.GetComponentsInChildren<FleetManageShipIcon>(); }
 
-	// A drag ended over a drop target: what the event system calls on it.
-	static void Drop(Session s, FleetManageShipIcon ship, IDropHandler target)
-	{
-		target.OnDrop(new PointerEventData(EventSystem.current) { pointerDrag = ship.gameObject });
-		s.Do("wait 0.1");
-	}
+	static FleetManageShipIcon Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipIcon>(); }
 
-	static FleetManageShipDrop Cell(int row, int col) { return F.playerFleet[row * 3 + col].GetComponent<FleetManageShipDrop>(); }
-
-	// Selects the marker, puts the pool's first ship in the middle cell (or the ships of those ship ids in the front row,
-	// from the left) and attacks, up to the battle set up in its scene.
+	// Selects the marker, then attacks it.
 	internal static void Attack(Session s, string marker, params int[] shipIds)
 	{
 		s.Do("click CombinedExploreMarker@" + marker + ".OnClick");
-		if (shipIds.Length == 0) Drop(s, Pool()[0], Cell(1, 1));
-		for (int i = 0; i < shipIds.Length; i++) Drop(s, Pool().First(p => p.ship.ship.id == shipIds[i]), Cell(0, i));
+		Attack(s, shipIds);
+	}
+
+	// Drags the first ship into the middle cell (#4 of the nine), or the ships of those ship ids into the front row from the
+	// left, and attacks the target chosen, up to the battle set up in its scene.
+	static void Attack(Session s, params int[] shipIds)
+	{
+		if (shipIds.Length == 0) s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
+		FleetManageShipDrag[] drags = UnityEngine.Object.FindObjectsOfType<FleetManageShipDrag>().Where(d => d.enabled).ToArray();
+		for (int i = 0; i < shipIds.Length; i++)
+			s.Do("drag FleetManageShipDrag#" + Array.FindIndex(drags, d => d.GetComponent<FleetManageShipIcon>().ship.ship.id == shipIds[i]) + " FleetManageShipDrop#" + i);
 		s.Do("click CombinedExploreController.ConfirmAttack");
 		Assert.True(EngineLoop.RunUntil(() => s.Scene == "combat2" && Combat2.current != null && CombatState.leftChars.All(c => c.go != null), 20));
+	}
+
+	// Waits for the battle (auto-played, as the map's setting has it) to end and steps through its result screens back to the map.
+	static void WinAndReturn(Session s)
+	{
+		Assert.True(EngineLoop.RunUntil(() => Combat2.current.GetState() == "end_display", 900));
+		s.Do("wait 1");
+		for (int i = 0; i < 3; i++) s.Do("click CombatEndClick.ProcessEndFlow");
+		Assert.True(EngineLoop.RunUntil(() => s.Scene == "explore_combined", 10));
+		s.Do("wait 2");
 	}
 
 	[Fact]
@@ -96,21 +106,22 @@ public class SortieTests
 		{
 			s.Do("click CombinedExploreMarker@npcMarkers0.OnClick");
 			string threat = F.lblPlayerThreatLevel.text;
-			FleetManageShipIcon first = Pool()[0], second = Pool()[1];
-			Drop(s, first, Cell(1, 1));
-			Drop(s, second, Cell(0, 0));
-			Assert.Equal("2 / 5", F.lblFleetCount.text);
+			FleetManageShipIcon first = Pool()[0], second = Pool()[1];   // ships #0 and #1
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");   // into the middle cell (row 1, col 1)
+			s.Do("drag FleetManageShipDrag#1 FleetManageShipDrop#0");
+			Assert.Contains("lblFleetCount: 2 / 5", s.Do("screen"));
 			Assert.NotEqual(threat, F.lblPlayerThreatLevel.text);
-			Drop(s, first, Cell(0, 0));   // onto an occupied cell: the two swap
-			Assert.Equal(first.ship, Cell(0, 0).GetComponent<FleetManageShipIcon>().ship);
-			Assert.Equal(second.ship, Cell(1, 1).GetComponent<FleetManageShipIcon>().ship);
-			Drop(s, second, F.PlayerShipList.GetComponent<FleetManageShipDropRemove>());   // back to the pool
-			Assert.Equal("1 / 5", F.lblFleetCount.text);
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#0");   // onto an occupied cell: the two swap
+			Assert.Equal(first.ship, Cell(0, 0).ship);
+			Assert.Equal(second.ship, Cell(1, 1).ship);
+			s.Do("drag FleetManageShipDrag#1 FleetManageShipDropRemove");   // back to the pool
+			Assert.Contains("lblFleetCount: 1 / 5", s.Do("screen"));
+			Assert.Contains(second, Pool());
 			Assert.True(F.btnAttack.interactable);
-			for (int i = 1; i <= 5; i++) Drop(s, Pool()[0], Cell(i / 3, i % 3));
+			for (int i = 1; i <= 5; i++) s.Do("drag FleetManageShipDrag#" + i + " FleetManageShipDrop#" + i);
 			Assert.Equal("6 / 5", F.lblFleetCount.text);
 			Assert.False(F.btnAttack.interactable);
-			Drop(s, Cell(1, 2).GetComponent<FleetManageShipIcon>().shiplink, F.PlayerShipList.GetComponent<FleetManageShipDropRemove>());
+			s.Do("drag FleetManageShipDrag#5 FleetManageShipDropRemove");
 			Assert.True(F.btnAttack.interactable);
 			Assert.Contains("{\"ShipId\":\"" + first.ship.id + "\",\"Row\":0,\"Col\":0}", F.FleetDataToJSONString());
 		}
@@ -178,7 +189,7 @@ public class SortieTests
 	}
 
 	[Fact]
-	public void AResourceNodeIsCollectedOrInvadedAndItsTutorialStepShowsIt()
+	public void AResourceNodeIsCollectedInvadedDefendedOrTakenAndItsTutorialStepShowsIt()
 	{
 		using (Session s = Map())
 		{
@@ -191,23 +202,71 @@ public class SortieTests
 			Assert.False(Node(1).isReadyForCollection);
 			Assert.NotEqual("", Node(1).timerText.text);
 		}
-		using (Session s = Map(a => { a.Data["ResourceNodes"][0]["InvadeStageId"] = 2; a.Data["ResourceNodes"][0]["InvadeTime"] = "2020-01-01T00:00:00Z"; }))
+		// A day after it was taken (resourcenode.json's InvadeTime) the node's InvadeStageId fleet invades it; beaten, it
+		// comes back a day later. Winning the stage the table ties to the Helium Gas Giant (StageId 2) takes that node.
+		using (Session s = Map(a => { foreach (JObject o in a.Data["Ships"].Concat(a.Data["Inventories"])) o["Level"] = 25; }))
 		{
+			Assert.False(Node(1).isReadyForInvasion);
+			s.Do("type CombinedExploreController.autoCombatToggle true");
+			s.Do("click CombinedExploreController.UpdateAutoCombatSettings");
+			s.Server.ClockShift = 86400;
+			s.Do("wait 300");   // the game syncs its clock with the server's every 300 s
 			Assert.True(Node(1).isReadyForInvasion);
-			Node(1).OnClick();
-			s.Do("wait 0.1");
-			Assert.Equal("Smuggler Convoy", C.markerNameLabel.text);
-			Drop(s, Pool()[0], Cell(1, 1));
-			s.Do("click CombinedExploreController.ConfirmAttack");
-			s.Do("wait 4");
+			s.Do("click ResourceNodeMarker@id=1.OnClick");
+			Assert.Equal("Pirate Picket", C.markerNameLabel.text);
+			Attack(s);
 			Assert.Equal("combat2", s.Scene);
 			Assert.Equal(1, CombatState.resourceNodeId);
-			Assert.Equal(3, CombatState.rightChars.Length);   // stage 2's fleet
+			WinAndReturn(s);
+			Assert.Equal((string)s.Account.Data["ResourceNodes"][0]["InvadeTime"], GameState.me.playerResourceNodes[1].invadeTime);
+			Assert.True(Node(1).isUnlockedByPlayer);
+			Assert.False(Node(1).isReadyForInvasion);
+			Assert.False(Node(2).isUnlockedByPlayer);
+			Attack(s, "npcMarkers0");   // the furthest open stage is now the Smuggler Convoy
+			Assert.Equal(2, CombatState.selectedStage.stage.id);
+			WinAndReturn(s);
+			Assert.True(Node(2).isUnlockedByPlayer);
+			Assert.Equal(2, s.Account.Data["ResourceNodes"].Count());
+			Node(2).OnClick();
+			s.Do("wait 4");
+			Assert.Equal(160, GameState.me.gas);   // its first 60 gas
 		}
 		using (Session s = Map(a => a.Me["TutorialStage"] = 11))
 		{
 			Assert.Equal("ResourceNodeTutorial", DialogueManager.ActiveConversation);
 			Assert.Equal(TutorialController.COMPLETED_TUTORIAL_ID, GameState.me.tutorial);
+		}
+	}
+
+	// The main menu's campaign shortcut opens the map (explore_area) with its stage nodes: a node's marker opens the campaign
+	// panel with its open stage, whose Yes leads to the fleet panel and the attack; the map's back button leaves.
+	[Fact]
+	public void TheCampaignShortcutLeadsToTheStageNodesAndTheirBattles()
+	{
+		using (Session s = Session.Returning())
+		{
+			s.Do("press CoverExploreCampaign");
+			Assert.Equal("explore_area", s.Scene);
+			s.Do("click StageNodeMarker#0.OnClick");   // Nebula Gate: its stage is in an area not yet open
+			Assert.True(C.campaignLockedButton.activeSelf);
+			Assert.False(C.campaignYesButton.activeSelf);
+			s.Do("click CombinedExploreController.HideCampaignPanelButtonClick");
+			s.Do("click CombinedExploreController.GoToMainMenu");
+			Assert.Equal("main_menu", s.Scene);
+			s.Do("press CoverExploreCampaign");
+			s.Do("click StageNodeMarker#1.OnClick");
+			string screen = s.Do("screen");
+			Assert.Contains("campaignNodeTitle: Outpost Sigma", screen);
+			Assert.Contains("campaignStageTitle: Relief of Outpost Sigma", screen);
+			Assert.Contains("campaignPanel/campaignYesButton: USE", screen);
+			Assert.Equal("3", C.campaignYesFuelValueText.text);
+			s.Do("press campaignYesButton");
+			Assert.False(C.campaignPanel.activeSelf);
+			Assert.True(F.IsActive());
+			Attack(s);
+			Assert.Equal("combat2", s.Scene);
+			Assert.Equal(7, CombatState.selectedStage.stage.id);
+			Assert.Equal(2, CombatState.rightChars.Length);   // stage 7's fleet
 		}
 	}
 
@@ -270,7 +329,7 @@ public class SortieTests
 			// Fuel spent elsewhere: the server refuses the start and nothing is taken.
 			s.Account.Me["Energy"] = 1;
 			s.Do("click CombinedExploreMarker@npcMarkers0.OnClick");
-			Drop(s, Pool()[0], Cell(1, 1));
+			s.Do("drag FleetManageShipDrag#0 FleetManageShipDrop#4");
 			s.Do("click CombinedExploreController.ConfirmAttack");
 			s.Do("wait 4");
 			Assert.Contains("Error: Insufficient fuel. Need 3 fuel.", s.Do("screen"));
