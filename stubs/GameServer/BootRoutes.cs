@@ -37,8 +37,9 @@ namespace GameServerStandIn
             return new JObject { { "register", register } };
         }
 
-        // A daily login reward's Type: the user/me key it adds to (an "Item" reward gives the item instead).
-        static readonly Dictionary<string, string> loginRewardKeys = new Dictionary<string, string> {
+        // A reward's resource type (a daily login reward's Type, a search event's ResourceType): the user/me key it adds to
+        // (an "Item" login reward gives the item instead).
+        static readonly Dictionary<string, string> rewardKeysByName = new Dictionary<string, string> {
             { "Credit", "CurrencyIngame" }, { "Mineral", "Mineral" }, { "Gas", "Gas" }, { "Unobtainium", "CurrencyPremium" } };
 
         /// <summary>The first sign-in of a new UTC day moves DailyLogin on to the next row of the DailyLoginReward
@@ -55,7 +56,7 @@ namespace GameServerStandIn
                 for (int n = 0; n < qty; n++) GiveItem(a, (int)reward["ItemId"], 0, 0, 0);
             else
             {
-                string key = loginRewardKeys[(string)reward["Type"]];
+                string key = rewardKeysByName[(string)reward["Type"]];
                 a.Me[key] = (int)a.Me[key] + qty;
             }
         }

@@ -180,10 +180,9 @@ namespace GameServerStandIn
             var reply = new JObject { { "RegenStarted", a.Me["RegenStarted"] } };
             if (ev["LootItemId"] != null) reply["Loot"] = LootRow(a, GiveItem(a, (int)ev["LootItemId"], 0, 0, 0));
             string type = (string)ev["ResourceType"];
-            var meKey = new Dictionary<string, string> { { "Credit", "CurrencyIngame" }, { "Mineral", "Mineral" }, { "Unobtainium", "CurrencyPremium" } };
-            if (type != null && meKey.ContainsKey(type))
+            if (type != null && rewardKeysByName.ContainsKey(type))
             {
-                a.Me[meKey[type]] = (int)a.Me[meKey[type]] + (int)ev["ResourceQty"];
+                a.Me[rewardKeysByName[type]] = (int)a.Me[rewardKeysByName[type]] + (int)ev["ResourceQty"];
                 reply["ResourceLoot"] = new JObject { { "Qty", ev["ResourceQty"] }, { "Type", type } };
             }
             JArray table = Table("searchevent");
