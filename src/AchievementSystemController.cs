@@ -335,19 +335,24 @@ public class AchievementSystemController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only daily and long-term rows are destroyed. Social rows are never cleared here, so each
-    /// redraw adds to them.
+    /// Destroys the daily, long-term and social rows, those of hidden tabs too.
     /// </summary>
     private void ClearAchievementPanels()
     {
-        var dailyPanels = dailyContainer.GetComponentsInChildren<AchievementItemPanel>();
+        var dailyPanels = dailyContainer.GetComponentsInChildren<AchievementItemPanel>(true);
         foreach (var p in dailyPanels)
         {
             UnityEngine.Object.Destroy(p.gameObject);
         }
 
-        var longTermPanels = longtermContainer.GetComponentsInChildren<AchievementItemPanel>();
+        var longTermPanels = longtermContainer.GetComponentsInChildren<AchievementItemPanel>(true);
         foreach (var p in longTermPanels)
+        {
+            UnityEngine.Object.Destroy(p.gameObject);
+        }
+
+        var socialPanels = socialContainer.GetComponentsInChildren<AchievementItemPanel>(true);
+        foreach (var p in socialPanels)
         {
             UnityEngine.Object.Destroy(p.gameObject);
         }

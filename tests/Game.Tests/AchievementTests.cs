@@ -47,6 +47,40 @@ public class AchievementTests
 		}
 	}
 
+	static void AddRow(string data, string table, JObject row)
+	{
+		string file = System.IO.Path.Combine(data, table + ".json");
+		JArray rows = JArray.Parse(System.IO.File.ReadAllText(file));
+		rows.Add(row);
+		System.IO.File.WriteAllText(file, rows.ToString());
+	}
+
+	// Opening the panel again redraws its rows, a social one too, each once.
+	[Fact]
+	public void ReopeningThePanelShowsEachRowOnce()
+	{
+		using (Session s = Session.Returning(
+			a => ((JArray)a.Data["Achievements"]).Add(new JObject { { "Id", 9168 }, { "AchievementId", 168 }, { "RewardClaimed", false }, { "Progress", 0 } }),
+			d =>
+			{
+				AddRow(d, "achievement", new JObject { { "Id", 168 }, { "Title", "Share a Victory" }, { "Description", "" }, { "Achtype", "SOCIAL" }, { "RewardParam", "1:100" }, { "Ordering", 0 } });
+				AddRow(d, "achievementrequirement", new JObject { { "Id", 99 }, { "AchievementId", 168 }, { "RequirementDescription", "Share a battle" }, { "RequirementType", "SHARE" }, { "RequirementParam", "" }, { "RequirementCount", "1" } });
+			}))
+		{
+			for (int i = 0; i < 2; i++)
+			{
+				s.Do("click AchievementSystemController.ShowButtonClick");
+				s.Do("click AchievementSystemController.HideButtonClick");
+			}
+			s.Do("click AchievementSystemController.ShowButtonClick");
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementItemPanel>(), p => p.achievementId == 10);
+			s.Do("click AchievementSystemController.ShowTab LongTerm");
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementItemPanel>(), p => p.achievementId == 20);
+			s.Do("click AchievementSystemController.ShowTab Social");
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementItemPanel>(), p => p.achievementId == 168);
+		}
+	}
+
 	[Fact]
 	public void AClaimedRewardLandsInTheHeaderAndCannotBeClaimedTwice()
 	{
