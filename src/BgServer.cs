@@ -186,12 +186,14 @@ public class BgServer {
 				form.AddField("token", GameState.token);
 					
 				// With the default showRetryOnFailure, a WWW error is swallowed by CatchIgnore, so
-				// neither callback runs and checkingEnergyTimer stays true. Energy checks then
-				// stop for the rest of the session.
+				// the stream completes empty; the completion callback clears checkingEnergyTimer
+				// so the next tick can check again.
 				CreatePost("player/energycheck", form)
 					.Subscribe(dx => resEnergyUpdate(dx), (Exception ex) => { 
 						checkingEnergyTimer = false;
 						ErrorResponse(ex, "Error Checking Energy");
+					}, () => {
+						checkingEnergyTimer = false;
 					});
 			}
 		});
