@@ -20,9 +20,7 @@ public partial class Combat2 : MonoBehaviour {
         ShipCombat attacker = combatSingle.c;
         ShipCombat target = combatSingle.t;
         bool isPlayerTeamFlg = attacker.charType == "player";
-        // Cleared only by the post-action onComplete added at the end, and that handler is
-        // attached only when some receive-damage task was queued. A round that queues none leaves
-        // this flag set.
+        // Cleared by the post-action onComplete added at the end.
         isAwaitingBasicAtkCutscene = true;
 
         // first move the ships into position
@@ -325,8 +323,8 @@ public partial class Combat2 : MonoBehaviour {
             seqData.GetSeqAction().Add(attackP);
         }
 
-        // When no VFX were queued (no prefab, or no recognised weapon), the target camera, bars,
-        // explosion and camera reset are all skipped.
+        // When no VFX were queued (no prefab, or no recognised weapon), the target camera, bars
+        // and explosion are skipped; ships, camera and the awaiting flag are still reset.
         if (receiveDmg.registeredTasks > 0) {
             // Mecha and Fighter targets share the Corvette receive camera. Battleships get their
             // own, and everything else uses the general one.
@@ -350,16 +348,15 @@ public partial class Combat2 : MonoBehaviour {
 
             // return camera to default position
             seqData.GetSeqAction().Add(DelayCoroutine(0.5f));
-            seqData.GetSeqAction().onComplete += ResetAllShipPositions;
-            seqData.GetSeqAction().onComplete += ResetCameraPosition; // tells the camera to return to normal
 			
 			// add shield damage numbers on the Ship
             CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), target, totalShieldDmg, combatSingle.totalDmg - totalShieldDmg, 0.4f);
-
-            seqData.GetSeqPostAction().onComplete += () => {
-                        isAwaitingBasicAtkCutscene = false;
-                    };
         }
+        seqData.GetSeqAction().onComplete += ResetAllShipPositions;
+        seqData.GetSeqAction().onComplete += ResetCameraPosition; // tells the camera to return to normal
+        seqData.GetSeqPostAction().onComplete += () => {
+                    isAwaitingBasicAtkCutscene = false;
+                };
     }
 
 
