@@ -83,13 +83,13 @@ public partial class Combat2 : MonoBehaviour
         // The second wave reuses the first wave's paths and times, offset only by a 0.5 s delay,
         // so it trails the first along the same lines.
         GameObject go4 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path[0], c.go.transform.rotation, 4.5f);
-        go.SetActive(true);
+        go4.SetActive(true);
         GameObject go5 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path1[0], c.go.transform.rotation, 5.0f);
-        go1.SetActive(true);
+        go5.SetActive(true);
         GameObject go6 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path2[0], c.go.transform.rotation, 4.5f);
-        go2.SetActive(true);
+        go6.SetActive(true);
         GameObject go7 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path3[0], c.go.transform.rotation, 4.6f);
-        go3.SetActive(true);
+        go7.SetActive(true);
         args = new Hashtable();
         args.Add("easeType", iTween.EaseType.easeInOutSine);
         args.Add("time", 4.5f);
@@ -120,13 +120,13 @@ public partial class Combat2 : MonoBehaviour
         iTween.MoveTo(go7, args);
         // The third wave starts 1.0 s after the first, giving spawn offsets of 0, 0.5 and 1.0 s.
         GameObject go8 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path[0], c.go.transform.rotation, 4.5f);
-        go.SetActive(true);
+        go8.SetActive(true);
         GameObject go9 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path1[0], c.go.transform.rotation, 5.0f);
-        go1.SetActive(true);
+        go9.SetActive(true);
         GameObject go10 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path2[0], c.go.transform.rotation, 4.5f);
-        go2.SetActive(true);
+        go10.SetActive(true);
         GameObject go11 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path3[0], c.go.transform.rotation, 4.6f);
-        go3.SetActive(true);
+        go11.SetActive(true);
         args = new Hashtable();
         args.Add("easeType", iTween.EaseType.easeInOutSine);
         args.Add("time", 4.5f);
@@ -248,13 +248,13 @@ public partial class Combat2 : MonoBehaviour
         args.Add("orientToPath", true);
         iTween.MoveTo(go3, args);
         GameObject go4 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path[0], c.go.transform.rotation, 4.5f);
-        go.SetActive(true);
+        go4.SetActive(true);
         GameObject go5 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path1[0], c.go.transform.rotation, 5.0f);
-        go1.SetActive(true);
+        go5.SetActive(true);
         GameObject go6 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path2[0], c.go.transform.rotation, 4.5f);
-        go2.SetActive(true);
+        go6.SetActive(true);
         GameObject go7 = CombatUIUtil.current.GetFxObject("MolochHeavyBomber", path3[0], c.go.transform.rotation, 4.6f);
-        go3.SetActive(true);
+        go7.SetActive(true);
         args = new Hashtable();
         args.Add("easeType", iTween.EaseType.easeInOutSine);
         args.Add("time", 4.5f);
