@@ -67,6 +67,7 @@ public partial class Combat2: MonoBehaviour {
 		}
 		else if (CombatState.state == "explore") {
 			SceneLoaderController.CallSceneLoader("explore_combined");
+			return;
 		}
 
 		if (CombatState.state == "combatTutorial2") {
