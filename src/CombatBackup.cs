@@ -21,9 +21,7 @@ public static class CombatBackup
             if (CombatState.selectedArea != null) {
                 PlayerPrefs.SetString("CombatBackupPlayerAreaId", CombatState.selectedArea.id.ToString());
             }
-            if (CombatState.resourceNodeId != 0) {
-                PlayerPrefs.SetInt("CombatBackupResourceNodeId", CombatState.resourceNodeId);
-            }
+            PlayerPrefs.SetInt("CombatBackupResourceNodeId", CombatState.resourceNodeId);
         }
     }
 
