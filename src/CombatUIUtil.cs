@@ -63,7 +63,8 @@ public class CombatUIUtil : MonoBehaviour
 
         if (go == null)
         {
-            go = Instantiate(Resources.Load("FX/" + prefabname), position, rotation) as GameObject;
+            UnityEngine.Object prefab = Resources.Load("FX/" + prefabname);
+            if (prefab != null) go = Instantiate(prefab, position, rotation) as GameObject;
             if (go == null) go = new GameObject();
             go.SetActive(true);
             Destroy(go, despawnTime);
