@@ -1328,8 +1328,8 @@ public class HangarTutorialController : MonoBehaviour
 	
 	/// <summary>
 	/// Advances the step once, on the first FixedUpdate after the call, then removes both trigger
-	/// components so it cannot fire again. Each call adds a fresh ObservableVisibleTrigger, so the
-	/// self-removal is what keeps one message from advancing the step twice.
+	/// components so it cannot fire again. Each call adds a fresh ObservableVisibleTrigger, so
+	/// taking only the first tick is what keeps one message from advancing the step twice.
 	/// </summary>
 	private void updateTutorialProgressWhenVisible(GameObject uiElement)
 	{
@@ -1340,7 +1340,7 @@ public class HangarTutorialController : MonoBehaviour
 		// that removes these components.
 		var component = uiElement.AddComponent<ObservableVisibleTrigger>();
 		
-		component.FixedUpdateAsObservable().Subscribe (x => 
+		component.FixedUpdateAsObservable().Take(1).Subscribe (x => 
 		                                                {
 			Utils.DebugLog ("it became visible");
 	        var cp = uiElement.GetComponent<ObservableVisibleTrigger>();

@@ -14,6 +14,7 @@ namespace UniRx {
 			return Rx.Select(source, selector);
 		}
 		public static IObservable<T> Where<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.Where(source, predicate); }
+		public static IObservable<T> Take<T>(this IObservable<T> source, int count) { return Rx.Take(source, count); }
 		public static IObservable<T> Timeout<T>(this IObservable<T> source, TimeSpan dueTime) {
 			return Rx.Timeout(source, dueTime, Scheduler.MainThread);
 		}
