@@ -49,6 +49,9 @@ public class MessageControllerInstance : MonoBehaviour
     public void ShowMessage(string msg, MessageControllerNew.Type msgType = MessageControllerNew.Type.Close,
         CallBack confirmCallBackFunction = null, CallBack cancelCallBackFunction = null)
     {
+        // A pending timed close belongs to the previous dialog and must not hide this one.
+        CancelInvoke("FadeOutAndClose");
+
         // The container is turned off again by Hide, so it is reactivated before every show.
         if (!containerPanel.activeInHierarchy)
         {
@@ -142,17 +145,17 @@ public class MessageControllerInstance : MonoBehaviour
     }
 
     /// <summary>
-    /// Here the callback runs before HideButtonClick, the reverse of the order in Confirm.
+    /// HideButtonClick runs before the callback, the same order as in Confirm.
     /// </summary>
     public void CancelButtonClick()
     {
         yesButton.gameObject.SetActive(false);
         noButton.gameObject.SetActive(false);
+        HideButtonClick();
         if (cancelCallBackFunction != null)
         {
             cancelCallBackFunction();
         }
-        HideButtonClick();
     }
 
     public void FadeOutAndClose()
@@ -241,7 +244,10 @@ public class MessageControllerInstance : MonoBehaviour
     {
         noticeLabel.text = string.Empty;
         NoticeCanvasGroup.alpha = 0;
-        containerPanel.SetActive(false);
+        if (canvasGroup.alpha == 0)
+        {
+            containerPanel.SetActive(false);
+        }
     }
 
     /// <summary>
