@@ -299,6 +299,8 @@ public class Player
 
         if (removedCount >= amount) {
             didRemove = true;
+        } else {
+            removeList.Clear();
         }
 
         foreach (long id in removeList) {
