@@ -189,6 +189,8 @@ public class PlayerInventory {
         float armor = 0;
         float resist = 0;
 
+        if (item == null) return list;
+
         switch (itemType) {
         case (int)Item.Type.WEAPON:
             Weapon weapon = item as Weapon;
