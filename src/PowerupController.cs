@@ -587,6 +587,10 @@ public class PowerupController : MonoBehaviour {
             {
                 continue;
             }
+            if (pInventory.item == null)
+            {
+                continue;
+            }
             // Only targets at their rarity's max level that have an evolve result are selectable
             // for evolve.
             if (pInventory.level < Rarity.GetMaxLevel(pInventory.rarity))
@@ -738,6 +742,11 @@ public class PowerupController : MonoBehaviour {
             if (pInventory.itemType != PlayerInventory.CREW_TYPE)
             {
               continue;
+            }
+
+            if (pInventory.item == null)
+            {
+                continue;
             }
 
 			if (pInventory.level < Rarity.GetMaxLevel(pInventory.rarity))
