@@ -305,7 +305,10 @@ public class PreloadAssetBundlesController : MonoBehaviour
     
     private void AllDownloadCompleted()
     {
-        PlayerPrefs.SetInt("AssetDownloadVer", latestVersion);
+        if (!completedList.Exists(c => c.StartsWith("Skip")))
+        {
+            PlayerPrefs.SetInt("AssetDownloadVer", latestVersion);
+        }
         LoadNextScene();
     }
     
@@ -325,6 +328,7 @@ public class PreloadAssetBundlesController : MonoBehaviour
         {
             Debug.Log(www.error + " url: " + url);
             
+            SingleDownloadCompleted("Skip" + asset);
             yield break;
         }
 
