@@ -425,6 +425,10 @@ public class PreloadController : MonoBehaviour {
                         {
                             // The data and its version number are stored together. A later start
                             // then compares against the version of the data actually cached.
+                            if (BgServer.HasError(response) as JSONArray == null)
+                            {
+                                return;
+                            }
                             PlayerPrefs.SetString(dataName, response);
                             PlayerPrefs.SetInt(versionName, configVer);
                             InitConfigData(configName, response);
