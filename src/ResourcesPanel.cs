@@ -162,13 +162,13 @@ public class ResourcesPanel : MonoBehaviour {
 		
 		// A call that asks for the current target again is dropped, so a running tween is not
 		// restarted.
+		if (new_amount == 0) {
+			new_amount = GameState.me.credits;
+		}
 		if (this.targetCredits == new_amount) {
 			// There's a tween in progress already to reach this target
 			// Ignore the target val to avoid interrupting the current tween
 			return;
-		}
-		else if (new_amount == 0) {
-			new_amount = GameState.me.credits;
 		}
 
 		int currentVal = this.targetCredits;

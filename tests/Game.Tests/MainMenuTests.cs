@@ -191,6 +191,20 @@ public class MainMenuTests
 		}
 	}
 
+	// With no credits shown, a claimed credit gift still counts the header up.
+	[Fact]
+	public void AGiftClaimedWithNoCreditsShowsInTheHeader()
+	{
+		using (Session s = Session.Returning(a => a.Me["CurrencyIngame"] = 0))
+		{
+			Assert.Contains("creditsText: 0", s.Do("screen"));
+			s.Do("click InboxController.OpenInboxButtonClick");
+			s.Do("click InboxMessageItemPanel@Message" + s.Account.Data["Inbox"][0]["Id"] + ".ClaimMessageButtonClick");
+			s.Do("wait 2");
+			Assert.Contains("creditsText: 1,000", s.Do("screen"));
+		}
+	}
+
 	[Fact]
 	public void AMessageRewardIsClaimedOnlyOnceAndAPlainMessageHasNoClaim()
 	{
