@@ -220,7 +220,7 @@ public class ShipCameraFighterFpsScript : ShipCameraTestScript {
 			}
 			
 			angle = Mathf.Lerp(0f, 1f, elapsedTime);
-			ship.transform.Rotate(ship.transform.forward, angle);
+			ship.transform.Rotate(ship.transform.forward, angle, Space.World);
 			yield return null;
 		}
 

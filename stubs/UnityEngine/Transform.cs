@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum Space { World = 0, Self = 1 }
+
     public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> m_Children = new List<Transform>();
@@ -74,6 +76,11 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) Rotate(axis, angle);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
