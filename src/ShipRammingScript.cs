@@ -31,7 +31,7 @@ public class ShipRammingScript : MonoBehaviour {
             //This my bounce backoff slightly
             Hashtable hashImpactBounceBack = new Hashtable ();
             hashImpactBounceBack.Add ("easeType", "easeOutCubic");
-            hashImpactBounceBack.Add ("position", parentShip.transform.position + (parentShip.transform.forward * 0.8f));
+            hashImpactBounceBack.Add ("position", parentShip.transform.position - (parentShip.transform.forward * 0.8f));
             hashImpactBounceBack.Add ("time", 0.5f);
             // Stops the ram movement first so the bounce is not fighting the approach tween.
             iTween.Stop (parentShip);
