@@ -12,7 +12,7 @@ public class ShipTurretScript : MonoBehaviour {
 	private Quaternion defaultRotate;
 	
 	void Start () {
-		defaultRotate = new Quaternion();
+		defaultRotate = Quaternion.identity;
 	}
 	
 	/// <summary>
