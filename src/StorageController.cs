@@ -490,9 +490,9 @@ public class StorageController : MonoBehaviour {
         researchPanel.SetActive(false);
         storageSlotsTextPanel.SetActive(true);
         Utils.ShowCanvasGroup(sellCanvasGroup);
-        // The parameter is tested here, not this.storageType. A Null argument shows the parts
-        // panel even when the kept type is Crew.
-        if (storageType == StorageType.Crew) 
+        // The kept this.storageType is tested here, so a Null argument shows the panel of the
+        // last type used.
+        if (this.storageType == StorageType.Crew) 
 		{
 			crewInventoryPanel.SetActive(true);
 			partsInventoryPanel.SetActive(false);
