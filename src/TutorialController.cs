@@ -386,7 +386,8 @@ public class TutorialController
                 GameState.me.mineral -= playerShip.ship.mineral;
                 GameState.me.gas -= playerShip.ship.gas;
                 GameState.me.unobtanium -= playerShip.ship.unobtainium;
-                ResourcesPanel.current.UpdateAllDisplay();
+                if (ResourcesPanel.current != null)
+                    ResourcesPanel.current.UpdateAllDisplay();
             }
             
             // Handle the reward items
