@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The achievement, objective, collection and item-details jobs (issue 9), run from the start through the player and
+// The achievement, objective, collection and item-details jobs, run from the start through the player and
 // the game server stand-in.
 public class AchievementTests
 {

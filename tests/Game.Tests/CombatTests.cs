@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The combat2 battle jobs (issue 16), from the sortie's hand-over to the result screens.
+// The combat2 battle jobs, from the sortie's hand-over to the result screens.
 public class CombatTests
 {
 	// Ships of the stage's AI fleet and the player's, placed on both grids with status panels, full gauges of hp and shield.

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The guild screen's jobs (issue 14), run from the start through the player and the game server stand-in.
+// The guild screen's jobs, run from the start through the player and the game server stand-in.
 public class GuildTests
 {
 	static GuildController G { get { return GuildController.current; } }

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The hangar jobs (issue 11), run from the start through the player and the game server stand-in.
+// The hangar jobs, run from the start through the player and the game server stand-in.
 public class HangarTests
 {
 	/// <summary>A returning player who took the main menu's Fleet button into the hangar (its one listed ship is the

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The power-up jobs (issue 12), run from the hangar through the player and the game server stand-in.
+// The power-up jobs, run from the hangar through the player and the game server stand-in.
 public class PowerupTests
 {
 	static PowerupController PC { get { return PowerupController.current; } }

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
-// The shop jobs (issue 8), run from the start through the player and the game server stand-in.
+// The shop jobs, run from the start through the player and the game server stand-in.
 public class ShopTests
 {
 	[Fact]

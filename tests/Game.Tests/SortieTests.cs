@@ -6,7 +6,7 @@ using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
-// The sortie map's jobs (issue 15, scene explore_combined), from the start through the player and the game server
+// The sortie map's jobs (scene explore_combined), from the start through the player and the game server
 // stand-in, up to the hand-over to combat2.
 public class SortieTests
 {

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The ship specials (issue 17), each cast by the player's ship in a battle started from the sortie map, grouped by
+// The ship specials, each cast by the player's ship in a battle started from the sortie map, grouped by
 // the kind of effect. Each cast's cinematic (camera, fighters, projectiles) must play to its end for the battle to go on.
 public class SpecialsTests
 {

@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// The storage, base research and gacha jobs (issue 13), run from the start through the player and the server stand-in.
+// The storage, base research and gacha jobs, run from the start through the player and the server stand-in.
 public class StorageGachaTests
 {
 	static EquipmentNewGUIIcon[] ListedIcons()
