@@ -179,9 +179,9 @@ public class CollectionsController : MonoBehaviour {
 
         for (int a = 0; a < frames.Length; a++)
         {
-            int itemId = startFrameId + a;
+            int itemIndex = startFrameId + a;
 
-            if (itemId >= itemToShow.Count)
+            if (itemIndex >= itemToShow.Count)
             {
                 frames[a].numberText.text = string.Empty;
                 frames[a].itemImage.gameObject.SetActive(false);
@@ -194,14 +194,14 @@ public class CollectionsController : MonoBehaviour {
             {
                 frames[a].itemImage.gameObject.SetActive(true);
                 //unlocked
-                if (itemUnlockResult.ContainsKey(itemToShow[itemId].id))
+                if (itemUnlockResult.ContainsKey(itemToShow[itemIndex].id))
                 {
                     // Unlocked items are drawn in full colour and locked ones in black, so an
                     // undiscovered icon shows only as a silhouette.
                     frames[a].itemImage.color = Color.white;
-                    frames[a].itemUnlock = itemUnlockResult[itemToShow[itemId].id];
+                    frames[a].itemUnlock = itemUnlockResult[itemToShow[itemIndex].id];
                     frames[a].lockImage.SetActive(false);
-                    frames[a].nameText.text = itemToShow[itemId].translatedName();
+                    frames[a].nameText.text = itemToShow[itemIndex].translatedName();
                 }
                 //locked
                 else
@@ -211,23 +211,23 @@ public class CollectionsController : MonoBehaviour {
                     frames[a].lockImage.SetActive(true);
                     frames[a].nameText.text = "???";
                 }
-                frames[a].item = itemToShow[itemId];
+                frames[a].item = itemToShow[itemIndex];
 
                 // Rarity is set after itemUnlock and item, which it reads from the frame.
                 frames[a].SetRarityStars();
                 frames[a].SetRarityFrame();
 
                 // Shows the item's 1-based place in the sorted list, not its id.
-                frames[a].numberText.text = (itemId+1) + string.Empty;
+                frames[a].numberText.text = (itemIndex+1) + string.Empty;
 
-                if (itemToShow[itemId].type == 5) //crew
+                if (itemToShow[itemIndex].type == 5) //crew
                 {
-                    StartCoroutine(Utils.SetTextureAssetBundle("Thumb/" + itemToShow[itemId].iconName, frames[a].itemImage, Utils.TextureType.Crew, true, false)); //true to queue download
+                    StartCoroutine(Utils.SetTextureAssetBundle("Thumb/" + itemToShow[itemIndex].iconName, frames[a].itemImage, Utils.TextureType.Crew, true, false)); //true to queue download
                 }
                     
                 else //normal part
                 {
-                    StartCoroutine(Utils.SetTextureAssetBundle(itemToShow[itemId].iconName, frames[a].itemImage, Utils.TextureType.Equipment, true, false)); //true to queue download
+                    StartCoroutine(Utils.SetTextureAssetBundle(itemToShow[itemIndex].iconName, frames[a].itemImage, Utils.TextureType.Equipment, true, false)); //true to queue download
                 }
                 
             }

@@ -29,15 +29,15 @@ public partial class Combat2 : MonoBehaviour
         // post-action.
         if(targets.Count == 0) return;
 
-        ParallelTaskCollection shockwave_pt = new ParallelTaskCollection();
-        ParallelTaskCollection shockwave4_pt = new ParallelTaskCollection();
+        ParallelTaskCollection launchTasks = new ParallelTaskCollection();
+        ParallelTaskCollection targetTasks = new ParallelTaskCollection();
 
         int DamageType = 1;
-        float ShieldPercentDmg = 0.15f; //15%
+        float hpMaxDamageRatio = 0.15f; //15%
         // The damage scales with the attacker's own max hull, not its power. For example, an hpMax
         // of 2000 gives 300 base damage per target.
-        float baseDamage = c.hpMax * ShieldPercentDmg;
-        int col = 0;
+        float baseDamage = c.hpMax * hpMaxDamageRatio;
+        int totalDamage = 0;
 
         CameraSequence seq;
         seq = new CameraSequence();
@@ -50,8 +50,8 @@ public partial class Combat2 : MonoBehaviour
         seq.minDuration = 3.2f;
 
         seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(c, true));
-        shockwave_pt.Add(PlayCameraSequence(c, seq));
-        shockwave_pt.Add(HardcodedFighterLaunch(c, seqData));
+        launchTasks.Add(PlayCameraSequence(c, seq));
+        launchTasks.Add(HardcodedFighterLaunch(c, seqData));
 
         for (int i = 0; i < targets.Count; i++)
         {
@@ -62,7 +62,7 @@ public partial class Combat2 : MonoBehaviour
             // queued. Any later reads of t.hp or t.shieldHp in this loop see the values after the
             // hit.
             float damage = ProcessShipDamage(baseDamage, DamageType, c, t);
-            col += (int)damage;
+            totalDamage += (int)damage;
 
             // Only the first target gets the cinematic and the defender camera shot. All the
             // others only get bars and popups.
@@ -79,8 +79,8 @@ public partial class Combat2 : MonoBehaviour
                 seq.minDuration = 3.2f;
 
                 seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(t, false));
-                shockwave4_pt.Add(PlayCameraSequence(t, seq));
-                shockwave4_pt.Add(HardcodedFighterAttack(t, seqData, false));
+                targetTasks.Add(PlayCameraSequence(t, seq));
+                targetTasks.Add(HardcodedFighterAttack(t, seqData, false));
             }
 
             SerialTaskCollection sequence_stc = new SerialTaskCollection();
@@ -111,18 +111,18 @@ public partial class Combat2 : MonoBehaviour
 
         }
 
-        shockwave_pt.Add(DisplayDamageInfoCoroutine(c.ShipSpecialName,
+        launchTasks.Add(DisplayDamageInfoCoroutine(c.ShipSpecialName,
                                             c.ShipSpecialIconName,
                                             Utils.TextureType.Skill));
         Color32 styleColor = PopupTextColorRedTop;
-        // col is the sum of the truncated damage over all targets. It is shown as one total in the
+        // totalDamage is the sum of the truncated damage over all targets. It is shown as one total in the
         // damage panel.
-        UpdateDisplayDamage(0, col, string.Empty, styleColor, styleColor);
+        UpdateDisplayDamage(0, totalDamage, string.Empty, styleColor, styleColor);
 
         // The two parallel groups run one after the other in the action sequence: first the
         // attacker's launch, then the first target's camera, then a 1 s pause.
-        seqData.GetSeqAction().Add(shockwave_pt);
-        seqData.GetSeqAction().Add(shockwave4_pt);
+        seqData.GetSeqAction().Add(launchTasks);
+        seqData.GetSeqAction().Add(targetTasks);
         seqData.GetSeqAction().Add(DelayCoroutine(1f));
         seqData.GetSeqAction().onComplete += ResetAllShipPositions;
         seqData.GetSeqAction().onComplete += ResetCameraPosition;
@@ -161,11 +161,11 @@ public partial class Combat2 : MonoBehaviour
          * 
          */
 
-        bool targetTeam = c.isTeam();
+        bool isTeam = c.isTeam();
         ShipCombat[,] formation;
         List<ShipCombat> targets = new List<ShipCombat>();
         ShipCombat st = null;
-        if (targetTeam)
+        if (isTeam)
         {
             formation = rightFormationGrid;
         }
@@ -189,14 +189,14 @@ public partial class Combat2 : MonoBehaviour
 
         seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(c, t, 0.8f));
 
-        ParallelTaskCollection shockwave_pt = new ParallelTaskCollection();
-        ParallelTaskCollection shockwave4_pt = new ParallelTaskCollection();
+        ParallelTaskCollection launchTasks = new ParallelTaskCollection();
+        ParallelTaskCollection targetTasks = new ParallelTaskCollection();
 
         int DamageType = 3;
-        float ShieldPercentDmg = 0.25f; // 25%
+        float hpMaxDamageRatio = 0.25f; // 25%
         // For example, an hpMax of 2000 gives 500 base damage to each ship in the column.
-        float baseDamage = c.hpMax * ShieldPercentDmg;
-        int col = 0;
+        float baseDamage = c.hpMax * hpMaxDamageRatio;
+        int totalDamage = 0;
 
         CameraSequence seq;
         seq = new CameraSequence();
@@ -209,8 +209,8 @@ public partial class Combat2 : MonoBehaviour
         seq.minDuration = 3.2f;
 
         seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(c, true));
-        shockwave_pt.Add(PlayCameraSequence(c, seq));
-        shockwave_pt.Add(HardcodedFighterLaunch2(c, seqData));
+        launchTasks.Add(PlayCameraSequence(c, seq));
+        launchTasks.Add(HardcodedFighterLaunch2(c, seqData));
 
         for (int i = 0; i < targets.Count; i++)
         {
@@ -220,7 +220,7 @@ public partial class Combat2 : MonoBehaviour
             float hp = t1.hp;
             float damage = ProcessShipDamage(baseDamage, DamageType, c, t1);
 
-            col += (int)damage;
+            totalDamage += (int)damage;
 
             if (i == 0)
             {
@@ -235,8 +235,8 @@ public partial class Combat2 : MonoBehaviour
                 seq.minDuration = 3.2f;
 
                 seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(t1, false));
-                shockwave4_pt.Add(PlayCameraSequence(t1, seq));
-                shockwave4_pt.Add(HardcodedFighterAttack(t1, seqData, true));
+                targetTasks.Add(PlayCameraSequence(t1, seq));
+                targetTasks.Add(HardcodedFighterAttack(t1, seqData, true));
             }
 
             SerialTaskCollection sequence_stc = new SerialTaskCollection();
@@ -258,15 +258,15 @@ public partial class Combat2 : MonoBehaviour
 
         }
 
-        shockwave_pt.Add(DisplayDamageInfoCoroutine(c.ShipSpecialName,
+        launchTasks.Add(DisplayDamageInfoCoroutine(c.ShipSpecialName,
                                             c.ShipSpecialIconName,
                                             Utils.TextureType.Skill));
 
         Color32 styleColor = PopupTextColorRedTop;
-        UpdateDisplayDamage(0, col, string.Empty, styleColor, styleColor);
+        UpdateDisplayDamage(0, totalDamage, string.Empty, styleColor, styleColor);
         
-        seqData.GetSeqAction().Add(shockwave_pt);
-        seqData.GetSeqAction().Add(shockwave4_pt);
+        seqData.GetSeqAction().Add(launchTasks);
+        seqData.GetSeqAction().Add(targetTasks);
         seqData.GetSeqAction().Add(DelayCoroutine(1f));
         seqData.GetSeqAction().onComplete += ResetAllShipPositions;
         seqData.GetSeqAction().onComplete += ResetCameraPosition;
@@ -613,10 +613,10 @@ public partial class Combat2 : MonoBehaviour
         if (seqData == null || seqData.activeShip == null) return;
         ShipCombat c = seqData.activeShip;
         ShipCombat t = null;
-        bool targetTeam = c.isTeam();
+        bool isTeam = c.isTeam();
 
         List<ShipCombat> targets = new List<ShipCombat>();
-        ShipCombat[] battleField = targetTeam ? rightChars : leftChars;
+        ShipCombat[] battleField = isTeam ? rightChars : leftChars;
         if (battleField == null) return;
         for (int i = 0; i < battleField.Length; i++)
         {
@@ -645,7 +645,7 @@ public partial class Combat2 : MonoBehaviour
 
         int DamageType = 2;
         float baseDamage = 300f + c.power * 20;
-        int col = 0;
+        int totalDamage = 0;
         // Changed before the damage loop, so every target's damage is computed after the change.
         // The value stays in place after this method.
         CombatSkill.multiplier["DamageShield"] = 2f;
@@ -655,7 +655,7 @@ public partial class Combat2 : MonoBehaviour
             float shieldHp = t.shieldHp;
             float hp = t.hp;
             float damage = ProcessShipDamage(baseDamage, DamageType, c, t);
-            col += (int)damage;
+            totalDamage += (int)damage;
 
             SerialTaskCollection sequence_stc = new SerialTaskCollection();
 
@@ -685,7 +685,7 @@ public partial class Combat2 : MonoBehaviour
         lightningStormPt.Add(HardcodedLightningStormShockwave(c, 0f));
 
         Color32 styleColor = PopupTextColorRedTop;
-        UpdateDisplayDamage(0, col, string.Empty, styleColor, styleColor);
+        UpdateDisplayDamage(0, totalDamage, string.Empty, styleColor, styleColor);
         lightningStormPt.onComplete += ResetAllShipPositions;
         lightningStormPt.onComplete += ResetCameraPosition;
 

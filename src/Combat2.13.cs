@@ -394,10 +394,10 @@ public partial class Combat2 : MonoBehaviour {
         SerialTaskCollection laserBeamWeaponTravel = new SerialTaskCollection();
         SerialTaskCollection projectileWeaponTravel = new SerialTaskCollection();
         SerialTaskCollection ballisticProjectileWeaponTravel = new SerialTaskCollection();
-        // smco points at the popup chain for the current weapon's kind. It is not reset per
+        // popupChain points at the popup chain for the current weapon's kind. It is not reset per
         // weapon, so a weapon of an unhandled type or density adds its popup to the previous
         // weapon's chain, or to none if it comes first.
-        SerialTaskCollection smco = null;
+        SerialTaskCollection popupChain = null;
 
         // weapon fires
         for (int i = 0; i < combatSingle.weapList.Count; i++) {
@@ -425,7 +425,7 @@ public partial class Combat2 : MonoBehaviour {
                         }
                         energyDevShieldDmg += cWeap.shieldDmg;
                         energyDevShipDmg += cWeap.actualShipDmg;
-                        smco = projectileWeaponTravel;
+                        popupChain = projectileWeaponTravel;
                     } else if (w.density == (int)Weapon.DensityType.PressureContinuous) {
                         if (laserBeamWeapon == null) {
                             laserBeamWeapon = w;
@@ -435,7 +435,7 @@ public partial class Combat2 : MonoBehaviour {
                         }
                         laserBeamShieldDmg += cWeap.shieldDmg;
                         laserBeamShipDmg += cWeap.actualShipDmg;
-                        smco = laserBeamWeaponTravel;
+                        popupChain = laserBeamWeaponTravel;
                     }
                     break;
 
@@ -450,7 +450,7 @@ public partial class Combat2 : MonoBehaviour {
                     }
                     ballisticShieldDmg += cWeap.shieldDmg;
                     ballisticShipDmg += cWeap.actualShipDmg;
-                    smco = ballisticProjectileWeaponTravel;
+                    popupChain = ballisticProjectileWeaponTravel;
                     break;
             }
 
@@ -474,10 +474,10 @@ public partial class Combat2 : MonoBehaviour {
             }
 			
             // damage text
-            if (smco != null) {
+            if (popupChain != null) {
                 // The popup is queued on the chain for the weapon's kind and played by that kind's
                 // quick fire task. "N0" adds group separators, e.g. 12500 shows as 12,500.
-                smco.Add(CreatePopupTextCouroutine(target, (cWeap.shieldDmg + cWeap.shipDmg).ToString("N0"), 0.4f, topPopupTextColor, bottomPopupTextColor, popupTxt));
+                popupChain.Add(CreatePopupTextCouroutine(target, (cWeap.shieldDmg + cWeap.shipDmg).ToString("N0"), 0.4f, topPopupTextColor, bottomPopupTextColor, popupTxt));
             }
         }
 

@@ -153,13 +153,13 @@ public partial class Combat2 : MonoBehaviour {
             .Subscribe (x => {
                 Utils.DebugLog ("it became visible2");
                 tutorialArrowPanel.SetActive (true);
-                ObservableVisibleTrigger component = uiElement.gameObject.GetComponent<ObservableVisibleTrigger>();
-                if (component != null) {
-                    Destroy (component);
+                ObservableVisibleTrigger visibleTrigger = uiElement.gameObject.GetComponent<ObservableVisibleTrigger>();
+                if (visibleTrigger != null) {
+                    Destroy (visibleTrigger);
                 }
-                ObservableFixedUpdateTrigger component2 = uiElement.gameObject.GetComponent<ObservableFixedUpdateTrigger>();
-                if (component2 != null) {
-                    Destroy (component2);
+                ObservableFixedUpdateTrigger fixedUpdateTrigger = uiElement.gameObject.GetComponent<ObservableFixedUpdateTrigger>();
+                if (fixedUpdateTrigger != null) {
+                    Destroy (fixedUpdateTrigger);
                 }
             });
     }
@@ -188,13 +188,13 @@ public partial class Combat2 : MonoBehaviour {
         uiElement.gameObject.AddComponent<ObservableVisibleTrigger> ().FixedUpdateAsObservable ()
             .Subscribe (x => {
                 Utils.DebugLog ("it became visible");
-                ObservableVisibleTrigger component = uiElement.gameObject.GetComponent<ObservableVisibleTrigger>();
-                if (component != null) {
-                    Destroy (component);
+                ObservableVisibleTrigger visibleTrigger = uiElement.gameObject.GetComponent<ObservableVisibleTrigger>();
+                if (visibleTrigger != null) {
+                    Destroy (visibleTrigger);
                 }
-                ObservableFixedUpdateTrigger component2 = uiElement.gameObject.GetComponent<ObservableFixedUpdateTrigger>();
-                if (component2 != null) {
-                    Destroy (component2);
+                ObservableFixedUpdateTrigger fixedUpdateTrigger = uiElement.gameObject.GetComponent<ObservableFixedUpdateTrigger>();
+                if (fixedUpdateTrigger != null) {
+                    Destroy (fixedUpdateTrigger);
                 }
                 // Any running conversation is stopped first so the new tutorial line replaces it
                 // instead of overlapping.
@@ -215,17 +215,17 @@ public partial class Combat2 : MonoBehaviour {
     /// e.g. a maximum of 100 becomes 50, and hides targeting and action UI.
     /// </summary>
     public void TutorialTest1() {
-        ShipCombat target = chars [char_active];
+        ShipCombat activeShip = chars [char_active];
         // Returns without changes when no ship sits in the active slot.
-        if (target == null) {
+        if (activeShip == null) {
             return;
         }
 
-        target.action = 0;
-        target.SetCurrentMaxAction (CombatUtil.ACTION_COOLDOWN_MAX_ACTION, ActionBarRed);
-        target.AddShipAction (target.currentMaxAction * 0.5f, true);
+        activeShip.action = 0;
+        activeShip.SetCurrentMaxAction (CombatUtil.ACTION_COOLDOWN_MAX_ACTION, ActionBarRed);
+        activeShip.AddShipAction (activeShip.currentMaxAction * 0.5f, true);
 
-        target.currentQueuedActionType = 3;
+        activeShip.currentQueuedActionType = 3;
         targetIndicator.SetActive (false);
         HideEnemyShipArrows ();
         ShowAttackIndicator (false, true);

@@ -70,7 +70,7 @@ public partial class Combat2 : MonoBehaviour {
 		
 		float damage = 1000 + (c.power * 35.0f);
 		float totalDamage = 0;
-		int numOfTargetsHit = 0;
+		int shieldDamage = 0;
 		int type = 2;
 		
 		// Apply damage to the targets
@@ -79,15 +79,14 @@ public partial class Combat2 : MonoBehaviour {
 			seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(target, false));
 			
 			if (target == null) { continue; }
-			// Despite its name, this holds the shield damage of the current target. It is reset so
-			// a shielded target's value does not carry over to an unshielded one.
-			numOfTargetsHit = 0;
+			// Reset so a shielded target's value does not carry over to an unshielded one.
+			shieldDamage = 0;
 			
 			// Apply damage after shield
 			int targetShieldHp = (int)target.shieldHp;
 			if (target.shieldHp > 0) {
 				totalDamage = CombatUtil.CalculateDmgAfterShield(damage, 2, target);
-				numOfTargetsHit = targetShieldHp - (int)target.shieldHp;
+				shieldDamage = targetShieldHp - (int)target.shieldHp;
 			}
 			else {
 				totalDamage = damage;
@@ -107,9 +106,9 @@ public partial class Combat2 : MonoBehaviour {
 			
 			Color32 color = GetDamageEffectivenessColor(type, target);
 			// Update display damage. This executes after the ruby ray has hit its target as dictated by the SerialTaskCollection
-			serialSubSeq.Add(UpdateDisplayDamageCoroutine(0, (numOfTargetsHit) + (int)totalDamage, string.Empty, color, color));
+			serialSubSeq.Add(UpdateDisplayDamageCoroutine(0, (shieldDamage) + (int)totalDamage, string.Empty, color, color));
 			serialSubSeq.Add(HardcodedRubyRayHitTarget(target, seqData));
-			serialSubSeq.Add(UpdateShieldBar(target, numOfTargetsHit));
+			serialSubSeq.Add(UpdateShieldBar(target, shieldDamage));
 			serialSubSeq.Add(UpdateHPBar(target, (int)totalDamage));
 			
 			// Hp is read right after receiveDamage, so the death is settled now, while the
@@ -130,7 +129,7 @@ public partial class Combat2 : MonoBehaviour {
 			
 			// Popups go to the post-action sequence, so they appear only after the whole action
 			// sequence has finished.
-			CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), target, numOfTargetsHit, (int)totalDamage, 0.4f);
+			CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), target, shieldDamage, (int)totalDamage, 0.4f);
 		}
 		
 		// Fire, camera and skill info run first together. Then each target's hit plays one after
@@ -263,8 +262,8 @@ public partial class Combat2 : MonoBehaviour {
 		rubyimpactflare.transform.position += c.go.transform.up * 0.5f;
 		rubyimpactflare.SetActive(true);
 		
-		GameObject gameObject = CombatUIUtil.current.GetFxObject("fx_RedLaserFire5", rubyrayImpactPosition, c.go.transform.rotation, 3.0f);
-		gameObject.SetActive(true);
+		GameObject impactFire = CombatUIUtil.current.GetFxObject("fx_RedLaserFire5", rubyrayImpactPosition, c.go.transform.rotation, 3.0f);
+		impactFire.SetActive(true);
 		
 		float elapsedTime = 0;
 		// This short hold makes the serial sequence wait before filling the bars.
@@ -332,14 +331,14 @@ public partial class Combat2 : MonoBehaviour {
 		float totalDamage = 0;
 		int displayedDamage = 0;
 		int type = 3;
-		int numOfTargetsHit = 0;
+		int shieldDamage = 0;
 		
 		// Apply damage after shield
 		int shieldHp = (int)t.shieldHp;
 		if (t.shieldHp > 0) {
 			totalDamage = CombatUtil.CalculateDmgAfterShield(damage, type, t);
-			numOfTargetsHit = shieldHp - (int)t.shieldHp;
-			displayedDamage += numOfTargetsHit;
+			shieldDamage = shieldHp - (int)t.shieldHp;
+			displayedDamage += shieldDamage;
 		}
 		else {
 			totalDamage = damage;
@@ -371,7 +370,7 @@ public partial class Combat2 : MonoBehaviour {
 		cameraSequence.minDuration = 3.0f;
 		
 		serialSubSeq.Add(PlayCameraSequence(t, cameraSequence));
-		serialSubSeq.Add(UpdateShieldBar(t, numOfTargetsHit));
+		serialSubSeq.Add(UpdateShieldBar(t, shieldDamage));
 		serialSubSeq.Add(UpdateHPBar(t, (int)totalDamage));
 		
 		// Unlike the ruby ray, a surviving target gets no extra delay.
@@ -391,7 +390,7 @@ public partial class Combat2 : MonoBehaviour {
 		seqData.GetSeqAction().onComplete += ResetAllShipPositions;
 		seqData.GetSeqAction().onComplete += ResetCameraPosition;
 		
-		CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), t, numOfTargetsHit, (int)totalDamage, 0.4f);
+		CreatePopupTextShieldAndHull(seqData.GetSeqPostAction(), t, shieldDamage, (int)totalDamage, 0.4f);
 	}
 	/// <summary>
 	/// Sets up visual elements for inferno bomb attack.
@@ -577,12 +576,12 @@ public partial class Combat2 : MonoBehaviour {
 		// Calculate damage based on attack
 		damage = 1500 + CombatUtil.GetTotalWeaponDamage(c, type) * 1.25f;
 		
-		float individualShieldDamage = 0;
-		float individualHullDamage = 0;
+		float shieldHpBefore = 0;
+		float hpBefore = 0;
 		
 		int individualTotalDamage = 0; // Sum of shield damage + hull damage
-		int individualHull = 0;
-		int individualShieldHp = 0;
+		int hullDamageTaken = 0;
+		int shieldDamageTaken = 0;
 		
 		SerialTaskCollection serialSeq;
 		
@@ -591,27 +590,25 @@ public partial class Combat2 : MonoBehaviour {
 			target = affectedTargets[i];
 			
 			{ // Track current shield hp and hull hp
-				// These two fields hold the shield hp and hull hp from before the hit, not damage,
-				// despite their names.
-				individualShieldDamage = target.shieldHp;
-				individualHullDamage = target.hp;
+				shieldHpBefore = target.shieldHp;
+				hpBefore = target.hp;
 			}
 			
 			// Damage target
 			individualTotalDamage = (int)ProcessShipDamage(damage, type, c, target);
 			
 			{ // Difference in shield hp and hull hp (which is the shield and hull damage the ship received)
-				individualShieldHp = (int)(individualShieldDamage - target.shieldHp);
-				individualHull = (int)(individualHullDamage - target.hp);
+				shieldDamageTaken = (int)(shieldHpBefore - target.shieldHp);
+				hullDamageTaken = (int)(hpBefore - target.hp);
 			}
 			
 			serialSeq = new SerialTaskCollection();
 			// The hull part of the popup is the returned total minus the shield loss. The hull bar
 			// below uses the measured hp drop instead.
-			CreatePopupTextShieldAndHull(serialSeq, target, individualShieldHp, (int)individualTotalDamage - (int)individualShieldHp, 0.4f);
+			CreatePopupTextShieldAndHull(serialSeq, target, shieldDamageTaken, (int)individualTotalDamage - (int)shieldDamageTaken, 0.4f);
 			
-			serialSeq.Add(UpdateShieldBar(target, individualShieldHp));
-			serialSeq.Add(UpdateHPBar(target, individualHull));
+			serialSeq.Add(UpdateShieldBar(target, shieldDamageTaken));
+			serialSeq.Add(UpdateHPBar(target, hullDamageTaken));
 			
 			// Destroy target if hp is below zero
 			if (target.hp <= 0) {
@@ -797,14 +794,14 @@ public partial class Combat2 : MonoBehaviour {
 		// Calculate damage (damage based on max hp)
 		float damage = c.hpMax * 0.35f;
 		float totalDamage = 0;
-		int numOfTargetsHit = 0;
+		int shieldDamage = 0;
 		int type = 1;
 		
 		// Apply damage after shield
 		int shieldHp = (int)c.shieldHp;
 		if (c.shieldHp > 0) {
 			totalDamage = CombatUtil.CalculateDmgAfterShield(damage, type, c);
-			numOfTargetsHit = shieldHp - (int)c.shieldHp;
+			shieldDamage = shieldHp - (int)c.shieldHp;
 		}
 		else {
 			totalDamage = damage;
@@ -825,9 +822,9 @@ public partial class Combat2 : MonoBehaviour {
 		// Bars and popup for the rammer wait 0.8 s into the post-action before filling together.
 		serialSubSeq.Add(DelayCoroutine(0.8f));
 
-		CreatePopupTextShieldAndHull(parallelSubSeq, c, numOfTargetsHit, (int)totalDamage, 0.4f);
+		CreatePopupTextShieldAndHull(parallelSubSeq, c, shieldDamage, (int)totalDamage, 0.4f);
 		
-		parallelSubSeq.Add(UpdateShieldBar(c, numOfTargetsHit));
+		parallelSubSeq.Add(UpdateShieldBar(c, shieldDamage));
 		parallelSubSeq.Add(UpdateHPBar(c, (int)totalDamage));
 		serialSubSeq.Add(parallelSubSeq);
 		
@@ -841,13 +838,13 @@ public partial class Combat2 : MonoBehaviour {
 		// The damage variables are reused for the target, so they are reset here. The stored
 		// damage value stays the same for both ships.
 		totalDamage = 0;
-		numOfTargetsHit = 0;
+		shieldDamage = 0;
 		
 		// Apply damage after shield
 		shieldHp = (int)t.shieldHp;
 		if (t.shieldHp > 0) {
 			totalDamage = CombatUtil.CalculateDmgAfterShield(damage, type, t);
-			numOfTargetsHit = shieldHp - (int)t.shieldHp;
+			shieldDamage = shieldHp - (int)t.shieldHp;
 		}
 		else {
 			totalDamage = damage;
@@ -864,8 +861,8 @@ public partial class Combat2 : MonoBehaviour {
 		ParallelTaskCollection parallelSeq2 = new ParallelTaskCollection();
 		
 		serialSeq2.Add(DelayCoroutine(0.8f));
-		CreatePopupTextShieldAndHull(parallelSeq2, t, numOfTargetsHit, (int)totalDamage, 0.4f);
-		parallelSeq2.Add(UpdateShieldBar(t, numOfTargetsHit));
+		CreatePopupTextShieldAndHull(parallelSeq2, t, shieldDamage, (int)totalDamage, 0.4f);
+		parallelSeq2.Add(UpdateShieldBar(t, shieldDamage));
 		parallelSeq2.Add(UpdateHPBar(t, (int)totalDamage));
 		serialSeq2.Add(parallelSeq2);
 		
@@ -890,7 +887,7 @@ public partial class Combat2 : MonoBehaviour {
 		
 		Color32 color = GetDamageEffectivenessColor(type, t);
 		// Only the target's damage is shown in the big number, not the rammer's self-damage.
-		serialSubSeq2.Add(UpdateDisplayDamageCoroutine(0, numOfTargetsHit + (int)totalDamage, string.Empty, color, color));
+		serialSubSeq2.Add(UpdateDisplayDamageCoroutine(0, shieldDamage + (int)totalDamage, string.Empty, color, color));
 		serialSubSeq2.Add(PlayCameraSequence(t, cameraSequence));
 		
 		parallelSubSeq2.Add(HardcodedJuggernautRamFireHit(c, t));

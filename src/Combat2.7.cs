@@ -317,7 +317,7 @@ public partial class Combat2 : MonoBehaviour
         bool isTeam = active.isTeam();
         ShipCombat[,] arrship;
 
-        List<ShipCombat> listActive = new List<ShipCombat>();
+        List<ShipCombat> targets = new List<ShipCombat>();
 
         // Team ships attack the right grid, and the other side attacks the left grid.
         if (isTeam)
@@ -338,14 +338,14 @@ public partial class Combat2 : MonoBehaviour
                 target = arrship[col, row];
                 if(IsValidTarget(target))
                 {
-                    listActive.Add(target);
+                    targets.Add(target);
                     break;
                 }
             }
         }
 
         // With no valid target nothing is queued and the caster is not repositioned.
-        if (listActive.Count == 0)
+        if (targets.Count == 0)
         {
             return;
         }
@@ -423,9 +423,9 @@ public partial class Combat2 : MonoBehaviour
         int shieldHptaken = 0;
         int oldShield = 0;
 
-        for (int i = 0; i < listActive.Count; i++)
+        for (int i = 0; i < targets.Count; i++)
         {
-            target = listActive[i];
+            target = targets[i];
 
             if (target == null)
             {
@@ -527,7 +527,7 @@ public partial class Combat2 : MonoBehaviour
         bool isTeam = active.isTeam();
         ShipCombat[,] arrship;
 
-        List<ShipCombat> listActive = new List<ShipCombat>();
+        List<ShipCombat> targets = new List<ShipCombat>();
 
         if (isTeam)
         {
@@ -546,13 +546,13 @@ public partial class Combat2 : MonoBehaviour
                 target = arrship[col, row];
                 if (IsValidTarget(target))
                 {
-                    listActive.Add(target);
+                    targets.Add(target);
                     break;
                 }
             }
         }
 
-        if (listActive.Count == 0)
+        if (targets.Count == 0)
         {
             return;
         }
@@ -627,9 +627,9 @@ public partial class Combat2 : MonoBehaviour
         int shieldHptaken = 0;
         int oldShield = 0;
 
-        for (int i = 0; i < listActive.Count; i++)
+        for (int i = 0; i < targets.Count; i++)
         {
-            target = listActive[i];
+            target = targets[i];
 
             if (target == null)
             {
@@ -720,7 +720,7 @@ public partial class Combat2 : MonoBehaviour
         bool isTeam = active.isTeam();
         ShipCombat[,] arrship;
 
-        List<ShipCombat> listActive = new List<ShipCombat>();
+        List<ShipCombat> targets = new List<ShipCombat>();
 
         if (isTeam)
         {
@@ -739,13 +739,13 @@ public partial class Combat2 : MonoBehaviour
                 target = arrship[col, row];
                 if (IsValidTarget(target))
                 {
-                    listActive.Add(target);
+                    targets.Add(target);
                     break;
                 }
             }
         }
 
-        if (listActive.Count == 0)
+        if (targets.Count == 0)
         {
             return;
         }
@@ -808,9 +808,9 @@ public partial class Combat2 : MonoBehaviour
         int shieldHptaken = 0;
         int oldShield = 0;
 
-        for (int i = 0; i < listActive.Count; i++)
+        for (int i = 0; i < targets.Count; i++)
         {
-            target = listActive[i];
+            target = targets[i];
 
             if (target == null)
             {
@@ -948,7 +948,7 @@ public partial class Combat2 : MonoBehaviour
             arrship = leftFormationGrid;
         }
 
-        List<ShipCombat> listActive = new List<ShipCombat>();
+        List<ShipCombat> targets = new List<ShipCombat>();
         for (int row = 0; row < 3; row++)
         {
             for (int col = 0; col < 3; col++)
@@ -957,13 +957,13 @@ public partial class Combat2 : MonoBehaviour
                 target = arrship[col, row];
                 if (IsValidTarget(target))
                 {
-                    listActive.Add(target);
+                    targets.Add(target);
                     break;
                 }
             }
         }
 
-        if (listActive.Count == 0)
+        if (targets.Count == 0)
         {
             return;
         }
@@ -1029,9 +1029,9 @@ public partial class Combat2 : MonoBehaviour
         int shieldHptaken = 0;
         int oldShield = 0;
 
-        for (int i = 0; i < listActive.Count; i++)
+        for (int i = 0; i < targets.Count; i++)
         {
-            target = listActive[i];
+            target = targets[i];
 
             if (target == null)
             {

@@ -301,7 +301,7 @@ public class CombatUtil
         int weaponDamageEnergy = 0;
         int weaponDamageExplosive = 0;
 
-        int temp = 0;
+        int bestDamage = 0;
         for ( int i = 0; i < c.shipEquips.Count; i++)
         {
             if (c.shipEquips[i] == null || c.shipEquips[i].isSelectedForActivation == false)
@@ -313,27 +313,27 @@ public class CombatUtil
             {
                 case Weapon.DamageType.Physical : 
                     weaponDamagePhysical += c.shipEquips[i].damageFinal; 
-                    if (weaponDamagePhysical > temp)
+                    if (weaponDamagePhysical > bestDamage)
                     {
-                        temp = weaponDamagePhysical;
+                        bestDamage = weaponDamagePhysical;
                         dmgType = (int) Weapon.DamageType.Physical;
                     }
 
                     break;
                 case Weapon.DamageType.Energy : 
                     weaponDamageEnergy += c.shipEquips[i].damageFinal; 
-                    if (weaponDamageEnergy > temp)
+                    if (weaponDamageEnergy > bestDamage)
                     {
-                        temp = weaponDamageEnergy;
+                        bestDamage = weaponDamageEnergy;
                         dmgType = (int) Weapon.DamageType.Energy;
                     }
 
                     break;
                 case Weapon.DamageType.Explosive : 
                     weaponDamageExplosive += c.shipEquips[i].damageFinal; 
-                    if (weaponDamageExplosive > temp)
+                    if (weaponDamageExplosive > bestDamage)
                     {
-                        temp = weaponDamageExplosive;
+                        bestDamage = weaponDamageExplosive;
                         dmgType = (int) Weapon.DamageType.Explosive;
                     }
 

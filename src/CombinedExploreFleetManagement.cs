@@ -276,11 +276,11 @@ public class CombinedExploreFleetManagement : MonoBehaviour
             fleetSlotIndex = fleetShip.row * 3 + fleetShip.col;
 
             Image formationSlot = enemyFleet[fleetSlotIndex];
-            FleetManageShipIcon formationSlslotFleetShipot = formationSlot.GetComponent<FleetManageShipIcon>();
-            formationSlslotFleetShipot.isEquipped = true;
-            formationSlslotFleetShipot.ship = ship;
-            formationSlslotFleetShipot.highlightedFrame.SetActive(false);
-            formationSlslotFleetShipot.RefreshEnemy();
+            FleetManageShipIcon formationSlotShip = formationSlot.GetComponent<FleetManageShipIcon>();
+            formationSlotShip.isEquipped = true;
+            formationSlotShip.ship = ship;
+            formationSlotShip.highlightedFrame.SetActive(false);
+            formationSlotShip.RefreshEnemy();
         }
     }
 
@@ -360,40 +360,40 @@ public class CombinedExploreFleetManagement : MonoBehaviour
         PlayerShip ps = null;
         Ship ship = null;
         Image formationSlot = null;
-        FleetManageShipIcon formationSlslotFleetShipot = null;
+        FleetManageShipIcon formationSlotShip = null;
         ShipClass sc = new ShipClass();
 
         // ENEMY FLEET SLOT 1
         sc.id = 5;
         fleetSlotIndex = 0;
         formationSlot = enemyFleet[fleetSlotIndex];
-        formationSlslotFleetShipot = formationSlot.GetComponent<FleetManageShipIcon>();
+        formationSlotShip = formationSlot.GetComponent<FleetManageShipIcon>();
         ship = new Ship();
         ship.shipPrefab = "SciFiFighterA5";
         ps = new PlayerShip();
         ps.level = 1;
         ps.shipclass = sc;
         ps.ship = ship;
-        formationSlslotFleetShipot.isEquipped = true;
-        formationSlslotFleetShipot.ship = ps;
-        formationSlslotFleetShipot.highlightedFrame.SetActive(false);
-        formationSlslotFleetShipot.RefreshEnemy();
+        formationSlotShip.isEquipped = true;
+        formationSlotShip.ship = ps;
+        formationSlotShip.highlightedFrame.SetActive(false);
+        formationSlotShip.RefreshEnemy();
 
         // ENEMY FLEET SLOT 2
         fleetSlotIndex = 2;
         formationSlot = enemyFleet[fleetSlotIndex];
-        formationSlslotFleetShipot = formationSlot.GetComponent<FleetManageShipIcon>();
-        formationSlslotFleetShipot.isEquipped = true;
+        formationSlotShip = formationSlot.GetComponent<FleetManageShipIcon>();
+        formationSlotShip.isEquipped = true;
         // Slot 2 reuses the same PlayerShip object as slot 0, so both tutorial enemies show the
         // same fighter.
-        formationSlslotFleetShipot.ship = ps;
-        formationSlslotFleetShipot.highlightedFrame.SetActive(false);
-        formationSlslotFleetShipot.RefreshEnemy();
+        formationSlotShip.ship = ps;
+        formationSlotShip.highlightedFrame.SetActive(false);
+        formationSlotShip.RefreshEnemy();
 
         // ENEMY FLEET SLOT 3
         fleetSlotIndex = 4;
         formationSlot = enemyFleet[fleetSlotIndex];
-        formationSlslotFleetShipot = formationSlot.GetComponent<FleetManageShipIcon>();
+        formationSlotShip = formationSlot.GetComponent<FleetManageShipIcon>();
         ship = new Ship();
         ship.shipPrefab = "ScharnhorstClassHeavyCruiser";
         sc = new ShipClass();
@@ -402,10 +402,10 @@ public class CombinedExploreFleetManagement : MonoBehaviour
         ps.level = 1;
         ps.shipclass = sc;
         ps.ship = ship;
-        formationSlslotFleetShipot.isEquipped = true;
-        formationSlslotFleetShipot.ship = ps;
-        formationSlslotFleetShipot.highlightedFrame.SetActive(false);
-        formationSlslotFleetShipot.RefreshEnemy();
+        formationSlotShip.isEquipped = true;
+        formationSlotShip.ship = ps;
+        formationSlotShip.highlightedFrame.SetActive(false);
+        formationSlotShip.RefreshEnemy();
 
         // The tutorial enemy threat is fixed text. It is not computed from the ships placed above.
         lblEnemyThreatLevel.text = Language.Get("THREAT_LEVEL", "General", "Threat Level") + ": 310";

@@ -167,18 +167,18 @@ public class GachaController : MonoBehaviour
     /// </summary>
     void IncreaseAchievementProgress(int achievementId)
     {
-        bool newEntry = false;
+        bool entryFound = false;
         foreach(KeyValuePair<long, PlayerAchievement> kv in GameState.me.achievements)
         {
             if (kv.Value.achievementId == achievementId)
             {
                 kv.Value.progress += 1;
                 if (kv.Value.progress >= 10) kv.Value.progress = 0;
-                newEntry = true;
+                entryFound = true;
                 break;
             }
         }
-        if (!newEntry)
+        if (!entryFound)
         {
             PlayerAchievement s = new PlayerAchievement();
             s.achievementId = achievementId;

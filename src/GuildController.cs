@@ -1473,59 +1473,59 @@ public class GuildController : MonoBehaviour
 
 			// Builds the numbered rules text from the Guild constants, with the numbers
 			// highlighted in green.
-			string i = "1) "
+			string informationText = "1) "
 					   	+ string.Format
 						(
 							LocalizationPackage.Language.Get("TO_CREATE_A_NEW_GUILD", "Guild"),
 							"<color=lime>" + Guild.GUILD_CREATE_MIN_LEVEL + "</color>"
 						) + "\n";
-			i += "2) " 
+			informationText += "2) " 
 						+ string.Format
 						(
 							LocalizationPackage.Language.Get("CREATING_GUILD_WILL_COST", "Guild"),
 							"<color=lime>" + string.Format("{0:n0}", Guild.GUILD_CREATE_COST) + "</color>"
 						) + "\n";
-			i += "3) "
+			informationText += "3) "
 						+ string.Format
 						(
 							LocalizationPackage.Language.Get("A_GUILD_CAN_HAVE_MEMBERS", "Guild"),
 							"<color=lime>" + Guild.GUILD_MAX_MEMBER_SIZE + "</color>"
 						) + "\n\n";
 
-			i += "4) " 	+ LocalizationPackage.Language.Get("DIFFERENT_RANKS_IN_GUILD", "Guild") + ":\n";
+			informationText += "4) " 	+ LocalizationPackage.Language.Get("DIFFERENT_RANKS_IN_GUILD", "Guild") + ":\n";
 			// The counts 1 and 3 are written into the text here and not taken from a constant.
-			i +=   "• " + LocalizationPackage.Language.Get("AT_MOST", "Guild") + ": 1 " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("AT_MOST", "Guild") + ": 3 " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") + "\n\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("AT_MOST", "Guild") + ": 1 " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("AT_MOST", "Guild") + ": 3 " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") + "\n\n";
 
-			i += "5) " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") + " " + LocalizationPackage.Language.Get("RANK_PRIVILEGES", "Guild") + ":\n";
-			i +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") ) + "\n";
-			i +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") ) + "\n";
+			informationText += "5) " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") + " " + LocalizationPackage.Language.Get("RANK_PRIVILEGES", "Guild") + ":\n";
+			informationText +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK1", "Guild") ) + "\n";
+			informationText +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") ) + "\n";
 			// Rank label keys follow the GUILD_MEMBER_RANK + number pattern used for member rows.
-			i +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_DEMOTE_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK10", "Guild") ) + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("CAN_KICK_MEMBERS", "Guild") + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("CAN_SET_MIN_PLAYER_LEVEL_REQUIREMENTS", "Guild") + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("CAN_SET_GUILD_DESCRIPTION", "Guild") + "\n\n";
+			informationText +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_DEMOTE_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK10", "Guild") ) + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("CAN_KICK_MEMBERS", "Guild") + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("CAN_SET_MIN_PLAYER_LEVEL_REQUIREMENTS", "Guild") + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("CAN_SET_GUILD_DESCRIPTION", "Guild") + "\n\n";
 
-			i += "6) " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") + " " + LocalizationPackage.Language.Get("RANK_PRIVILEGES", "Guild") + ":\n";
-			i +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") ) + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("CAN_KICK_MEMBERS", "Guild") + "\n";
-			i +=   "• " + LocalizationPackage.Language.Get("CAN_SET_GUILD_DESCRIPTION", "Guild") + "\n\n";
+			informationText += "6) " + LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") + " " + LocalizationPackage.Language.Get("RANK_PRIVILEGES", "Guild") + ":\n";
+			informationText +=   "• " + string.Format( LocalizationPackage.Language.Get("CAN_PROMOTE_OTHER_MEMBERS_TO", "Guild"), LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild") ) + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("CAN_KICK_MEMBERS", "Guild") + "\n";
+			informationText +=   "• " + LocalizationPackage.Language.Get("CAN_SET_GUILD_DESCRIPTION", "Guild") + "\n\n";
 
-			i += "7) " + string.Format
+			informationText += "7) " + string.Format
 						(
 							LocalizationPackage.Language.Get("LEADERS_WHO_ARE_INACTIVE", "Guild"),
 							Guild.GUILD_DEMOTE_LEADER_INACTIVE_DAYS,
 							LocalizationPackage.Language.Get("GUILD_MEMBER_RANK2", "Guild")
 						) + "\n";
-			i += "• " + string.Format
+			informationText += "• " + string.Format
 						(
 							LocalizationPackage.Language.Get("MEMBERS_WHO_ARE_INACTIVE", "Guild"),
 							Guild.GUILD_KICK_MEMBER_INACTIVE_DAYS
 						) + "\n\n";
 
-			i += "• " + LocalizationPackage.Language.Get("IF_LEADER_LEAVE_GUILD", "Guild") + "\n";
+			informationText += "• " + LocalizationPackage.Language.Get("IF_LEADER_LEAVE_GUILD", "Guild") + "\n";
 
-			txtGuildInformation.text 				= i;
+			txtGuildInformation.text 				= informationText;
 		}
 		catch( Exception e )
 		{

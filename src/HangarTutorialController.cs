@@ -1343,15 +1343,15 @@ public class HangarTutorialController : MonoBehaviour
 		component.FixedUpdateAsObservable().Take(1).Subscribe (x => 
 		                                                {
 			Utils.DebugLog ("it became visible");
-	        var cp = uiElement.GetComponent<ObservableVisibleTrigger>();
+	        var visibleTrigger = uiElement.GetComponent<ObservableVisibleTrigger>();
 	        
-			if (cp != null)
-				Destroy(cp);
+			if (visibleTrigger != null)
+				Destroy(visibleTrigger);
 	        
-			var cceder = uiElement.GetComponent<ObservableFixedUpdateTrigger>();
+			var fixedUpdateTrigger = uiElement.GetComponent<ObservableFixedUpdateTrigger>();
 	        
-			if (cceder != null)
-	            Destroy(cceder);
+			if (fixedUpdateTrigger != null)
+	            Destroy(fixedUpdateTrigger);
 	        
 	        // The 0.1 second wait lets the message raised in the same step appear before the next
 	        // step runs.

@@ -144,10 +144,10 @@ public class MainMenuTutorialController : MonoBehaviour {
 		// Prices come from gacha config entries 556 and 553; both must exist as Item, or this
 		// throws.
 		System.Collections.Hashtable gachaConfig = GameState.configs ["Gacha"] as System.Collections.Hashtable;
-		Item tempCrewItem = gachaConfig [556] as Item;
-		premiumCrewGatchaCost = tempCrewItem.price;
-		tempCrewItem = gachaConfig [553] as Item;
-		premiumItemGatchaCost = tempCrewItem.price;
+		Item gachaItem = gachaConfig [556] as Item;
+		premiumCrewGatchaCost = gachaItem.price;
+		gachaItem = gachaConfig [553] as Item;
+		premiumItemGatchaCost = gachaItem.price;
 
 		Utils.DebugLog (" premiumCrewGatchaCost is " + premiumCrewGatchaCost);
 		Utils.DebugLog (" premiumItemGatchaCost is " + premiumItemGatchaCost );

@@ -2109,17 +2109,17 @@ public class PowerupController : MonoBehaviour {
         JSONObject listObj;
         // Serializes the selected ingredients as an array of objects, each holding only its id as
         // a string, e.g. [{"Id":"42"},{"Id":"57"}].
-        JSONObject result2 = new JSONObject(JSONObject.Type.ARRAY);
+        JSONObject ingredientsArray = new JSONObject(JSONObject.Type.ARRAY);
 
         foreach (KeyValuePair<long, PlayerInventory> entry in this.selectedIngredients)
         {
             PlayerInventory pInventory = entry.Value;
             listObj = new JSONObject(JSONObject.Type.OBJECT);
             listObj.AddField("Id", pInventory.id.ToString());
-            result2.Add(listObj);
+            ingredientsArray.Add(listObj);
         }
 
-        result = result2.ToString();
+        result = ingredientsArray.ToString();
 
         return result;
     }

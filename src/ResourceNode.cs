@@ -48,12 +48,12 @@ public class ResourceNode
 	public string translatedName() {	
 		string name = this.name;
 		
-		string Wid = "Stages"; 
-		string id = "RESOURCENODE" + this.id;
+		string sheet = "Stages"; 
+		string key = "RESOURCENODE" + this.id;
 		
 		// Always true, since both strings are built from constants just above.
-		if ( id != "" && Wid != "") {
-			name = Language.Get(id, Wid, name);
+		if ( key != "" && sheet != "") {
+			name = Language.Get(key, sheet, name);
 		}
 		
 		return name;

@@ -46,8 +46,8 @@ public class SceneLoaderInstance : MonoBehaviour {
         if (tipsJSONClass == null) {
             // Needs Resources/Data/tips.json; ShowAvatarTips reads its first child as a list of
             // entries with "key" and "EN".
-            TextAsset tipsText = (TextAsset)Resources.Load("Data/tips", typeof(TextAsset));
-            tipsJSONClass = JSONNode.Parse(tipsText.text) as JSONClass;
+            TextAsset tipsAsset = (TextAsset)Resources.Load("Data/tips", typeof(TextAsset));
+            tipsJSONClass = JSONNode.Parse(tipsAsset.text) as JSONClass;
 
             // Runs only on the first load; later resets come from HideLoaderProgress.
             ResetScene();

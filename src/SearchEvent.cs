@@ -27,13 +27,13 @@ public class SearchEvent
 	public string translatedName() {	
 		string name = this.name;
 		
-		string Wid = "Stages"; 
+		string sheet = "Stages"; 
 		// Event names share the "Stages" table with resource nodes and are told apart by the
 		// "EVENT" prefix.
-		string id = "EVENT" + this.id;
+		string key = "EVENT" + this.id;
 		
-		if ( id != "" && Wid != "") {
-			name = Language.Get(id, Wid, name);
+		if ( key != "" && sheet != "") {
+			name = Language.Get(key, sheet, name);
 		}
 		
 		return name;

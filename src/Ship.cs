@@ -81,10 +81,10 @@ public class Ship
 		// Accepts both a numeric flag and the literal string "true"; any nonzero number also
 		// counts as true.
 		if(json["ForSale"] != null){int b = json["ForSale"].AsInt; forSale = Convert.ToBoolean(b);
-		string asd = (string)json["ForSale"];if(asd == "true"){forSale = true;}}
+		string forSaleText = (string)json["ForSale"];if(forSaleText == "true"){forSale = true;}}
 		// Same dual parsing as ForSale for numeric and string payloads.
 		if(json["IsLocked"] != null){int b = json["IsLocked"].AsInt; isLocked = Convert.ToBoolean(b);
-		string asd = (string)json["IsLocked"];if(asd == "true"){isLocked = true;}}
+		string isLockedText = (string)json["IsLocked"];if(isLockedText == "true"){isLocked = true;}}
 		if(json["LockReason"] != null){lockReason = (string)json["LockReason"];}
 		if(json["SkillUlti"] != null){skillUlti = json["SkillUlti"].AsInt;}
 		if(json["EnginePrefab"] != null){enginePrefab = (string)json["EnginePrefab"];}
@@ -111,12 +111,12 @@ public class Ship
 	public string translatedName() {	
 		string name = this.shipName;
 		
-		string Wid = "Ships and Specials"; 
+		string sheet = "Ships and Specials"; 
 		// The localization key is "SHIP" plus the id; the raw shipName is the fallback text.
-		string id = "SHIP" + this.id;
+		string key = "SHIP" + this.id;
 		
-		if ( id != "" && Wid != "") {
-			name = Language.Get(id, Wid, shipName );
+		if ( key != "" && sheet != "") {
+			name = Language.Get(key, sheet, shipName );
 		}
 		
 		return name;

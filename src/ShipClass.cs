@@ -120,7 +120,7 @@ public class ShipClass
 	public string translatedName() {	
 		string name = this.name;
 		
-		string Wid = "Ships and Specials"; 
+		string sheet = "Ships and Specials"; 
 		string shipclass = string.Empty;
 		
 		// The localization keys are English names with spaces for multiword classes; an unknown id
@@ -173,7 +173,7 @@ public class ShipClass
 		}
 		
 		if ( shipclass != string.Empty ) {
-			name = Language.Get(shipclass, Wid, this.name );
+			name = Language.Get(shipclass, sheet, this.name );
 		}
 		
 		return name;
@@ -186,7 +186,7 @@ public class ShipClass
 	public string translatedShipTypeName() {	
 		string name = this.name;
 		
-		string Wid = "Ships and Specials"; 
+		string sheet = "Ships and Specials"; 
 		string shipType = string.Empty;
 		switch(GetShipType())
 		{
@@ -212,7 +212,7 @@ public class ShipClass
 		}
 		
 		if ( shipType != string.Empty ) {
-			name = Language.Get(shipType, Wid, this.name );
+			name = Language.Get(shipType, sheet, this.name );
 		}
 		
 		return name;
@@ -225,7 +225,7 @@ public class ShipClass
 	public string translatedShipTypeDesc() {	
 		string name = this.name;
 		
-		string Wid = "Ships and Specials"; 
+		string sheet = "Ships and Specials"; 
 		string shipDesc = string.Empty;
 		switch(GetShipType())
 		{
@@ -251,7 +251,7 @@ public class ShipClass
 		}
 		
 		if ( shipDesc != string.Empty ) {
-			name = Language.Get(shipDesc, Wid, this.name );
+			name = Language.Get(shipDesc, sheet, this.name );
 		}
 		
 		return name;

@@ -524,9 +524,9 @@ public class ShipCombat {
 	}
 	
 	public void AddEffects(PlayerInventory p) {
-		int i = p.skills.Count;
+		int skillCount = p.skills.Count;
 		
-		for(int j = 0;j< i; j++) {
+		for(int j = 0;j< skillCount; j++) {
 			PlayerInventorySkill el = p.skills[j];
 			if(el.effects != null) {
 				for(int k = 0; k< el.effects.Count; k++){
