@@ -154,8 +154,8 @@ public class AchievementSystemController : MonoBehaviour {
         foreach (JSONNode playerAchievement in achievementArray)
         {
             PlayerAchievement pa = new PlayerAchievement();
-            pa.id = (long)playerAchievement["Id"].AsLong;
-            pa.userId = (long)playerAchievement["UserId"].AsLong;
+            pa.id = playerAchievement["Id"].AsLong;
+            pa.userId = playerAchievement["UserId"].AsLong;
             pa.achievementId = playerAchievement["AchievementId"].AsInt;
             pa.rewardClaimed = playerAchievement["RewardClaimed"].AsBool;
             pa.isCompleted = playerAchievement["IsCompleted"].AsBool;
@@ -248,8 +248,8 @@ public class AchievementSystemController : MonoBehaviour {
                 pc.itemId = json["UpdatedAchievements"][i]["Id"].AsInt;
                 
                 PlayerAchievement pa = new PlayerAchievement();
-                pa.id = (long)json["UpdatedAchievements"][i]["Id"].AsLong;
-                pa.userId = (long)json["UpdatedAchievements"][i]["UserId"].AsLong;
+                pa.id = json["UpdatedAchievements"][i]["Id"].AsLong;
+                pa.userId = json["UpdatedAchievements"][i]["UserId"].AsLong;
                 pa.achievementId = json["UpdatedAchievements"][i]["AchievementId"].AsInt;
                 pa.rewardClaimed = json["UpdatedAchievements"][i]["RewardClaimed"].AsBool;
                 pa.isCompleted = json["UpdatedAchievements"][i]["IsCompleted"].AsBool;

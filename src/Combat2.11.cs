@@ -782,7 +782,7 @@ public partial class Combat2 : MonoBehaviour
     {
         // The stored value is floored and kept in the range 1 to 3. A missing key reads as 0 and
         // becomes 1.
-        float f = (float)Mathf.Floor(PlayerPrefs.GetFloat("combat_speed"));
+        float f = Mathf.Floor(PlayerPrefs.GetFloat("combat_speed"));
 
         if (f > 3 || f < 1)
         {
@@ -801,7 +801,7 @@ public partial class Combat2 : MonoBehaviour
     {
         ResetScreenSleepTimeoutCoroutine();
 
-        float f = (float)Mathf.Floor(PlayerPrefs.GetFloat("combat_speed"));
+        float f = Mathf.Floor(PlayerPrefs.GetFloat("combat_speed"));
 
         // Cycles the speed 1 → 2 → 3 → 1. Time.timeScale speeds up everything driven by deltaTime,
         // including the waits above.

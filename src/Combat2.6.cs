@@ -191,7 +191,7 @@ public partial class Combat2 : MonoBehaviour {
 		// The enemy side is mirrored, so the light's sideways offset is flipped with it.
 		int directionModifier = !c.isTeam() ? -1 : 1;
 		GameObject rubyraylight = CombatUIUtil.current.GetFxObject("fx_RubyRayLight", spawnPosition, c.go.transform.rotation, 3.0f);
-		rubyraylight.transform.position += c.go.transform.right * 0.1f * (float)directionModifier;
+		rubyraylight.transform.position += c.go.transform.right * 0.1f * directionModifier;
 		rubyraylight.SetActive(true);
 		
 		// HACK: Unknown bug... iTween will behave strangely if all the attributes are set at the same time
@@ -605,7 +605,7 @@ public partial class Combat2 : MonoBehaviour {
 			serialSeq = new SerialTaskCollection();
 			// The hull part of the popup is the returned total minus the shield loss. The hull bar
 			// below uses the measured hp drop instead.
-			CreatePopupTextShieldAndHull(serialSeq, target, shieldDamageTaken, (int)individualTotalDamage - (int)shieldDamageTaken, 0.4f);
+			CreatePopupTextShieldAndHull(serialSeq, target, shieldDamageTaken, individualTotalDamage - shieldDamageTaken, 0.4f);
 			
 			serialSeq.Add(UpdateShieldBar(target, shieldDamageTaken));
 			serialSeq.Add(UpdateHPBar(target, hullDamageTaken));

@@ -1022,7 +1022,7 @@ public partial class Combat2 : MonoBehaviour
         int dmgType = (int)Weapon.DamageType.Energy;
         // This does not depend on the weapons. For example, power 10 gives 500 + 250 = 750 before
         // the shield and hull steps.
-        float totalDmg = 500f + (((float)active.power) * 25.0f);
+        float totalDmg = 500f + active.power * 25.0f;
 
         //Calculate with type
         float dmgAfterShield = 0;

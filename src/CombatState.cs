@@ -78,8 +78,8 @@ public class CombatState
                 pvpMatchup.name = (string)jsonMatch["Name"];
 
                 pvpMatchup.profile = jsonMatch["Profile"].AsInt;
-                pvpMatchup.level = (int)jsonMatch["Level"].AsInt;
-                pvpMatchup.status = (int)jsonMatch["Status"].AsInt;
+                pvpMatchup.level = jsonMatch["Level"].AsInt;
+                pvpMatchup.status = jsonMatch["Status"].AsInt;
 
                 CombatState.pvpList.Add(pvpMatchup);
 
@@ -96,12 +96,12 @@ public class CombatState
                     ShipCombat sc = new ShipCombat();
 
                     sc.id = jsonFshipData["PlayerShipId"].AsLong;
-                    sc.xp = (int) jsonFshipData["Xp"].AsInt;
-                    sc.level = (int) jsonFshipData["Level"].AsInt;
-                    sc.row = (int) jsonFshipData["Row"].AsInt;
-                    sc.col = (int) jsonFshipData["Col"].AsInt;
+                    sc.xp = jsonFshipData["Xp"].AsInt;
+                    sc.level = jsonFshipData["Level"].AsInt;
+                    sc.row = jsonFshipData["Row"].AsInt;
+                    sc.col = jsonFshipData["Col"].AsInt;
 
-                    int shipId = (int)jsonFshipData["ShipId"].AsInt;
+                    int shipId = jsonFshipData["ShipId"].AsInt;
                     // An unknown ShipId leaves ship, shipclass and skin unset, but the ship is
                     // still added with its parts.
                     if (configShip.ContainsKey(shipId))
@@ -372,7 +372,7 @@ public class CombatState
 		{
             int itemType  = part["ItemType"].AsInt;
             int itemRarity  = part["ItemRarity"].AsInt;
-            int order = (int) part["ItemOrder"].AsInt;
+            int order = part["ItemOrder"].AsInt;
 
             PlayerInventory playerInventory = new PlayerInventory();
             playerInventory.initInventory(part);

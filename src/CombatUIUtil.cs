@@ -129,7 +129,7 @@ public class CombatUIUtil : MonoBehaviour
             sShipCombat.hpLeft = sShipCombat.hp / sShipCombat.hpMax;
             CombatState.avgPlayerHpLeft += sShipCombat.hpLeft;
         }
-        CombatState.avgPlayerHpLeft /= (float) leftCount;
+        CombatState.avgPlayerHpLeft /= leftCount;
 
         ShipCombat[] rightTeam = CombatState.rightChars;
         int rightCount = rightTeam.Length;
@@ -141,7 +141,7 @@ public class CombatUIUtil : MonoBehaviour
             sShipCombat.hpLeft = sShipCombat.hp / sShipCombat.hpMax;
             CombatState.avgEnemyHpLeft += sShipCombat.hpLeft;
         }
-        CombatState.avgEnemyHpLeft /= (float) rightCount;
+        CombatState.avgEnemyHpLeft /= rightCount;
     }
 
 }

@@ -268,11 +268,11 @@ public class CombatUtil
         float total = armor + resist;
         int armorType = 0;
 
-        if ((float) armor / (float) total >= 0.75f)
+        if (armor / total >= 0.75f)
         {
             armorType = (int) Weapon.DamageType.Physical;
         }
-        else if ((float) resist / (float) total >= 0.75f)
+        else if (resist / total >= 0.75f)
         {
             armorType = (int) Weapon.DamageType.Energy;
         }
@@ -416,7 +416,7 @@ public class CombatUtil
             return (int) DamageEffectiveness.Neutral;
         }
 
-        if ((float) armor / (float) total >= 0.75f)
+        if (armor / total >= 0.75f)
         {
             if (dmgType == (int) Weapon.DamageType.Physical)
             {
@@ -427,7 +427,7 @@ public class CombatUtil
                 result = (int) DamageEffectiveness.Effective;
             }
         }
-        else if ((float) resist / (float) total >= 0.75f)
+        else if (resist / total >= 0.75f)
         {
             if (dmgType == (int) Weapon.DamageType.Physical)
             {

@@ -411,8 +411,7 @@ public class HangarTutorialController : MonoBehaviour
 
 				// Switching to ship 1 and hiding every equipped icon shows the Elemental as an
 				// empty ship before Lucia is assigned.
-				int sidx = EquipmentController.current.GetShipIndex(1);
-				EquipmentController.current.SelectShip(sidx);
+				EquipmentController.current.SelectShip(EquipmentController.current.GetShipIndex(1));
 
 				spaceCannonIconEquipped.SetActive (false);
 				gaussAutoannonIconEquipped.SetActive (false);
@@ -732,8 +731,7 @@ public class HangarTutorialController : MonoBehaviour
 		// Shows the engine's level 1 stats before any fodder is picked; level 2 stats replace them
 		// after the upgrade.
 		ShowEnhanceEngineStats (fluxEngineOld, 0);
-		string itemBuffedStatsString = "\n+ 0";
-		itemBuffedStatsLabel.text = itemBuffedStatsString ;
+		itemBuffedStatsLabel.text = "\n+ 0";
 		
 		equipmentPanel.SetActive (false);
 		inventoryPanel.SetActive (false);
@@ -789,8 +787,7 @@ public class HangarTutorialController : MonoBehaviour
 		// 500 fills the bar to 15% and gives level 2 of 20. They must change together with the 125
 		// in onPowerupFodderClick and the 375 in UpdateXPBar.
 		ShowEnhanceEngineStats (fluxEngine, 375);
-		string itemBuffedStatsString = "\n+ 0";
-		itemBuffedStatsLabel.text = itemBuffedStatsString ;
+		itemBuffedStatsLabel.text = "\n+ 0";
 
 		itemDetailsLevelText.text = "2/20";
 		itemDetailsEXPText.text = "15.00%";
@@ -929,14 +926,14 @@ public class HangarTutorialController : MonoBehaviour
 		{
 			elapsedTime += Time.deltaTime;
 			addedXP = Mathf.RoundToInt((float)enhanceXP * (elapsedTime/animTime));
-			displayXP = (int)((int)oldXP + addedXP);
+			displayXP = oldXP + addedXP;
 			  
 			xpBarValue = displayXP - xpCurrentLevel;
 			resultsXPSlider.value = (xpBarValue < 0) ? 0 : xpBarValue;
 			  
 			if (resultsXPSlider.value >= resultsXPSlider.maxValue)
 			{
-				displayLevel = Level.GetLevelByXp2((int)(oldXP + addedXP));
+				displayLevel = Level.GetLevelByXp2(oldXP + addedXP);
 			  
 				xpNextLevel = Level.GetXpByLevel2(displayLevel + 1);
 				xpCurrentLevel = Level.GetXpByLevel2 (displayLevel);

@@ -29,7 +29,7 @@ public class Level
 		float diff_xp = (float)xp - max_level_xp;
 		float diff_prev_xp = (float)max_level_xp - Level.GetPlayerXpByLevel2 (Level.MAX_PLAYER_INCREMENT_LEVEL - 1);
 		float max_level_xp_gap = diff_prev_xp;
-		float diff_by_level = (diff_xp - diff_prev_xp + max_level_xp_gap) / (float)max_level_xp_gap;
+		float diff_by_level = (diff_xp - diff_prev_xp + max_level_xp_gap) / max_level_xp_gap;
 		return  Level.MAX_PLAYER_INCREMENT_LEVEL + Mathf.FloorToInt(diff_by_level);
 	}
 
@@ -45,8 +45,7 @@ public class Level
 		int max_level_xp = ((Level.MAX_PLAYER_INCREMENT_LEVEL * Level.MAX_PLAYER_INCREMENT_LEVEL) - 1) * first_xp;
 		// 500 + 69*1000 = 69,500 XP per level past 70.
 		int last_xp_gap = first_xp + ((Level.MAX_PLAYER_INCREMENT_LEVEL - 1) * next_xp);
-		int xp_level = max_level_xp + (last_xp_gap * (lvl - Level.MAX_PLAYER_INCREMENT_LEVEL));
-		return xp_level;
+		return max_level_xp + (last_xp_gap * (lvl - Level.MAX_PLAYER_INCREMENT_LEVEL));
 	}
 
 	/// <summary>

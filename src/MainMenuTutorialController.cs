@@ -177,7 +177,7 @@ public class MainMenuTutorialController : MonoBehaviour {
 		Utils.DebugLog ("processGatchaTutorial : " + gatchaTutorialProgress);
 		switch (gatchaTutorialProgress) {
 		case 1:
-			playerUnobtainium = (int)GameState.me.unobtanium;
+			playerUnobtainium = GameState.me.unobtanium;
 			// With too little currency for the hire, the whole walkthrough is skipped and the
 			// sortie scene loads.
 			if (playerUnobtainium < premiumCrewGatchaCost) { 
@@ -244,7 +244,7 @@ public class MainMenuTutorialController : MonoBehaviour {
 		ShowTutorialArrow(false);
 		// The local balance is predicted here rather than re-read, since the purchase result may
 		// not be in GameState yet.
-		playerUnobtainium = (int)GameState.me.unobtanium - premiumCrewGatchaCost;
+		playerUnobtainium = GameState.me.unobtanium - premiumCrewGatchaCost;
 		// Saving step 10 lets a restart resume at the item purchase.
 		TutorialController.UpdateTutorialProgress(10);
 		updateGatchaTutorialProgress ();

@@ -128,11 +128,9 @@ public class PlayerInventory {
 
     public int GetSellPrice()
     {
-        int price = 0;
         // Grows with the square of rarity, and level plays no part. Rarity 3 sells for 3 * 3 * 100
         // = 900.
-        price = this.rarity * this.rarity * 100;
-        return price;
+        return this.rarity * this.rarity * 100;
     }
 
     public void SetItem(int itemId,int itemType)
@@ -145,32 +143,25 @@ public class PlayerInventory {
         switch (itemType)
         {
         case (int)Item.Type.WEAPON:
-            Weapon weapon = confItem[itemId] as Weapon;
-            this.item = weapon;
+            this.item = confItem[itemId] as Weapon;
             break;
         case (int)Item.Type.ARMOR:
-            Armor armor = confItem[itemId] as Armor;
-            this.item = armor;
+            this.item = confItem[itemId] as Armor;
             break;
         case (int)Item.Type.SHIELD:
-            Shield shield = confItem[itemId] as Shield;
-            this.item = shield;
+            this.item = confItem[itemId] as Shield;
             break;
         case (int)Item.Type.ENGINE:
-            Engine engine = confItem[itemId] as Engine;
-            this.item = engine;
+            this.item = confItem[itemId] as Engine;
             break;
         case (int)Item.Type.CREW:
-            Crew crew = confItem[itemId] as Crew;
-            this.item = crew;
+            this.item = confItem[itemId] as Crew;
             break;
         case (int)Item.Type.GACHA:
-            Gacha gacha = confItem[itemId] as Gacha;
-            this.item = gacha;
+            this.item = confItem[itemId] as Gacha;
             break;
         case (int)Item.Type.ITEM:
-            Item general = confItem[itemId] as Item;
-            this.item = general;
+            this.item = confItem[itemId] as Item;
             break;
         }
     }

@@ -1097,9 +1097,8 @@ public class PowerupController : MonoBehaviour {
         if (slotChild == null)
         {            
             GameObject prefab = inventoryPanelItemsHolder.transform.Find("Powerup Item Icon").gameObject;            
-            GameObject current = (GameObject) Instantiate(prefab.gameObject, prefab.transform.position, prefab.transform.rotation);
-            current.name = "Item" + slotId;            
-            child = current;
+            child = (GameObject) Instantiate(prefab.gameObject, prefab.transform.position, prefab.transform.rotation);
+            child.name = "Item" + slotId;            
             child.transform.SetParent(inventoryPanelItemsHolder.transform, false);
         }
         else
@@ -1653,12 +1652,10 @@ public class PowerupController : MonoBehaviour {
         // Evolve fee scales with (rarity + 1) cubed and does not depend on the ingredients.
         // Example: rarity 2 gives 27, so 27 * 200 = 5400 credits and 27 * 5 = 135 mineral.
         multiplyValue = multiplyValue * multiplyValue * multiplyValue;
-        int atual2 = multiplyValue * EVOLVE_CREDITS_MULTIPLIER_FEE;
-        fee.Add("credits", atual2);
+        fee.Add("credits", multiplyValue * EVOLVE_CREDITS_MULTIPLIER_FEE);
 
         // RM
-        int atual = multiplyValue * EVOLVE_MINERAL_MULTIPLIER_FEE;
-        fee.Add("mineral", atual);
+        fee.Add("mineral", multiplyValue * EVOLVE_MINERAL_MULTIPLIER_FEE);
 
         return fee;
     }

@@ -39,7 +39,7 @@ public class ShipExplosionTest : MonoBehaviour {
 				continue;
 			}
 
-			FracturedObject script = shipArray[count].GetComponentInChildren<FracturedObject>() as FracturedObject;
+			FracturedObject script = shipArray[count].GetComponentInChildren<FracturedObject>();
 			
 			if (script != null)
 			{

@@ -29,7 +29,7 @@ public class ShipTurretScript : MonoBehaviour {
 		Hashtable args3 = new Hashtable();
 		args3.Add( "amount" , amountToBeRotated );
 		args3.Add( "easeType" , "linear" );
-		args3.Add( "time" , (float)timeToRotate );
+		args3.Add( "time" , timeToRotate );
 		
 		AudioManager.current.play_sfx("sfx_turret_rotate1", false);
 		

@@ -82,7 +82,7 @@ public class ShopPopupController : MonoBehaviour {
 		}
 		
 		// Make sure there's an event system.
-		EventSystem[] eventSystems = FindObjectsOfType<EventSystem>() as EventSystem[];
+		EventSystem[] eventSystems = FindObjectsOfType<EventSystem>();
 		// When no EventSystem exists one is created, but Show then returns without opening. The
 		// shop opens on the next call.
 		if(eventSystems.Length <= 0){
@@ -226,8 +226,7 @@ public class ShopPopupController : MonoBehaviour {
 			// The NoClose dialog stays up while the request runs and is replaced by the result
 			// message on success.
 			MessageControllerNew.ShowMessage(LocalizationPackage.Language.Get("PROCESSING", "General") + "...", MessageControllerNew.Type.NoClose, null, null);
-			var result = BgServer.CreatePost(url, form);
-			result.Subscribe(
+			BgServer.CreatePost(url, form).Subscribe(
 				x => { PurchaseUtilityPackageResult (x); },
 				ex => { BgServer.ErrorResponse(ex, "Error buying credits"); }
 			);
