@@ -86,13 +86,13 @@ public class CollectionsController : MonoBehaviour {
             if (!item.canEquip) continue;
             if (item.description == "Template") continue;
             if (item.type > 5) continue;
-            if (item.type == 5)
+            if (item.type == (int)Item.Type.Crew)
             {
                 crewOrdered.Add(item);
                 continue;
             }
           
-            if (item.type != 5)
+            if (item.type != (int)Item.Type.Crew)
             {
                 partsOrdered.Add(item);
                 continue;
@@ -220,7 +220,7 @@ public class CollectionsController : MonoBehaviour {
                 // Shows the item's 1-based place in the sorted list, not its id.
                 frames[a].numberText.text = (itemIndex+1) + string.Empty;
 
-                if (itemToShow[itemIndex].type == 5) //crew
+                if (itemToShow[itemIndex].type == (int)Item.Type.Crew)
                 {
                     StartCoroutine(Utils.SetTextureAssetBundle("Thumb/" + itemToShow[itemIndex].iconName, frames[a].itemImage, Utils.TextureType.Crew, true, false)); //true to queue download
                 }
@@ -345,7 +345,7 @@ public class CollectionsController : MonoBehaviour {
             {
                 Item item = confItem[itemUnlock.itemId] as Item;
 
-                if (item.type == 5)
+                if (item.type == (int)Item.Type.Crew)
                 {
                     unlockedCrew++;
                 }

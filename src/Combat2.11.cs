@@ -32,7 +32,7 @@ public partial class Combat2 : MonoBehaviour
         ParallelTaskCollection launchTasks = new ParallelTaskCollection();
         ParallelTaskCollection targetTasks = new ParallelTaskCollection();
 
-        int DamageType = 1;
+        int damageType = (int)Weapon.DamageType.Physical;
         float hpMaxDamageRatio = 0.15f; //15%
         // The damage scales with the attacker's own max hull, not its power. For example, an hpMax
         // of 2000 gives 300 base damage per target.
@@ -61,7 +61,7 @@ public partial class Combat2 : MonoBehaviour
             // Damage is applied to the target's stats right here, while the visuals are only
             // queued. Any later reads of t.hp or t.shieldHp in this loop see the values after the
             // hit.
-            float damage = ProcessShipDamage(baseDamage, DamageType, c, t);
+            float damage = ProcessShipDamage(baseDamage, damageType, c, t);
             totalDamage += (int)damage;
 
             // Only the first target gets the cinematic and the defender camera shot. All the
@@ -175,7 +175,7 @@ public partial class Combat2 : MonoBehaviour
         }
         // Hits every active ship in the chosen target's column, rows 0 to 2 of the enemy grid, as
         // drawn above. The grid must have at least 3 rows in its first dimension.
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < MAX_ROW; i++)
         {
             st = formation[i, t.col];
             if (st != null && !st.deactivated)
@@ -192,7 +192,7 @@ public partial class Combat2 : MonoBehaviour
         ParallelTaskCollection launchTasks = new ParallelTaskCollection();
         ParallelTaskCollection targetTasks = new ParallelTaskCollection();
 
-        int DamageType = 3;
+        int damageType = (int)Weapon.DamageType.Explosive;
         float hpMaxDamageRatio = 0.25f; // 25%
         // For example, an hpMax of 2000 gives 500 base damage to each ship in the column.
         float baseDamage = c.hpMax * hpMaxDamageRatio;
@@ -218,7 +218,7 @@ public partial class Combat2 : MonoBehaviour
             ShipCombat t1 = targets[i];
             float shieldHp = t1.shieldHp;
             float hp = t1.hp;
-            float damage = ProcessShipDamage(baseDamage, DamageType, c, t1);
+            float damage = ProcessShipDamage(baseDamage, damageType, c, t1);
 
             totalDamage += (int)damage;
 
@@ -349,7 +349,7 @@ public partial class Combat2 : MonoBehaviour
         // For example, a power of 10 gives 1000 + 300 = 1300 base damage.
         float baseDamage = 1000f + c.power * 30; //based on power, not percentage
         float damage = 0;
-        int DamageType = 1;
+        int damageType = (int)Weapon.DamageType.Physical;
         int shieldDrained = 0;
         int damageTotal = 0;
         int currentTargetShields = (int)t.shieldHp;
@@ -358,7 +358,7 @@ public partial class Combat2 : MonoBehaviour
         // snapshotted just before.
         if (t.shieldHp > 0)
         {
-            damage = CombatUtil.CalculateDmgAfterShield(baseDamage, DamageType, t);
+            damage = CombatUtil.CalculateDmgAfterShield(baseDamage, damageType, t);
             shieldDrained = currentTargetShields - (int)t.shieldHp;
         }
         else
@@ -371,7 +371,7 @@ public partial class Combat2 : MonoBehaviour
         // When the shield absorbs everything, the hull is untouched and damageTotal stays 0.
         if (damage != 0)
         {
-            damage = CombatUtil.CalculateDmg(damage, DamageType, c, t);
+            damage = CombatUtil.CalculateDmg(damage, damageType, c, t);
             damageTotal = CombatUtil.toNearestInt(damage);
             t.receiveDamage(damageTotal);
         }
@@ -385,7 +385,7 @@ public partial class Combat2 : MonoBehaviour
         ParallelTaskCollection combat_ptc = new ParallelTaskCollection();
         SerialTaskCollection combat_stc = new SerialTaskCollection();
 
-        Color32 styleColor = GetDamageEffectivenessColor(DamageType, t);
+        Color32 styleColor = GetDamageEffectivenessColor(damageType, t);
         // Shows the shield and hull damage together as one number.
         combat_stc.Add(UpdateDisplayDamageCoroutine(0, shieldDrained + damageTotal, string.Empty, styleColor, styleColor));
         combat_stc.Add(HardcodedMeteorDriveCameraSequence(c, t));
@@ -643,7 +643,7 @@ public partial class Combat2 : MonoBehaviour
         seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(c, true));
         lightningStormPt.Add(CameraOnShipFront(c, c.isTeam()));
 
-        int DamageType = 2;
+        int damageType = (int)Weapon.DamageType.Energy;
         float baseDamage = 300f + c.power * 20;
         int totalDamage = 0;
         // Changed before the damage loop, so every target's damage is computed after the change.
@@ -654,7 +654,7 @@ public partial class Combat2 : MonoBehaviour
             t = targets[i];
             float shieldHp = t.shieldHp;
             float hp = t.hp;
-            float damage = ProcessShipDamage(baseDamage, DamageType, c, t);
+            float damage = ProcessShipDamage(baseDamage, damageType, c, t);
             totalDamage += (int)damage;
 
             SerialTaskCollection sequence_stc = new SerialTaskCollection();

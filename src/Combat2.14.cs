@@ -225,7 +225,7 @@ public partial class Combat2 : MonoBehaviour {
         activeShip.SetCurrentMaxAction (CombatUtil.ACTION_COOLDOWN_MAX_ACTION, ActionBarRed);
         activeShip.AddShipAction (activeShip.currentMaxAction * 0.5f, true);
 
-        activeShip.currentQueuedActionType = 3;
+        activeShip.currentQueuedActionType = (int)CombatUtil.QueuedActionType.ActionCooldown;
         targetIndicator.SetActive (false);
         HideEnemyShipArrows ();
         ShowAttackIndicator (false, true);

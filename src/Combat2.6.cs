@@ -50,7 +50,7 @@ public partial class Combat2 : MonoBehaviour {
 		}
 		
 		// The ruby ray damages the target and any ship in the same column
-		for (int i = 0; i < 3; i++) {
+		for (int i = 0; i < MAX_ROW; i++) {
 			target = grid[i, t.col];
 			if (target != null && !target.deactivated) {
 				targets.Add(target);
@@ -71,7 +71,7 @@ public partial class Combat2 : MonoBehaviour {
 		float damage = 1000 + (c.power * 35.0f);
 		float totalDamage = 0;
 		int shieldDamage = 0;
-		int type = 2;
+		int type = (int)Weapon.DamageType.Energy;
 		
 		// Apply damage to the targets
 		for (int i = 0; i < targets.Count; i++) {
@@ -85,7 +85,7 @@ public partial class Combat2 : MonoBehaviour {
 			// Apply damage after shield
 			int targetShieldHp = (int)target.shieldHp;
 			if (target.shieldHp > 0) {
-				totalDamage = CombatUtil.CalculateDmgAfterShield(damage, 2, target);
+				totalDamage = CombatUtil.CalculateDmgAfterShield(damage, type, target);
 				shieldDamage = targetShieldHp - (int)target.shieldHp;
 			}
 			else {
@@ -330,7 +330,7 @@ public partial class Combat2 : MonoBehaviour {
 		float damage = 500 + (c.power * 30.0f);
 		float totalDamage = 0;
 		int displayedDamage = 0;
-		int type = 3;
+		int type = (int)Weapon.DamageType.Explosive;
 		int shieldDamage = 0;
 		
 		// Apply damage after shield
@@ -571,7 +571,7 @@ public partial class Combat2 : MonoBehaviour {
 		// Setup damage
 		int totalDamage = 0;
 		float damage  = 0;
-		int type = 3;
+		int type = (int)Weapon.DamageType.Explosive;
 		
 		// Calculate damage based on attack
 		damage = 1500 + CombatUtil.GetTotalWeaponDamage(c, type) * 1.25f;
@@ -795,7 +795,7 @@ public partial class Combat2 : MonoBehaviour {
 		float damage = c.hpMax * 0.35f;
 		float totalDamage = 0;
 		int shieldDamage = 0;
-		int type = 1;
+		int type = (int)Weapon.DamageType.Physical;
 		
 		// Apply damage after shield
 		int shieldHp = (int)c.shieldHp;

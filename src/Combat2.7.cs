@@ -798,10 +798,10 @@ public partial class Combat2 : MonoBehaviour
 
         // The base damage is read with type 1 and then resolved with type 3. Both the shield and
         // hull steps and the effectiveness color use type 3.
-        int dmgType = 3;
+        int dmgType = (int)Weapon.DamageType.Explosive;
         // The damage is 150% of the caster's total weapon damage for type 1. For example, 400
         // becomes 600.
-        float totalDmg = CombatUtil.GetTotalWeaponDamage(active, 1) * 1.5f;
+        float totalDmg = CombatUtil.GetTotalWeaponDamage(active, (int)Weapon.DamageType.Physical) * 1.5f;
 
         //Calculate with type
         float dmgAfterShield = 0;

@@ -28,7 +28,7 @@ public partial class Combat2 : MonoBehaviour {
         // the team, otherwise the left grid. All three columns of that row are hit.
         ShipCombat[,] formationGrid = isTeam ? rightFormationGrid : leftFormationGrid;
         int row = target.row;
-        for ( int col = 0; col < 3; col++ ) {
+        for ( int col = 0; col < MAX_COL; col++ ) {
             // The loop reuses target for each grid cell, so after it the variable no longer holds
             // the original single target.
             target = formationGrid[row, col];
@@ -84,7 +84,7 @@ public partial class Combat2 : MonoBehaviour {
 
         // FullAuto applies one damage total to every ship in the row. With a weapon total of 200,
         // each target takes 300 before shield and type modifiers.
-        int damageType = 1;
+        int damageType = (int)Weapon.DamageType.Physical;
         float totalDamage = CombatUtil.GetTotalWeaponDamage( activeShip, damageType ) * 1.5f;
         float hullDamage = 0f;
         int shieldDamage = 0;
@@ -261,7 +261,7 @@ public partial class Combat2 : MonoBehaviour {
         sourceTasks.Add( HardcodedMegatonFire( activeShip ) );
         sourceTasks.Add( DisplayDamageInfoCoroutine( activeShip.ShipSpecialName, activeShip.ShipSpecialIconName, TextureType.Skill, 0.5f ) );
 
-        int damageType = 3;
+        int damageType = (int)Weapon.DamageType.Explosive;
         // A flat 1000 is added to three times the weapon total of type 3. With a total of 200 that
         // gives 1600 before modifiers.
         float totalDamage = 1000f + CombatUtil.GetTotalWeaponDamage( activeShip, damageType ) * 3f;
@@ -489,7 +489,7 @@ public partial class Combat2 : MonoBehaviour {
         };
         ParallelTaskCollection tasks = new ParallelTaskCollection();
         tasks.Add( DisplayDamageInfoCoroutine( c.ShipSpecialName, c.ShipSpecialIconName, TextureType.Skill, 0.5f ) );
-        int damageType = 1;
+        int damageType = (int)Weapon.DamageType.Physical;
         // A flat 500 is added to twice the type 1 weapon total. ProcessShipDamage applies the
         // damage now and returns the total shown.
         float baseDamage = 500f + CombatUtil.GetTotalWeaponDamage( c, damageType ) * 2f;
@@ -552,7 +552,7 @@ public partial class Combat2 : MonoBehaviour {
         // and 30 current, the action ends at 0.
         t.action -= t.currentMaxAction * 0.5f;
         t.action = Mathf.Max( t.action, 0f );
-        int damageType = 2;
+        int damageType = (int)Weapon.DamageType.Energy;
         float baseDamage = CombatUtil.GetTotalWeaponDamage( c, damageType ) * 1.5f + 500f;
         float shieldBefore = t.shieldHp;
         float hpBefore = t.hp;

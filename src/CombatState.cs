@@ -379,7 +379,7 @@ public class CombatState
 
 			switch (itemType)
 			{
-				case 1:
+				case (int)Item.Type.Weapon:
                     sc.shipWeapons.Add(playerInventory);
 
                     Weapon weapon = playerInventory.item as Weapon;
@@ -397,28 +397,28 @@ public class CombatState
 
 					break;
 
-				case 2:
+				case (int)Item.Type.Armor:
 					sc.shipArmor = playerInventory;	
 
                     sc.AddEffects(playerInventory);
 
 					break;
 
-				case 3:
+				case (int)Item.Type.Shield:
                     sc.shipShield = playerInventory;
 
                     sc.AddEffects(playerInventory);
 
 					break;
 
-				case 4:
+				case (int)Item.Type.Engine:
                     sc.shipEngine = playerInventory;
 
                     sc.AddEffects(playerInventory);
 
 					break;
 
-				case 5:
+				case (int)Item.Type.Crew:
                     playerInventory.itemOrder = order;
 					
                     sc.shipCrews.Add(playerInventory);

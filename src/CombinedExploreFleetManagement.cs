@@ -143,7 +143,7 @@ public class CombinedExploreFleetManagement : MonoBehaviour
 
         foreach (KeyValuePair<long, PlayerInventory> playerinventory in GameState.me.inventory)
         {
-            if (playerinventory.Value.shipId == ps.id && playerinventory.Value.itemType == 5)
+            if (playerinventory.Value.shipId == ps.id && playerinventory.Value.itemType == PlayerInventory.CREW_TYPE)
             {
                 // itemOrder is taken as 1-based. A crew item with order 0 or above
                 // crewIcons.Length would index outside the icon array.

@@ -34,7 +34,7 @@ public class EquipmentItem{
 		this.isSelected = false;
 
 		// Only status 2 counts as equipped; any other status leaves holderId untouched.
-		if(inventory.status == 2)
+		if(inventory.status == (int)PlayerInventory.EquipStatus.Ship)
 		{
 			this.isEquipped = true;
 
@@ -49,19 +49,19 @@ public class EquipmentItem{
 			// order 1 gives holderId 3.
 			switch(inventory.itemType)
 			{
-                case 1:
+                case (int)Item.Type.Weapon:
                     holderId = inventory.itemOrder - 1;
                 break;
-                case 2:
+                case (int)Item.Type.Armor:
                     holderId = (inventory.itemOrder - 1) + 3;
                 break;
-                case 3:
+                case (int)Item.Type.Shield:
                     holderId = (inventory.itemOrder - 1) + 4;
                 break;
-                case 4:
+                case (int)Item.Type.Engine:
                     holderId = (inventory.itemOrder - 1) + 5;
                 break;
-                case 5:
+                case (int)Item.Type.Crew:
                     holderId = (inventory.itemOrder - 1) + 6;
                 break;
                 // Unknown types get -1, which would fail as a container index in

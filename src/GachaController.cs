@@ -155,9 +155,9 @@ public class GachaController : MonoBehaviour
     }
     void UpdateAchievementProgressText()
     {
-        string s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_ITEM_ACHIEVEMENT_ID) + " / " + 10);
+        string s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_ITEM_ACHIEVEMENT_ID) + " / " + Constants.PURCHASED_GACHA_GUARANTEE_MAX_QTY);
         buyItemPremiumPurchasedText.text = s;
-        s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_CREW_ACHIEVEMENT_ID) + " / " + 10);
+        s = string.Format(LocalizationPackage.Language.Get("X_PURCHASED", "Gacha"), GetAchievementProgress(Constants.PURCHASED_GACHA_CREW_ACHIEVEMENT_ID) + " / " + Constants.PURCHASED_GACHA_GUARANTEE_MAX_QTY);
         buyCrewPremiumPurchasedText.text = s;
     }
 
@@ -173,7 +173,7 @@ public class GachaController : MonoBehaviour
             if (kv.Value.achievementId == achievementId)
             {
                 kv.Value.progress += 1;
-                if (kv.Value.progress >= 10) kv.Value.progress = 0;
+                if (kv.Value.progress >= Constants.PURCHASED_GACHA_GUARANTEE_MAX_QTY) kv.Value.progress = 0;
                 entryFound = true;
                 break;
             }
@@ -470,7 +470,7 @@ public class GachaController : MonoBehaviour
 
         // itemType 5 is treated as crew, matching the ItemType values used in
         // TestServerDelayOpenGacha; every other type goes down the item path.
-        if (inventory.itemType == 5)
+        if (inventory.itemType == PlayerInventory.CREW_TYPE)
         {
             SetupCrewResultFX();
             MessageControllerNew.ShowMessage(LocalizationPackage.Language.Get("LOADING", "General") + "...", MessageControllerNew.Type.NoClose, null);

@@ -95,12 +95,12 @@ public class GameState {
 	/// </summary>
 	public static void SetEnergyRegenRate() {
 		if(GameState.me.memberLevel > 0) {
-			fuelRegenRate = 300;
-			energyRegenRate = 1800;
+			fuelRegenRate = Constants.FUEL_REGEN_VIP;
+			energyRegenRate = Constants.ENERGY_REGEN_VIP;
 		}
 		else {
-			fuelRegenRate = 300;
-			energyRegenRate = 1800;
+			fuelRegenRate = Constants.FUEL_REGEN;
+			energyRegenRate = Constants.ENERGY_REGEN;
 		}
 	}
 

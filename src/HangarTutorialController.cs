@@ -1230,7 +1230,7 @@ public class HangarTutorialController : MonoBehaviour
 		
 		// Only tutorial values 4 and 7 save progress and leave the scene. For any other value the
 		// panels close and the scene stays.
-		if (GameState.me.tutorial == 4)
+		if (GameState.me.tutorial == TutorialController.TUTORIAL_HANGAR_UNLOCK_SHIP_2)
 		{
 			TutorialController.UpdateTutorialProgress(5);
 
@@ -1257,17 +1257,17 @@ public class HangarTutorialController : MonoBehaviour
 		{
 			switch (p.itemType)
 			{
-				case 2:
+				case (int)Item.Type.Armor:
 					if (entry.Key.Equals("Shield") || entry.Key.Equals("Recovery"))
 						continue;
 						
 					break;
-				case 3:
+				case (int)Item.Type.Shield:
 					if (entry.Key.Equals("Armor") || entry.Key.Equals("Resist"))
 						continue;
 						
 					break;
-				case 4:
+				case (int)Item.Type.Engine:
 					if (entry.Key.Equals("Shield") || entry.Key.Equals("Recovery"))
 						continue;
 						

@@ -405,7 +405,7 @@ public class MainMenuTutorialController : MonoBehaviour {
 		}
 
 		// Saves step 3, which points at the hangar on the next menu load.
-		TutorialController.UpdateTutorialProgress (3);
+		TutorialController.UpdateTutorialProgress (TutorialController.TUTORIAL_HANGAR_UNLOCK_SHIP_1);
 		SceneLoaderController.CallSceneLoader ("fleet_manage", string.Empty);
 	}
 

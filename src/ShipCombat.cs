@@ -217,7 +217,7 @@ public class ShipCombat {
 		// This is set after calculateStats so the bar length starts from the basic attack.
 		// capStats then lifts speed to at least the minimum.
 		currentMaxAction = CombatUtil.BASIC_ATK_MAX_ACTION;
-		currentQueuedActionType = 0;
+		currentQueuedActionType = (int)CombatUtil.QueuedActionType.None;
 		capStats ();
 	}
 
@@ -551,11 +551,11 @@ public class ShipCombat {
 		// Trigger codes are 0 passive, 1 start turn, 2 start attack, 10 end attack, 3 attack hit,
 		// 4 start defend, 9 end defend and 5 defend hit. Any other code drops the effect without
 		// notice.
-		switch(se.effect.triggerAt) {
-		case 0: // passive - stats
+		switch((SkillEffect.Trigger)se.effect.triggerAt) {
+		case SkillEffect.Trigger.Stats: // passive - stats
 			// Target 0 or 1 feeds this ship's own stats. Other targets go to the battle-wide list
 			// with this ship recorded as the source, and are lost if that list is null.
-			if(se.effect.target == 0 || se.effect.target == 1) {
+			if(se.effect.target == (int)SkillEffect.Target.Default || se.effect.target == (int)SkillEffect.Target.Self) {
 				effectStats.Add(se);				
 			} else {
 				CombatEffectSource ces = new CombatEffectSource();
@@ -567,25 +567,25 @@ public class ShipCombat {
 				}
 			}
 			break;
-		case 1: // start turn
+		case SkillEffect.Trigger.StartTurn: // start turn
 			effectStartTurn.Add(se);
 			break;
-		case 2: // start attack
+		case SkillEffect.Trigger.StartAttack: // start attack
 			effectStartAttack.Add(se);
 			break;
-		case 10: // end attack
+		case SkillEffect.Trigger.EndAttack: // end attack
 			effectEndAttack.Add(se);
 			break;	
-		case 3: // on attack hit
+		case SkillEffect.Trigger.AttackOnHit: // on attack hit
 			effectOnAttackHit.Add(se);
 			break;
-		case 4: // start defend
+		case SkillEffect.Trigger.StartDefend: // start defend
 			effectStartDefend.Add(se);
 			break;
-		case 9: // end defend
+		case SkillEffect.Trigger.EndDefend: // end defend
 			effectEndDefend.Add(se);
 			break;		
-		case 5: // on defend hit
+		case SkillEffect.Trigger.DefendOnHit: // on defend hit
 			effectOnDefendHit.Add(se);
 			break;	
 		}			
