@@ -328,7 +328,7 @@ public partial class Combat2 : MonoBehaviour {
 
         // Damage type 3 chooses the explosive spawn points before density is checked. A density
         // that is neither heavy nor light gets no list, so nothing is fired.
-        if (weapon.damageType == 3) {
+        if (weapon.damageType == (int)Weapon.DamageType.Explosive) {
             spawnList = battleShipScript.ExplosiveWeaponSpawnLocation;
         } else if (weapon.density == (int)Weapon.Density.Heavy) {
             spawnList = battleShipScript.PhysicalWeaponSpawnLocation;
@@ -415,7 +415,7 @@ public partial class Combat2 : MonoBehaviour {
                     tweenArgs.Add("time", travelTime);
                     tweenArgs.Add("orientToPath", true);
 
-                    if (weapon.damageType == 3) { // Make path for missiles since they're bigger
+                    if (weapon.damageType == (int)Weapon.DamageType.Explosive) { // Make path for missiles since they're bigger
                         //Point 1 is near the firing position
                         Vector3 firstVector = spawn.transform.position;
                         firstVector += spawn.transform.forward * 1.5f;
@@ -455,7 +455,7 @@ public partial class Combat2 : MonoBehaviour {
                             projectileScript.sfxExplosionName = weapon.sfxExplosion;
                         } else {
                             projectileScript.sfxExplosionName = CombatUtil.GetShieldImpactSFX(weapon.damageType);
-                            if (weapon.damageType == 3) {
+                            if (weapon.damageType == (int)Weapon.DamageType.Explosive) {
                                 projectileScript.fxExplosionName = "fx_MissileShockwaveExplosion";
                             }
                         }
@@ -749,7 +749,7 @@ public partial class Combat2 : MonoBehaviour {
 
         float targetHp = 0f;
         float targetShield = 0f;
-        bool huge = true;
+        bool isGreen = true;
 
         if (attacker.ship.special != null) {
             switch (attacker.ship.special.id) {
@@ -761,7 +761,7 @@ public partial class Combat2 : MonoBehaviour {
                 targetHp = 500 + attacker.power * WEAPON_TRAVEL_DISTANCE;
                 targetShield = 500 + attacker.power * WEAPON_TRAVEL_DISTANCE;
                 // Only this special uses the blue beam and also heals the shield.
-                huge = false;
+                isGreen = false;
                 break;
             case 90 : //ARMORCUT
                 targetHp = 500 + attacker.power * 25;
@@ -774,7 +774,7 @@ public partial class Combat2 : MonoBehaviour {
         CameraSequence camSeqRepair;
         if (!isSelfTarget) {
             seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(target));
-            mainSeq.Add(HardcodedHealingBeam(attacker, huge));
+            mainSeq.Add(HardcodedHealingBeam(attacker, isGreen));
             camSeqRepair = new CameraSequence();
             camSeqRepair.cameraStartPosition = new Vector3(1f, 0.5f, 3f);
             camSeqRepair.cameraLookAtPosition = new Vector3(0, 0, 0);
@@ -802,7 +802,7 @@ public partial class Combat2 : MonoBehaviour {
         ParallelTaskCollection seqDamage = new ParallelTaskCollection();
         SerialTaskCollection seqHealBeamHit = new SerialTaskCollection();
 
-        seqHealBeamHit.Add(HardcodedHealingBeamHitTarget(target, isSelfTarget, huge));
+        seqHealBeamHit.Add(HardcodedHealingBeamHitTarget(target, isSelfTarget, isGreen));
         // Passing the gain as a negative amount makes UpdateHPBar raise the bar.
         seqHealBeamHit.Add(UpdateHPBar(target, -shipHpTaken));
 

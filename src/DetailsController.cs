@@ -73,8 +73,7 @@ public class DetailsController : MonoBehaviour {
 	public static void ShowDetails(string title, string details, string texture_path = "", Utils.TextureType type = Utils.TextureType.Equipment, bool showSellButton = false, long inventoryId = -1, SellCallBack sellCallBack = null) {
 		// Opens the canvas on demand. If Init fails, nothing is shown.
 		if (!thisCanvas || !thisCanvas.activeInHierarchy) {
-			bool ret = Init();
-			if (!ret)
+			if (!Init())
 				return;
 		}
 
@@ -83,8 +82,7 @@ public class DetailsController : MonoBehaviour {
 
 	public static void ShowInventoryDetails(long inventoryId, SellCallBack sellCallBack = null) {
 		if (!thisCanvas || !thisCanvas.activeInHierarchy) {
-			bool ret = Init();
-			if (!ret)
+			if (!Init())
 				return;
 		}
 
@@ -93,8 +91,7 @@ public class DetailsController : MonoBehaviour {
 
 	public static void ShowItemDetails(Item item) {
 		if (!thisCanvas || !thisCanvas.activeInHierarchy) {
-			bool ret = Init();
-			if (!ret)
+			if (!Init())
 				return;
 		}
 

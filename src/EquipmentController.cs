@@ -476,7 +476,7 @@ public class EquipmentController : MonoBehaviour
 		{
 			// Scroll Down to show selected item.
 			ScrollRect scrollRect = iconsScrollPanel.transform.parent.GetComponent<ScrollRect>();
-			float pos = ((float)equippedItemPos / (float)count);
+			float pos = equippedItemPos / count;
 			// ScrollRect's verticalNormalizedPosition is 1 at the top, so the fraction is
 			// inverted: 0.25 becomes 0.75.
 			pos = 1 - pos;
@@ -1044,7 +1044,6 @@ public class EquipmentController : MonoBehaviour
     /// </summary>
     string EquipDataToJSONString()
     {
-        string equipData = string.Empty;
 
         JSONObject eObj;
         JSONObject arr = new JSONObject(JSONObject.Type.ARRAY);
@@ -1065,9 +1064,7 @@ public class EquipmentController : MonoBehaviour
             arr.Add(eObj);
         }
 
-        equipData = arr.ToString();
-
-        return equipData;
+        return arr.ToString();
     }
 
     public void UpdateInventoryPanel()
@@ -1384,12 +1381,9 @@ public class EquipmentController : MonoBehaviour
 
             foreach(KeyValuePair<string, string> pair in stats)
             {
-                string zKey = pair.Key;
-                string zVal = pair.Value;
+                string statLabel = Utils.translatedItemStatName(pair.Key);
 
-                string zTemp = Utils.translatedItemStatName(zKey);
-
-                stats_str += zTemp + ": " + zVal + "\n";
+                stats_str += statLabel + ": " + pair.Value + "\n";
             }
             crewDetailsStatsText.text = stats_str;
 
@@ -1546,9 +1540,9 @@ public class EquipmentController : MonoBehaviour
                 else if(ei.inventory.itemType == (int)Item.Type.Engine && (pair.Key == "Shield" || pair.Key == "Recovery"))
                     continue;
                 
-                string zTemp = Utils.translatedItemStatName(pair.Key);
+                string statLabel = Utils.translatedItemStatName(pair.Key);
                 
-                stats_str += zTemp + ": " + pair.Value + "\n";
+                stats_str += statLabel + ": " + pair.Value + "\n";
             }
             
             itemDetailsStatsText.text = stats_str;
@@ -1883,8 +1877,8 @@ public class EquipmentController : MonoBehaviour
         //Reset all equipped items to off, and then find which shotcuts to activate, hide the others
         for (int i = 0; i < equipContainers.Count(); i ++)
         {
-            EquipmentIconEquippedHolder ieeh = equipContainers[i].GetComponent<EquipmentIconEquippedHolder>();
-            EquipmentNewGUIIcon currSlot = ieeh.itemHolderIcon;
+            EquipmentIconEquippedHolder equippedHolder = equipContainers[i].GetComponent<EquipmentIconEquippedHolder>();
+            EquipmentNewGUIIcon currSlot = equippedHolder.itemHolderIcon;
 
             //Deactive currSlot, then re-enable it if it has an item
             currSlot.equipmentItem = null;
@@ -1908,7 +1902,7 @@ public class EquipmentController : MonoBehaviour
                 }
 
                 // We have found a match!
-                if(equipment.inventory.itemType == (int)(ieeh.itemType) && equipment.itemOrder == ieeh.itemOrder)
+                if(equipment.inventory.itemType == (int)(equippedHolder.itemType) && equipment.itemOrder == equippedHolder.itemOrder)
                 {
                     // Update display information
                     if(equipment.inventory.level >= Rarity.GetMaxLevel(equipment.inventory.rarity))
@@ -1961,7 +1955,7 @@ public class EquipmentController : MonoBehaviour
                 weaponAccuracy = false;
             }
 
-            Dictionary<string, float> str = equipment.inventory.GetStatsVal (0);
+            Dictionary<string, float> itemStats = equipment.inventory.GetStatsVal (0);
             #region Skill effects that adds current ship stats
             // Check for skills that might add current ship stats
             int skillCount = equipment.inventory.skills.Count;
@@ -1989,27 +1983,27 @@ public class EquipmentController : MonoBehaviour
             }
             #endregion
             
-            foreach (KeyValuePair<string,float> _val in str)
+            foreach (KeyValuePair<string,float> stat in itemStats)
             {
-                string _key = _val.Key;
-                float _valueVal = _val.Value;
+                string statName = stat.Key;
+                float statValue = stat.Value;
 
-                if (_key == "Accuracy")
+                if (statName == "Accuracy")
                 {
                     if (weaponAccuracy)
                     {
-                        accuracy += _valueVal;
+                        accuracy += statValue;
                         continue;
                     }
                 }
 
-                if (invstats.ContainsKey(_key))
+                if (invstats.ContainsKey(statName))
                 {
-                    invstats [_key] += _valueVal;
+                    invstats [statName] += statValue;
                 }
                 else
                 {
-                    invstats [_key] = _valueVal;
+                    invstats [statName] = statValue;
                 }
             }
         }
@@ -2094,8 +2088,7 @@ public class EquipmentController : MonoBehaviour
 
     bool IsDeviceType(string pattern)
     {
-        string _deviceModel = SystemInfo.deviceModel;
-        if (Regex.IsMatch(_deviceModel, pattern, RegexOptions.IgnoreCase) == true)
+        if (Regex.IsMatch(SystemInfo.deviceModel, pattern, RegexOptions.IgnoreCase) == true)
         {
             return true;
         }
@@ -2636,7 +2629,7 @@ public class EquipmentController : MonoBehaviour
             return;
             
         MessageControllerNew.ShowMessage(LocalizationPackage.Language.Get("CONFIRM_PURCHASE", "General"), 
-        MessageControllerNew.Type.Confirm, (MessageControllerInstance.CallBack)UnlockShipSkin); 
+        MessageControllerNew.Type.Confirm, UnlockShipSkin); 
     }
 
     private bool CanUnlockShipSkin(bool showErrorMessage = false)

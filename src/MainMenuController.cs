@@ -182,15 +182,15 @@ public class MainMenuController : MonoBehaviour {
 			foreach(var p in GameState.me.inventory)
 			{
 				PlayerInventory inv = p.Value;
-				if(inv.itemType==5 && inv.status!=0 && inv.itemOrder==1){
+				if(inv.itemType==(int)Item.Type.Crew && inv.status!=0 && inv.itemOrder==1){
 					commanderId = inv.item.id; break;
 				}
 			}
 		}
 
-		Crew player = confCrew[commanderId] as Crew;
+		Crew commander = confCrew[commanderId] as Crew;
 
-		StartCoroutine(Utils.SetTextureAssetBundle(player.iconNameThumb, playerImage, Utils.TextureType.Crew, true,false));
+		StartCoroutine(Utils.SetTextureAssetBundle(commander.iconNameThumb, playerImage, Utils.TextureType.Crew, true,false));
 	}
 	
 	// Update is called once per frame
@@ -518,10 +518,10 @@ public class MainMenuController : MonoBehaviour {
 
 		switch (GameState.me.tutorial)
 		{
-			case 2:
+			case (int)TutorialController.TutorialSet.StoryCutscene1:
 				mainMenuTutorialController.StartStoryCutscene1();
 				break;
-			case 5:
+			case (int)TutorialController.TutorialSet.StarmapTutorial:
 				mainMenuTutorialController.StartStarmapTutorial();
 				break;
 			case 8:
@@ -607,10 +607,10 @@ public class MainMenuController : MonoBehaviour {
 	//UPDATE QTY
 	public void UpdateGachaAmountDisplay(){
 		int totalGachaTickets = 0;
-		totalGachaTickets += GameState.me.GetItemAmount(555);
-		totalGachaTickets += GameState.me.GetItemAmount(556);
-		totalGachaTickets += GameState.me.GetItemAmount(296);
-		totalGachaTickets += GameState.me.GetItemAmount(553);
+		totalGachaTickets += GameState.me.GetItemAmount((int)GachaController.GachaID.Crew_Regular);
+		totalGachaTickets += GameState.me.GetItemAmount((int)GachaController.GachaID.Crew_Elite);
+		totalGachaTickets += GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Standard_Crate);
+		totalGachaTickets += GameState.me.GetItemAmount((int)GachaController.GachaID.Item_Rare_Crate);
 		if(totalGachaTickets > 0)
 		{
 			gachaAmountLabel.transform.parent.gameObject.SetActive(true);

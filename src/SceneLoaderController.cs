@@ -71,20 +71,20 @@ public class SceneLoaderController : MonoBehaviour {
 
 	public static void HideOtherUI(bool deactivateOtherUI = true) {
 		//Hide existing canvases.
-		Canvas[] gameObjects = GameObject.FindObjectsOfType<Canvas>();
+		Canvas[] canvases = GameObject.FindObjectsOfType<Canvas>();
 		// Replaced on every call, so ShowOtherUI restores only what the latest call hid; with
 		// deactivateOtherUI false the list stays empty.
 		hiddenCanvases = new List<Canvas>();		//clear
-		for (var i = 0; i < gameObjects.Length; i++) {
-			Canvas go = gameObjects [i];
+		for (var i = 0; i < canvases.Length; i++) {
+			Canvas canvas = canvases [i];
 			// Matched by the name Init gives the instantiated prefab.
-			if (go.name == GAMEOBJECT_NAME) {													//skip: don't deactivate the Scene Loader itself
+			if (canvas.name == GAMEOBJECT_NAME) {													//skip: don't deactivate the Scene Loader itself
 				continue;
 			}
-			else if (go.gameObject.activeInHierarchy) {
+			else if (canvas.gameObject.activeInHierarchy) {
 				if (deactivateOtherUI) {
-					go.gameObject.SetActive (false);											//deactivate
-					hiddenCanvases.Add (go);													//store
+					canvas.gameObject.SetActive (false);											//deactivate
+					hiddenCanvases.Add (canvas);													//store
 				}
 			}
 		}
