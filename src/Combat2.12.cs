@@ -753,10 +753,10 @@ public partial class Combat2 : MonoBehaviour
 		// pass below reads them back from each CombatResultWeapon.
 		for (int i = 0; i < data.weapList.Count; i++)
 		{
-			CombatResultWeapon age = data.weapList[i];
-			if (age == null) { continue; }
+			CombatResultWeapon weaponResult = data.weapList[i];
+			if (weaponResult == null) { continue; }
 
-			Weapon w = age.weap;
+			Weapon w = weaponResult.weap;
 			if (w == null) { continue; }
 
 			bool isGlancingBlow = false;
@@ -790,8 +790,8 @@ public partial class Combat2 : MonoBehaviour
 				}
 			}
 
-			age.isGlancingBlow = isGlancingBlow;
-			age.isCriticalHit = isCritical;
+			weaponResult.isGlancingBlow = isGlancingBlow;
+			weaponResult.isCriticalHit = isCritical;
 		}
 
 		/*
@@ -805,21 +805,21 @@ public partial class Combat2 : MonoBehaviour
 
 		for (int x = 0; x < data.weapList.Count; x++)
 		{
-			CombatResultWeapon age = data.weapList[x];
-			if (age == null) { continue; }
+			CombatResultWeapon weaponResult = data.weapList[x];
+			if (weaponResult == null) { continue; }
 
-			ShipEquip e = age.equip;
+			ShipEquip e = weaponResult.equip;
 			if (e == null || e.weapon == null) { continue; }
 
-			Weapon w = age.weap;
+			Weapon w = weaponResult.weap;
 			if (w == null) { continue; }
 
 			// Per-weapon multipliers are cleared before this weapon's on-hit skills run, so one
 			// weapon's bonuses never carry into the next.
 			CombatSkill.resetMultiplierWeapon();
 
-			bool isGlancingBlow = age.isGlancingBlow;
-			bool isCritical = age.isCriticalHit;
+			bool isGlancingBlow = weaponResult.isGlancingBlow;
+			bool isCritical = weaponResult.isCriticalHit;
 
 			// Apply inbuilt effects: Glancing Blow
 			if (isGlancingBlow)
@@ -968,32 +968,32 @@ public partial class Combat2 : MonoBehaviour
 				tmpShieldDmg = 0;
 			}
 
-			age.shipDmg = (int)tmpShipDmg;
+			weaponResult.shipDmg = (int)tmpShipDmg;
 			// Clamps each weapon's reported damage to the hull left after earlier weapons in this
 			// volley. Example: hull 100, weapons deal 60 then 70, so the second reports 40. The
 			// full 70 still goes into shipDmg and the totals.
-			age.actualShipDmg = (totalShipDmg + age.shipDmg) > t.hp ? Mathf.Max((int)t.hp - totalShipDmg, 0) : age.shipDmg;
-			age.shieldDmg = (int)tmpShieldDmg;
-			age.infoIndex = weapCount;
+			weaponResult.actualShipDmg = (totalShipDmg + weaponResult.shipDmg) > t.hp ? Mathf.Max((int)t.hp - totalShipDmg, 0) : weaponResult.shipDmg;
+			weaponResult.shieldDmg = (int)tmpShieldDmg;
+			weaponResult.infoIndex = weapCount;
 
 			if (w.damageType == 1)
 			{
-				c.totalWeaponDamageDealtPhysical += (age.shipDmg + age.shieldDmg);
-				t.totalWeaponDamageDealtPhysical += (age.shipDmg + age.shieldDmg);
+				c.totalWeaponDamageDealtPhysical += (weaponResult.shipDmg + weaponResult.shieldDmg);
+				t.totalWeaponDamageDealtPhysical += (weaponResult.shipDmg + weaponResult.shieldDmg);
 			}
 			else if (w.damageType == 2)
 			{
-				c.totalWeaponDamageDealtEnergy += (age.shipDmg + age.shieldDmg);
-				t.totalWeaponDamageDealtEnergy += (age.shipDmg + age.shieldDmg);
+				c.totalWeaponDamageDealtEnergy += (weaponResult.shipDmg + weaponResult.shieldDmg);
+				t.totalWeaponDamageDealtEnergy += (weaponResult.shipDmg + weaponResult.shieldDmg);
 			}
 			else if (w.damageType == 3)
 			{
-				c.totalWeaponDamageDealtExplosive += (age.shipDmg + age.shieldDmg);
-				t.totalWeaponDamageDealtExplosive += (age.shipDmg + age.shieldDmg);
+				c.totalWeaponDamageDealtExplosive += (weaponResult.shipDmg + weaponResult.shieldDmg);
+				t.totalWeaponDamageDealtExplosive += (weaponResult.shipDmg + weaponResult.shieldDmg);
 			}
 
-			c.totalWeaponDamageAll += (age.shipDmg + age.shieldDmg);
-			t.totalWeaponDamageAll += (age.shipDmg + age.shieldDmg);
+			c.totalWeaponDamageAll += (weaponResult.shipDmg + weaponResult.shieldDmg);
+			t.totalWeaponDamageAll += (weaponResult.shipDmg + weaponResult.shieldDmg);
 
 			totalShipDmg += (int)tmpShipDmg;
 			totalDmg += (int)tmpShipDmg;

@@ -154,13 +154,13 @@ public partial class Combat2 : MonoBehaviour {
 			}
 		}
 
-        PoolManager.ObjectPool poolVonBomber = PoolManager.Pool.AddPool("MolochHeavyBomber", Resources.Load("Ships/MolochHeavyBomber") as GameObject);
-        if (poolVonBomber != null)
+        PoolManager.ObjectPool poolMolochHeavyBomber = PoolManager.Pool.AddPool("MolochHeavyBomber", Resources.Load("Ships/MolochHeavyBomber") as GameObject);
+        if (poolMolochHeavyBomber != null)
         {
-            poolVonBomber.MaxInstances = 16;
-            poolVonBomber.InitialPoolSize = 16;
-            poolVonBomber.AllowReparenting = true;
-            poolVonBomber.LimitReached = PoolManager.LimitReachedAction.Recycle;
+            poolMolochHeavyBomber.MaxInstances = 16;
+            poolMolochHeavyBomber.InitialPoolSize = 16;
+            poolMolochHeavyBomber.AllowReparenting = true;
+            poolMolochHeavyBomber.LimitReached = PoolManager.LimitReachedAction.Recycle;
         }
 
         PoolManager.ObjectPool poolFX_CannonProjectile3 = PoolManager.Pool.AddPool("fx_CannonProjectile3", Resources.Load("FX/fx_CannonProjectile3") as GameObject);
@@ -226,7 +226,7 @@ public partial class Combat2 : MonoBehaviour {
 		defaultCamRotation = Camera.main.transform.rotation;
 		defaultLookAt = Camera.main.transform.forward*1000f;
 		defaultFov = Camera.main.fieldOfView;
-		cameraFollowScript = Camera.main.gameObject.AddComponent<SmoothFollowCSharp> () as SmoothFollowCSharp;
+		cameraFollowScript = Camera.main.gameObject.AddComponent<SmoothFollowCSharp> ();
 		if (cameraFollowScript != null) {
 			cameraFollowScript.target = null;
 			cameraFollowScript.distance = 1.5f;
@@ -274,7 +274,7 @@ public partial class Combat2 : MonoBehaviour {
 	}
 
 	void InitShipFormation() {
-		int colCount = 3;
+		int colCount = MAX_COL;
 
 		if (chars == null) {
 			MessageControllerNew.ShowMessage ("Error loading fleet data.", MessageControllerNew.Type.Close);
@@ -337,17 +337,17 @@ public partial class Combat2 : MonoBehaviour {
 					string newShieldPrefab = (ship.shipShield.item as Shield).shieldPrefab;
 					// Default shield scale when the prefab has no shield collider to copy its
 					// world scale from.
-					Vector3 shieldCollierScaleSize = new Vector3(2f,2f,2f);
+					Vector3 shieldColliderScaleSize = new Vector3(2f,2f,2f);
 					//clear prefab before copying new prefab
 					if(scr.ShipShieldCollider != null) {
-						shieldCollierScaleSize = scr.ShipShieldCollider.transform.lossyScale;
-                        ship.shieldScale = shieldCollierScaleSize;
+						shieldColliderScaleSize = scr.ShipShieldCollider.transform.lossyScale;
+                        ship.shieldScale = shieldColliderScaleSize;
 						// The prefab's own shield collider is destroyed and replaced by the
 						// equipped shield's prefab at the same world scale.
 						Destroy(scr.ShipShieldCollider);
 					}
 					GameObject shieldPrefab = Instantiate(Resources.Load("FX/Shield/" + newShieldPrefab),ship.go.transform.position,ship.go.transform.rotation) as GameObject;
-					shieldPrefab.transform.localScale = shieldCollierScaleSize;
+					shieldPrefab.transform.localScale = shieldColliderScaleSize;
 					shieldPrefab.transform.parent = go.transform;
 					scr.ShipShieldCollider = shieldPrefab;
 					ShipShieldColliderScript shieldScript = scr.ShipShieldCollider.GetComponentInChildren<ShipShieldColliderScript>();
@@ -375,9 +375,9 @@ public partial class Combat2 : MonoBehaviour {
 					}
 					MechaPrefabScript mechaScr = go.GetComponent<MechaPrefabScript>();
 					if(mechaScr!=null&&mechaScr.AllThrusters!=null&&mechaScr.AllThrusters.Length>0){
-						foreach (GameObject AllThrusters in mechaScr.AllThrusters) {
-							GameObject engine = Instantiate(Resources.Load ("FX/Engine/fx_OrangeThruster"), AllThrusters.transform.position, AllThrusters.transform.rotation) as GameObject;
-							engine.transform.parent = AllThrusters.transform;
+						foreach (GameObject thruster in mechaScr.AllThrusters) {
+							GameObject engine = Instantiate(Resources.Load ("FX/Engine/fx_OrangeThruster"), thruster.transform.position, thruster.transform.rotation) as GameObject;
+							engine.transform.parent = thruster.transform;
 							engine.SetActive(true);
 						}
 						// After thrusters are attached to every mecha thruster point, the upper

@@ -715,7 +715,7 @@ public partial class Combat2: MonoBehaviour {
 			if (!IsValidTarget(defenders[i]))
 				continue;
 
-			p = (float)defenders[i].hp / (float)defenders[i].hpMax;
+			p = defenders[i].hp / defenders[i].hpMax;
 			if (fallback == null || percent > p) {
 				fallback = defenders [i];
 				percent = p;

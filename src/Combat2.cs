@@ -401,14 +401,14 @@ void Start () {
 	// Weapon data is inline JSON in the format Weapon.init reads. The physical weapon fires 15
 	// shots 0.05 apart, so the last shot leaves about 0.7 after the first, and each shot travels
 	// for 0.5.
-	string a = "{\"DamageType\":1,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_CannonProjectile2\",\"PrefabExplosion\":\"fx_Explosion3\",\"SfxWeapon\":\"\",\"SfxExplosion\":\"explosion\"}";
+	string physicalWeaponJson = "{\"DamageType\":1,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_CannonProjectile2\",\"PrefabExplosion\":\"fx_Explosion3\",\"SfxWeapon\":\"\",\"SfxExplosion\":\"explosion\"}";
 	// Same timing as the physical weapon but DamageType 2 with laser effects. It has no
 	// SfxExplosion key, so that value comes from whatever Weapon.init does when the key is absent.
-	string b = "{\"DamageType\":2,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_SingleRedLaser\",\"PrefabExplosion\":\"fx_RedSparksExplosionShort\",\"SfxWeapon\":\"\"}";
+	string energyWeaponJson = "{\"DamageType\":2,\"Density\":1,\"TotalShot\":15,\"DelayTime\":0.05,\"TravelTime\":0.5,\"PrefabOnshoot\":\"fx_MiningunMuzzleFlash\",\"PrefabWeapon\":\"fx_SingleRedLaser\",\"PrefabExplosion\":\"fx_RedSparksExplosionShort\",\"SfxWeapon\":\"\"}";
 
 	// A parse failure here stops Start early, which skips the UI setup and the scene load below.
-	JSONNode physicalJSON = SimpleJSON.JSON.Parse(a);
-	JSONNode energyJSON = SimpleJSON.JSON.Parse(b);
+	JSONNode physicalJSON = SimpleJSON.JSON.Parse(physicalWeaponJson);
+	JSONNode energyJSON = SimpleJSON.JSON.Parse(energyWeaponJson);
 
 	MechaPhysicalWeapon = new Weapon();
 	MechaPhysicalWeapon.init(physicalJSON);

@@ -91,20 +91,18 @@ public static class DateUtils {
 		}
 
 		DateTime curServerTime = GameState.serverTime;
-		TimeSpan timeSinceLastSeen = laterParsedDate.Subtract (curServerTime);
+		TimeSpan timeRemaining = laterParsedDate.Subtract (curServerTime);
 
-		int range = (int)timeSinceLastSeen.TotalSeconds;
+		int range = (int)timeRemaining.TotalSeconds;
 
 		if (range <= 0) {
 			return "00:00:00";
 		}
 
-		string countStr = string.Format("{0:D2}:{1:D2}:{2:D2}",
-			(int)(timeSinceLastSeen.TotalHours),
-			timeSinceLastSeen.Minutes,
-			timeSinceLastSeen.Seconds);
-
-		return countStr;
+		return string.Format("{0:D2}:{1:D2}:{2:D2}",
+			(int)(timeRemaining.TotalHours),
+			timeRemaining.Minutes,
+			timeRemaining.Seconds);
 	}
 
 	public static int GetDaysDifferenceFromToday(string startString) {

@@ -24,7 +24,7 @@ public class FloatText : MonoBehaviour
 	{
 		// Destroys the whole game object, not just this component, so anything else on it goes
 		// too.
-		UnityEngine.Object.Destroy((UnityEngine.Object)base.gameObject);
+		UnityEngine.Object.Destroy(base.gameObject);
 	}
 
 	private void Start()

@@ -99,12 +99,12 @@ public class PlayerShip
 		float charge = ship.baseCharge + (stLvl * ship.levelCharge);  // also here/
 		
 		stats.Add("HP",hp);
-		stats.Add("Armor",(float)(ship.baseArmor));
-		stats.Add("Resist",(float)(ship.baseResist));
+		stats.Add("Armor",ship.baseArmor);
+		stats.Add("Resist",ship.baseResist);
 		stats.Add("Power",charge);
-		stats.Add("Speed",(float)(ship.baseSpeed));
-		stats.Add("Evasion",(float)(ship.baseEvasion));
-		stats.Add("Critical",(float)(ship.baseCritical));	
+		stats.Add("Speed",ship.baseSpeed);
+		stats.Add("Evasion",ship.baseEvasion);
+		stats.Add("Critical",ship.baseCritical);	
 		return stats;
 	}
 	
@@ -193,11 +193,11 @@ public class PlayerShip
 				//The value is from ship stat/inventory stat
 				//get the value of the stat
 				float invStatVal = invstats.ContainsKey(effect.valueOf) ? invstats[effect.valueOf] : 0;
-				float behStatVal = shipStats.ContainsKey(effect.valueOf) ? shipStats[effect.valueOf] : 0;
+				float shipStatVal = shipStats.ContainsKey(effect.valueOf) ? shipStats[effect.valueOf] : 0;
 				
 				// Example: base 5, factor 0.1, ship stat 200 plus item stat 50 gives 5 + 0.1 * 250
 				// = 30.
-				val = effect.effectValueBase + (effect.effectValue * (behStatVal + invStatVal));
+				val = effect.effectValueBase + (effect.effectValue * (shipStatVal + invStatVal));
 			}
 			else
 			{
@@ -225,7 +225,7 @@ public class PlayerShip
 			if(invstats.ContainsKey("Accuracy")) temp  = invstats["Accuracy"];
 			// Example: weapons with 80 and 60 accuracy plus 10 from other sources give 70 + 10 =
 			// 80.
-			invstats["Accuracy"] = (float) (accuracyVal / weaponCount) + temp;
+			invstats["Accuracy"] = accuracyVal / weaponCount + temp;
 		}
 		
 		// Add special Total Power Cost and Total Capacity stat

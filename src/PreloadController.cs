@@ -123,8 +123,7 @@ public class PreloadController : MonoBehaviour {
         RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
         rng.GetBytes(randomBytes);
         ulong randomPart = BitConverter.ToUInt64(randomBytes, 0);
-        string newid = "sbs" + randomPart + "." + Math.Round(sec.TotalSeconds);
-        return newid;
+        return "sbs" + randomPart + "." + Math.Round(sec.TotalSeconds);
     }
 
     /// <summary>
@@ -290,9 +289,9 @@ public class PreloadController : MonoBehaviour {
         // Reset first. If the server sends no "version_android" property, the check below always
         // passes.
         GameState.version = 0;
-        foreach (JSONNode dataVersion in propData)
+        foreach (JSONNode property in propData)
         {
-            string propKey = (string)dataVersion["PropertyKey"];
+            string propKey = (string)property["PropertyKey"];
 
             if (propKey == null)
                 continue;
@@ -300,56 +299,56 @@ public class PreloadController : MonoBehaviour {
             switch (propKey)
             {
                 case "version_android":
-                    GameState.version = dataVersion["PropertyValue"].AsInt;
+                    GameState.version = property["PropertyValue"].AsInt;
                     break;
                 case "level_cap_player":
-                    Level.MAX_PLAYER_LEVEL = dataVersion["PropertyValue"].AsInt;
+                    Level.MAX_PLAYER_LEVEL = property["PropertyValue"].AsInt;
                     break;
                 case "level_cap_ship":
-                    Level.MAX_SHIP_LEVEL = dataVersion["PropertyValue"].AsInt;
+                    Level.MAX_SHIP_LEVEL = property["PropertyValue"].AsInt;
                     break;
                 case "capacity_limit_bounty":
-                    Constants.PVP_FUEL_CAP = dataVersion["PropertyValue"].AsInt;
+                    Constants.PVP_FUEL_CAP = property["PropertyValue"].AsInt;
                     break;
                 case "capacity_limit_fuel":
-                    Constants.FUEL_CAP = dataVersion["PropertyValue"].AsInt;
+                    Constants.FUEL_CAP = property["PropertyValue"].AsInt;
                     break;
                 case "pvp_point_multi":
-                    Constants.THREAT_LEVEL_INFAMY_MULTIPLIER = dataVersion["PropertyValue"].AsFloat;
+                    Constants.THREAT_LEVEL_INFAMY_MULTIPLIER = property["PropertyValue"].AsFloat;
                     break;
                 case "pvp_level_multi":
-                    Constants.THREAT_LEVEL_PLAYER_LEVEL_MULTIPLIER = dataVersion["PropertyValue"].AsFloat;
+                    Constants.THREAT_LEVEL_PLAYER_LEVEL_MULTIPLIER = property["PropertyValue"].AsFloat;
                     break;
                 case "pvp_ship_count_multi":
-                    Constants.THREAT_LEVEL_SHIP_COUNT_MULTIPLIER = dataVersion["PropertyValue"].AsFloat;
+                    Constants.THREAT_LEVEL_SHIP_COUNT_MULTIPLIER = property["PropertyValue"].AsFloat;
                     break;
                 case "pvp_ship_level_multi":
-                    Constants.THREAT_LEVEL_SHIP_LEVEL_MULTIPLIER = dataVersion["PropertyValue"].AsFloat;
+                    Constants.THREAT_LEVEL_SHIP_LEVEL_MULTIPLIER = property["PropertyValue"].AsFloat;
                     break;
                 case "pvp_equip_level_multi":
-                    Constants.THREAT_LEVEL_ITEM_LEVEL_MULTIPLIER = dataVersion["PropertyValue"].AsFloat;
+                    Constants.THREAT_LEVEL_ITEM_LEVEL_MULTIPLIER = property["PropertyValue"].AsFloat;
                     break;
                 case "guild_join_min_level":
-                    Guild.GUILD_JOIN_MIN_LEVEL = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_JOIN_MIN_LEVEL = property["PropertyValue"].AsInt;
                     break;
                 case "guild_create_min_level":
-                    Guild.GUILD_CREATE_MIN_LEVEL = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_CREATE_MIN_LEVEL = property["PropertyValue"].AsInt;
                     break;
                 case "guild_max_member_size":
-                    Guild.GUILD_MAX_MEMBER_SIZE = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_MAX_MEMBER_SIZE = property["PropertyValue"].AsInt;
                     break;
                 case "guild_create_cost":
-                    Guild.GUILD_CREATE_COST = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_CREATE_COST = property["PropertyValue"].AsInt;
                     break;
                 case "guild_demote_leader_inactive_days":
-                    Guild.GUILD_DEMOTE_LEADER_INACTIVE_DAYS = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_DEMOTE_LEADER_INACTIVE_DAYS = property["PropertyValue"].AsInt;
                     break;
                 case "guild_kick_member_inactive_days":
-                    Guild.GUILD_KICK_MEMBER_INACTIVE_DAYS = dataVersion["PropertyValue"].AsInt;
+                    Guild.GUILD_KICK_MEMBER_INACTIVE_DAYS = property["PropertyValue"].AsInt;
                     break;
                 case "promotion_toggle":
                     // Only the value 1 turns the promotion on. Any other value turns it off.
-                    if (dataVersion["PropertyValue"].AsInt == 1)
+                    if (property["PropertyValue"].AsInt == 1)
                     {
                         Constants.PROMOTION_ACTIVE = true;
                     }else
@@ -715,25 +714,25 @@ public class PreloadController : MonoBehaviour {
             }
         }
         //player ship owns (inventory)
-        foreach (DictionaryEntry us in aiShips)
+        foreach (DictionaryEntry entry in aiShips)
         {
-            PlayerShip user = us.Value as PlayerShip;
-            user.ship = ships[user.shipId] as Ship;
+            PlayerShip aiShip = entry.Value as PlayerShip;
+            aiShip.ship = ships[aiShip.shipId] as Ship;
 
-            if (user.ship != null)
-                user.shipclass = user.ship.shipClass;
+            if (aiShip.ship != null)
+                aiShip.shipclass = aiShip.ship.shipClass;
 
             //check for skins
-            if (user.shipId > 0)
+            if (aiShip.shipId > 0)
             {
-                if (user.ship != null && user.skinId > 0 && user.ship.skinList.ContainsKey(user.skinId))
+                if (aiShip.ship != null && aiShip.skinId > 0 && aiShip.ship.skinList.ContainsKey(aiShip.skinId))
                 {
-                    user.skin = user.ship.skinList[user.skinId];
+                    aiShip.skin = aiShip.ship.skinList[aiShip.skinId];
                 }
 
-                if (user.note != null && user.note != string.Empty)
+                if (aiShip.note != null && aiShip.note != string.Empty)
                 {
-                    GameState.aiShipNameList[user.id] = user.note;
+                    GameState.aiShipNameList[aiShip.id] = aiShip.note;
                 }
             }
         }
@@ -903,12 +902,12 @@ public class PreloadController : MonoBehaviour {
         BgServer.CreatePost("user/initsession2", form)
             .Subscribe
             (
-                x => { InititalizeUser(x); },
+                x => { InitializeUser(x); },
                 ex => { BgServer.ErrorResponse(ex, "Error Get Player Init"); }
             );
     }
 
-    void InititalizeUser(string res)
+    void InitializeUser(string res)
     {
         JSONNode data = BgServer.HasError(res);
         if (data == null)
@@ -1005,12 +1004,12 @@ public class PreloadController : MonoBehaviour {
             PlayerPrefs.SetString("Language",GameState.me.language);
 
             //Set selected language for alert message prompt
-            foreach (KeyValuePair<SystemLanguage, string> data2 in Constants.SupportedLanguages) 
+            foreach (KeyValuePair<SystemLanguage, string> supportedLanguage in Constants.SupportedLanguages) 
             {
-                if (data2.Value == GameState.me.language)
+                if (supportedLanguage.Value == GameState.me.language)
                 {
                     //Set Game State selected language
-                    GameState.selectedLang = data2.Key;
+                    GameState.selectedLang = supportedLanguage.Key;
                     break;
                 }
             }

@@ -15,14 +15,14 @@ public class ShareController : MonoBehaviour {
 
   public void ShareImage(string newTitle, string m_shareMessage) {
     // This fixed store link is sent as the URL, with a screenshot attached.
-    string shareImagePath = "market://details?id=com.calbevia.starbattleships";
+    string storeUrl = "market://details?id=com.calbevia.starbattleships";
 
     shareTitle = newTitle;
     shareCaption = m_shareMessage;
 
     VoxelBusters.NativePlugins.ShareSheet shareSheet = new VoxelBusters.NativePlugins.ShareSheet();
     shareSheet.Text = m_shareMessage;
-    shareSheet.URL = shareImagePath;
+    shareSheet.URL = storeUrl;
     shareSheet.AttachScreenShot();
     // On tablets the share popover points at the last touch position.
     NPBinding.UI.SetPopoverPointAtLastTouchPosition();

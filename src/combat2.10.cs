@@ -64,13 +64,13 @@ public partial class Combat2 : MonoBehaviour {
 
 		ParallelTaskCollection all = new ParallelTaskCollection();
 		// specific attack and visuals per ship if any
-		float randValue = 500f + s.power * 20;
-		float shieldHealValue = randValue;
+		float totalShieldHeal = 500f + s.power * 20;
+		float shieldHealValue = totalShieldHeal;
 		if(targets.Count > 1) {
-			shieldHealValue = randValue / targets.Count;
+			shieldHealValue = totalShieldHeal / targets.Count;
 		}
-		for(int numTargets=0; numTargets<targets.Count; numTargets++) {
-			t = targets[numTargets];
+		for(int i=0; i<targets.Count; i++) {
+			t = targets[i];
 			float shieldValueBeforeHealed = t.shieldHp;
 			t.HealShield(shieldHealValue);
 			// shield bar update
@@ -151,19 +151,19 @@ public partial class Combat2 : MonoBehaviour {
 		if(t == null) return;
 
 		// get the target first 
-		bool bTargetIsTeam = sAttacker.isTeam();
+		bool bAttackerIsTeam = sAttacker.isTeam();
 		ShipCombat[,] tFormationGrid;
 		List<ShipCombat> targets = new List<ShipCombat>();
 		ShipCombat sT = null;
 		// A team attacker hits the right grid and a non-team attacker hits the left grid.
-		if(bTargetIsTeam) {
+		if(bAttackerIsTeam) {
 			tFormationGrid = rightFormationGrid;
 		} else {
 			tFormationGrid = leftFormationGrid;
 		}
 		// Collects every active ship in the target's column, front to back by row index. The
 		// chosen target's own row does not matter here, only its column.
-		for(int i = 0; i < 3; i++) {
+		for(int i = 0; i < MAX_ROW; i++) {
 			sT = tFormationGrid[i, t.col];
 			if(sT != null && !sT.deactivated) {				
 				targets.Add(sT);
@@ -262,7 +262,7 @@ public partial class Combat2 : MonoBehaviour {
 			}
 
 			// on receive damage camera move
-			cameraTaskCollection.Add(CameraOnReceiveDamage(t, !bTargetIsTeam));
+			cameraTaskCollection.Add(CameraOnReceiveDamage(t, !bAttackerIsTeam));
 			cameraTaskCollection.Add(tTaskCollection);
 
 			coordinatedAttackTaskCollection.Add(cameraTaskCollection);
@@ -372,13 +372,13 @@ public partial class Combat2 : MonoBehaviour {
 		if(t == null) return;
 
 		// get the target first 
-		bool bTargetIsTeam = sAttacker.isTeam();
+		bool bAttackerIsTeam = sAttacker.isTeam();
 		ShipCombat[,] tFormationGrid;
 		List<ShipCombat> targets = new List<ShipCombat>();
 		List<ShipCombat> secondaryTargets = new List<ShipCombat>();
 		ShipCombat sT = null;
 		targets.Add(t);
-		if(bTargetIsTeam) {
+		if(bAttackerIsTeam) {
 			tFormationGrid = rightFormationGrid;
 		} else {
 			tFormationGrid = leftFormationGrid;
@@ -389,7 +389,7 @@ public partial class Combat2 : MonoBehaviour {
 			for(int j = -1; j <= 1; j++) {
 				int rowValue = t.row + i;
 				int colValue = t.col + j;
-				if(rowValue >= 0 && rowValue < 3 && colValue >= 0 && colValue < 3) {
+				if(rowValue >= 0 && rowValue < MAX_ROW && colValue >= 0 && colValue < MAX_COL) {
 					sT = tFormationGrid[rowValue, colValue];
 					// sT will be a random ship within 1 row or 1 column of the original target, different from target
 					if((sT != null && sT != t) && !sT.deactivated) {				
@@ -508,7 +508,7 @@ public partial class Combat2 : MonoBehaviour {
 			}
 
 			// on receive damage camera move
-			cameraTaskCollection.Add(CameraOnReceiveDamage(t, !bTargetIsTeam));
+			cameraTaskCollection.Add(CameraOnReceiveDamage(t, !bAttackerIsTeam));
 			cameraTaskCollection.Add(PlayCameraSequence(t, cameraPath2));
 			cameraTaskCollection.Add(tTaskCollection);
 
