@@ -687,15 +687,15 @@ public partial class Combat2 : MonoBehaviour
 
 			CombatSkill.session["WeaponsFired"] += 1f;
 
-			if (w.damageType == 1)
+			if (w.damageType == (int)Weapon.DamageType.Physical)
 			{
 				CombatSkill.session["TotalPhysicalWeaponsFired"] += 1f;
 			}
-			else if (w.damageType == 2)
+			else if (w.damageType == (int)Weapon.DamageType.Energy)
 			{
 				CombatSkill.session["TotalEnergyWeaponsFired"] += 1f;
 			}
-			else if (w.damageType == 3)
+			else if (w.damageType == (int)Weapon.DamageType.Explosive)
 			{
 				CombatSkill.session["TotalExplosiveWeaponsFired"] += 1f;
 			}
@@ -857,15 +857,15 @@ public partial class Combat2 : MonoBehaviour
 			CombatSkill.session["AttackerHpPercent"] = c.GetShipHpPercent();
 			CombatSkill.session["DefenderHpPercent"] = t.GetShipHpPercent();
 
-			if (w.damageType == 1)
+			if (w.damageType == (int)Weapon.DamageType.Physical)
 			{
 				CombatSkill.session["WeaponPhysical"] = 1f;
 			}
-			else if (w.damageType == 2)
+			else if (w.damageType == (int)Weapon.DamageType.Energy)
 			{
 				CombatSkill.session["WeaponEnergy"] = 1f;
 			}
-			else if (w.damageType == 3)
+			else if (w.damageType == (int)Weapon.DamageType.Explosive)
 			{
 				CombatSkill.session["WeaponExplosive"] = 1f;
 			}
@@ -976,17 +976,17 @@ public partial class Combat2 : MonoBehaviour
 			weaponResult.shieldDmg = (int)tmpShieldDmg;
 			weaponResult.infoIndex = weapCount;
 
-			if (w.damageType == 1)
+			if (w.damageType == (int)Weapon.DamageType.Physical)
 			{
 				c.totalWeaponDamageDealtPhysical += (weaponResult.shipDmg + weaponResult.shieldDmg);
 				t.totalWeaponDamageDealtPhysical += (weaponResult.shipDmg + weaponResult.shieldDmg);
 			}
-			else if (w.damageType == 2)
+			else if (w.damageType == (int)Weapon.DamageType.Energy)
 			{
 				c.totalWeaponDamageDealtEnergy += (weaponResult.shipDmg + weaponResult.shieldDmg);
 				t.totalWeaponDamageDealtEnergy += (weaponResult.shipDmg + weaponResult.shieldDmg);
 			}
-			else if (w.damageType == 3)
+			else if (w.damageType == (int)Weapon.DamageType.Explosive)
 			{
 				c.totalWeaponDamageDealtExplosive += (weaponResult.shipDmg + weaponResult.shieldDmg);
 				t.totalWeaponDamageDealtExplosive += (weaponResult.shipDmg + weaponResult.shieldDmg);

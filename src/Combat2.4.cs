@@ -84,7 +84,7 @@ public partial class Combat2: MonoBehaviour {
 		
 		// animation loop for attack indicator
 		if (attackIndicator != null) {
-			if (!attackIndicator.activeInHierarchy && isAwaitingPlayerCommand && chars[char_active] != null && chars[char_active].currentQueuedActionType == 1) {
+			if (!attackIndicator.activeInHierarchy && isAwaitingPlayerCommand && chars[char_active] != null && chars[char_active].currentQueuedActionType == (int)CombatUtil.QueuedActionType.BasicAtk) {
 				attackIndicator.SetActive(true);
 			}
 			if (attackIndicator.activeInHierarchy && lr != null) {
@@ -310,7 +310,7 @@ public partial class Combat2: MonoBehaviour {
 				
 				// Accuracy and advantage arrows apply only while a basic attack is queued.
 				// Otherwise the labels and arrows are cleared.
-				if (c.currentQueuedActionType != 1) {
+				if (c.currentQueuedActionType != (int)CombatUtil.QueuedActionType.BasicAtk) {
 					skillBtn.accuracyLabel.text = string.Empty;
 					
 					if (skillBtn.upArrow != null) {
@@ -382,7 +382,7 @@ public partial class Combat2: MonoBehaviour {
 		if (index >= weaponPanels.Length || index >= a.shipEquips.Count) return;
 		
 		if (weaponPanels[index] == null || a.shipEquips[index] == null) return;
-		if (a.currentQueuedActionType != 1) return;
+		if (a.currentQueuedActionType != (int)CombatUtil.QueuedActionType.BasicAtk) return;
 		
 		// The flag flips before the button lookup, so selection changes even when the overlay
 		// cannot be updated.
@@ -453,7 +453,7 @@ public partial class Combat2: MonoBehaviour {
 			// Action types: 1 basic attack, 2 special, 4 defend. Any other value leaves go null,
 			// so nothing is queued even though every overlay was already cleared.
 			switch (actionType) {
-				case 1:
+				case (int)CombatUtil.QueuedActionType.BasicAtk:
 					go = basicAtkPanel;
 					// if reactivating a basic attack queue, don't reassign target if it's still valid
 					if (IsValidTarget (c.lastBasicAttackTarget)) {
@@ -468,7 +468,7 @@ public partial class Combat2: MonoBehaviour {
 						c.target.ShowBeingTargetedUI (true);
 					}
 					break;
-				case 2:
+				case (int)CombatUtil.QueuedActionType.ShipSpecial:
 					go = ultiPanel;
 					if (c.ship.special != null && HARDCODED_SHIP_SPECIAL_IS_HEALING != null && HARDCODED_SHIP_SPECIAL_IS_HEALING.Contains(c.ship.special.id)) {
 						// Healing specials look at the caster's own side: !isTeam() maps a player
@@ -513,7 +513,7 @@ public partial class Combat2: MonoBehaviour {
 						ShowAttackIndicator (false, c.isTeam());
 					}
 					break;
-				case 4:
+				case (int)CombatUtil.QueuedActionType.Defend:
 					go = defendPanel;
 					ShowAttackIndicator (false, c.isTeam());
                     break;
@@ -762,13 +762,13 @@ public partial class Combat2: MonoBehaviour {
 			return;	
 		}
 
-		if (c.currentQueuedActionType == 2) {
+		if (c.currentQueuedActionType == (int)CombatUtil.QueuedActionType.ShipSpecial) {
 			if (HARDCODED_SHIP_SPECIAL_REQUIRES_TARGETING != null && c.ship.special != null && 
 			    !HARDCODED_SHIP_SPECIAL_REQUIRES_TARGETING.Contains(c.ship.special.id)) {
 				return; // don't process ship's special if not hardcoded
 			}
 		}
-		else if (c.currentQueuedActionType != 1) {
+		else if (c.currentQueuedActionType != (int)CombatUtil.QueuedActionType.BasicAtk) {
 			return;
 		}
 
@@ -781,7 +781,7 @@ public partial class Combat2: MonoBehaviour {
 
 		// Re-tapping the current target is ignored for basic attacks, but a queued special still
 		// re-runs the update below.
-		if (c.target == newTarget && c.currentQueuedActionType == 1)
+		if (c.target == newTarget && c.currentQueuedActionType == (int)CombatUtil.QueuedActionType.BasicAtk)
 		{
 			return;
 		}
@@ -798,7 +798,7 @@ public partial class Combat2: MonoBehaviour {
 		
 		newTarget.ShowBeingTargetedUI (true);
 
-		if (c.currentQueuedActionType != 1) {
+		if (c.currentQueuedActionType != (int)CombatUtil.QueuedActionType.BasicAtk) {
 			SkillBtnUnityUI btnUI = weaponPanels[0].GetComponent<SkillBtnUnityUI>();
 			if (btnUI != null) {
 				btnUI.activeOverlay.gameObject.SetActive(false);
@@ -830,7 +830,7 @@ public partial class Combat2: MonoBehaviour {
 			return false;
 		}
 		
-		if (c.currentQueuedActionType == 2) {
+		if (c.currentQueuedActionType == (int)CombatUtil.QueuedActionType.ShipSpecial) {
 			if (HARDCODED_SHIP_SPECIAL_REQUIRES_TARGETING != null && c.ship.special != null &&
 			    !HARDCODED_SHIP_SPECIAL_REQUIRES_TARGETING.Contains(c.ship.special.id)) {
 				return false; // don't process ship's special if not hardcoded
@@ -857,7 +857,7 @@ public partial class Combat2: MonoBehaviour {
 			// may fall back to automatic targeting.
 			c.lastSpecialTarget = newTarget;
 		}
-		else if (c.currentQueuedActionType == 1) {
+		else if (c.currentQueuedActionType == (int)CombatUtil.QueuedActionType.BasicAtk) {
 			if (isTeam) return false;
 
 			// Ship classes 5 and 8 may pick any cell. Other classes hit the first valid ship in
@@ -891,7 +891,7 @@ public partial class Combat2: MonoBehaviour {
 		
 		newTarget.ShowBeingTargetedUI (true);
 
-		if (c.currentQueuedActionType != 1) {
+		if (c.currentQueuedActionType != (int)CombatUtil.QueuedActionType.BasicAtk) {
 			SkillBtnUnityUI btnUI = weaponPanels[0].GetComponent<SkillBtnUnityUI>();
 			if (btnUI != null) {
 				btnUI.activeOverlay.gameObject.SetActive(false);
