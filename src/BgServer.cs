@@ -44,8 +44,8 @@ public class BgServer {
 				if (ex.HasResponse) {
 					Debug.Log("error " + uri + " " +  ex.StatusCode );
 				}
-				foreach(var intem in ex.ResponseHeaders){
-					Debug.Log(intem.Key + ":" + intem.Value);
+				foreach(var header in ex.ResponseHeaders){
+					Debug.Log(header.Key + ":" + header.Value);
 				}
 			})
 			.Select((www) => {
@@ -57,7 +57,7 @@ public class BgServer {
 					using (MemoryStream memStream = new MemoryStream(www.bytes))
 					using (Ionic.Zlib.GZipStream gz = new Ionic.Zlib.GZipStream(memStream, Ionic.Zlib.CompressionMode.Decompress))
 					using (StreamReader sr = new StreamReader(gz, Encoding.UTF8)) {
-						return sr.ReadToEnd() as string;
+						return sr.ReadToEnd();
 					}
 				} else {
 					return www.text;
@@ -79,8 +79,8 @@ public class BgServer {
 				if (ex.HasResponse) {
 					Debug.Log(ex.StatusCode);
 				}
-				foreach(var intem in ex.ResponseHeaders){
-					Debug.Log(intem.Key + ":" + intem.Value);
+				foreach(var header in ex.ResponseHeaders){
+					Debug.Log(header.Key + ":" + header.Value);
 				}
 			})
 			.Select((www) => { 
@@ -90,7 +90,7 @@ public class BgServer {
 					using (MemoryStream memStream = new MemoryStream(www.bytes))
 					using (Ionic.Zlib.GZipStream gz = new Ionic.Zlib.GZipStream(memStream, Ionic.Zlib.CompressionMode.Decompress))
 					using (StreamReader sr = new StreamReader(gz, Encoding.UTF8)) {
-						return sr.ReadToEnd() as string;
+						return sr.ReadToEnd();
 					}
 				} else {
 					return www.text;
@@ -165,7 +165,7 @@ public class BgServer {
 				// Seconds left until the next explore refill: the regen rate minus the time
 				// elapsed since regen started. With a rate of 300 and 120 s elapsed, this gives
 				// 180.
-				GameState.energyCountdown = GameState.fuelRegenRate - (GameState.serverTimeStamp - (double)GameState.me.regenStarted);
+				GameState.energyCountdown = GameState.fuelRegenRate - (GameState.serverTimeStamp - GameState.me.regenStarted);
 				if(MainMenuController.current != null) MainMenuController.current.UpdateEnergyCountdown();
 				if(CombinedExploreController.current != null) CombinedExploreController.current.UpdateExploreFuelCountdown();
 			}
@@ -173,7 +173,7 @@ public class BgServer {
 				hasEnergyPvp = true;
 				// The PvP countdown uses energyRegenRate, while the explore countdown uses
 				// fuelRegenRate.
-				GameState.energyCountdownPvp = GameState.energyRegenRate - (GameState.serverTimeStamp - (double)GameState.me.regenStartedPvp);
+				GameState.energyCountdownPvp = GameState.energyRegenRate - (GameState.serverTimeStamp - GameState.me.regenStartedPvp);
 				if(MainMenuController.current != null) MainMenuController.current.UpdateEnergyCountdownPvp();
 				if(CombinedExploreController.current != null) CombinedExploreController.current.UpdateBountyFuelCountdown();
 			}

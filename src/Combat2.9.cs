@@ -208,18 +208,18 @@ public partial class Combat2 : MonoBehaviour
 			return;
 		}
 
-		var cAS =  seqData.activeShip;
-		var t = cAS.target;
-		var isDA = cAS.isTeam();
+		var activeShip =  seqData.activeShip;
+		var t = activeShip.target;
+		var isTeam = activeShip.isTeam();
 		// If the stored target is no longer valid, a fallback target is picked. If that is invalid
 		// too, nothing is queued for this special.
-		if (!IsValidTarget(t))t = GetSingleTargetLeastHp(cAS.isTeam());
+		if (!IsValidTarget(t))t = GetSingleTargetLeastHp(activeShip.isTeam());
 		if (!IsValidTarget(t))
 		{
 			return;
 		}
-		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(cAS, t, 0.8f));
-		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(cAS, true));
+		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(activeShip, t, 0.8f));
+		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(activeShip, true));
 		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(t, false));
 		
 		// Turret aim and firing run in order. The camera and the skill banner run alongside them.
@@ -229,24 +229,24 @@ public partial class Combat2 : MonoBehaviour
 		
 		//initial Action
 		
-		ShipPrefabScript scriptAS = cAS.go.GetComponentInChildren<ShipPrefabScript>();
+		ShipPrefabScript scriptAS = activeShip.go.GetComponentInChildren<ShipPrefabScript>();
 		// Non-team ships aim diagonally left and team ships aim diagonally right.
-		Vector3 cAngleNow = !isDA ? scriptAS.TurretDirectionDiagonalLeft : scriptAS.TurretDirectionDiagonalRight;
-		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true, false));
-		serial2.Add(HardcodedThorsHammerFire(cAS));
+		Vector3 attackAngle = !isTeam ? scriptAS.TurretDirectionDiagonalLeft : scriptAS.TurretDirectionDiagonalRight;
+		serial2.Add(AnimateShipTurrets(activeShip, attackAngle, true, false));
+		serial2.Add(HardcodedThorsHammerFire(activeShip));
 		
-		tasks1.Add(CameraOnShipTurrets(cAS, isDA));
+		tasks1.Add(CameraOnShipTurrets(activeShip, isTeam));
 		tasks1.Add(serial2);
 		
-		tasks1.Add(DisplayDamageInfoCoroutine(cAS.ShipSpecialName, cAS.ShipSpecialIconName, TextureType.Skill, 0.5f));
+		tasks1.Add(DisplayDamageInfoCoroutine(activeShip.ShipSpecialName, activeShip.ShipSpecialIconName, TextureType.Skill, 0.5f));
 		seqData.GetSeqAction().Add(tasks1);
 
 		SerialTaskCollection ppseqDamageHull = new SerialTaskCollection();
 		
-		var weaponType = 1; //physical
+		var weaponType = (int)Weapon.DamageType.Physical;
 		// Physical damage is 1500 plus 1.5 times the attacker's total weapon damage. For example,
 		// 400 weapon damage gives 2100.
-		var damage = 1500 + 1.5f * CombatUtil.GetTotalWeaponDamage(cAS, weaponType);
+		var damage = 1500 + 1.5f * CombatUtil.GetTotalWeaponDamage(activeShip, weaponType);
 		
 		// Shield and hull are read before damage so that the differences below drive the bars. The
 		// casts truncate, so a shield drop of 812.7 shows as 812.
@@ -254,7 +254,7 @@ public partial class Combat2 : MonoBehaviour
 		float initialValueHp = t.hp;
 		// ProcessShipDamage changes the target's shield and hull now, while the sequence is only
 		// being built. Everything queued below animates values that have already been applied.
-		var totalDamage = ProcessShipDamage(damage, weaponType, cAS, t);
+		var totalDamage = ProcessShipDamage(damage, weaponType, activeShip, t);
 		
 		int value = (int) (initialValueShield - t.shieldHp);
 		int valueHp = (int) (initialValueHp - t.hp);
@@ -277,7 +277,7 @@ public partial class Combat2 : MonoBehaviour
 		}
 		// The camera on the target plays in parallel with the damage numbers, bars and explosion.
 		// The side flag is inverted because the target belongs to the other side.
-		p.Add(HardcodedHammerTimeCamera(t, ! isDA));
+		p.Add(HardcodedHammerTimeCamera(t, ! isTeam));
 		p.Add(ppseqDamageHull); 
 		
 		//combine state
@@ -462,13 +462,13 @@ public partial class Combat2 : MonoBehaviour
 			return;
 		}
 		
-		var activeData = seqData.activeShip;
-		var isA = activeData.isTeam();
+		var activeShip = seqData.activeShip;
+		var isTeam = activeShip.isTeam();
 		
 		List<ShipCombat> listData = new List<ShipCombat>();
 		// The opposing side is hit: the right side for team ships, the left side otherwise. Only
 		// valid ships are collected.
-		ShipCombat[] listData2 =  isA ? rightChars : leftChars;
+		ShipCombat[] listData2 =  isTeam ? rightChars : leftChars;
 		if(listData2 == null) return;
 		for (int i = 0; i < listData2.Length; i++)
 		{
@@ -490,10 +490,10 @@ public partial class Combat2 : MonoBehaviour
 		#region Action
 		
 		float reductionActionModifier = 0.35f;
-		float ace = 0;
+		float actionReduction = 0;
 		
 		float reductionShieldModifier = 0.75f;
-		float recsh = 0;
+		float shieldReduction = 0;
 		
 		for (int i = 0; i < listData.Count; i++)	
 		{
@@ -502,13 +502,13 @@ public partial class Combat2 : MonoBehaviour
 			float initialVal = t.shieldHp;
 			
 			//Shield State
-			if (t.shieldHpMax > 0) recsh = CombatUtil.toNearestInt(t.shieldHpMax * reductionShieldModifier);
+			if (t.shieldHpMax > 0) shieldReduction = CombatUtil.toNearestInt(t.shieldHpMax * reductionShieldModifier);
 			
-			if (recsh > 0)
+			if (shieldReduction > 0)
 			{
-				if (t.shieldHp - recsh > 0)
+				if (t.shieldHp - shieldReduction > 0)
 				{
-					t.shieldHp -= recsh;
+					t.shieldHp -= shieldReduction;
 				}
 				else
 				{
@@ -517,10 +517,10 @@ public partial class Combat2 : MonoBehaviour
 			}
 			
 			//Ship State
-			ace =  t.currentMaxAction * reductionActionModifier;
-			if ((t.action - ace) > 0)
+			actionReduction =  t.currentMaxAction * reductionActionModifier;
+			if ((t.action - actionReduction) > 0)
 			{
-				t.action -= ace;
+				t.action -= actionReduction;
 			}
 			else
 			{
@@ -540,8 +540,8 @@ public partial class Combat2 : MonoBehaviour
 		#endregion
 		
 		ParallelTaskCollection actionTask = new ParallelTaskCollection();
-		actionTask.Add(DisplayDamageInfoCoroutine(activeData.ShipSpecialName, activeData.ShipSpecialIconName, TextureType.Skill, 0));
-		actionTask.Add(HardcodedEMPShockwave(activeData));
+		actionTask.Add(DisplayDamageInfoCoroutine(activeShip.ShipSpecialName, activeShip.ShipSpecialIconName, TextureType.Skill, 0));
+		actionTask.Add(HardcodedEMPShockwave(activeShip));
 		seqData.GetSeqAction().Add(actionTask);
 		
 		#endregion	
@@ -562,8 +562,8 @@ public partial class Combat2 : MonoBehaviour
 		{
 			spawn = leftFormation[4];
 		}
-		GameObject explosionTest = CombatUIUtil.current.GetFxObject("fx_EmpExplosion2", spawn.transform.position, spawn.transform.rotation, 3);
-		explosionTest.SetActive(true);
+		GameObject empExplosion = CombatUIUtil.current.GetFxObject("fx_EmpExplosion2", spawn.transform.position, spawn.transform.rotation, 3);
+		empExplosion.SetActive(true);
 		
 		//End Delay
 		float elapsedTime = 0;
@@ -582,12 +582,12 @@ public partial class Combat2 : MonoBehaviour
 			return;
 		}
 		
-		var cAS =  seqData.activeShip;
-		var t = IsValidTarget (cAS.target) ? cAS.target : GetSingleTarget(cAS);
+		var activeShip =  seqData.activeShip;
+		var t = IsValidTarget (activeShip.target) ? activeShip.target : GetSingleTarget(activeShip);
 		if (t == null) return;
-		var isDA = cAS.isTeam();
-		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(cAS, t, 0.8f));
-		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(cAS, true));
+		var isTeam = activeShip.isTeam();
+		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(activeShip, t, 0.8f));
+		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(activeShip, true));
 		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(t, false));
 		
 		ShipPrefabScript scriptAT = t.go.GetComponentInChildren<ShipPrefabScript>();
@@ -597,9 +597,9 @@ public partial class Combat2 : MonoBehaviour
 		
 		//initial Action
 		
-		Vector3 cAngleNow = ! isDA ? scriptAT.TurretDirectionDiagonalLeft : scriptAT.TurretDirectionDiagonalRight;
-		serial2.Add(AnimateShipTurrets(cAS, cAngleNow, true, false));
-		serial2.Add(HardcodedDarkMatterCannonFire(cAS));
+		Vector3 attackAngle = ! isTeam ? scriptAT.TurretDirectionDiagonalLeft : scriptAT.TurretDirectionDiagonalRight;
+		serial2.Add(AnimateShipTurrets(activeShip, attackAngle, true, false));
+		serial2.Add(HardcodedDarkMatterCannonFire(activeShip));
 		CameraSequence cameraSequence;
 		cameraSequence = new CameraSequence();
 		cameraSequence.cameraStartPosition = new Vector3(-0.8f, 0.9f, 0.7f);
@@ -610,17 +610,17 @@ public partial class Combat2 : MonoBehaviour
 		cameraSequence.duration = 4;
 		cameraSequence.minDuration = 3.5f;
 		
-		tasks1.Add(PlayCameraSequence(cAS, cameraSequence));
+		tasks1.Add(PlayCameraSequence(activeShip, cameraSequence));
 		
 		tasks1.Add(serial2);
 		
-		tasks1.Add(DisplayDamageInfoCoroutine(cAS.ShipSpecialName, cAS.ShipSpecialIconName, TextureType.Skill, 0.5f));
+		tasks1.Add(DisplayDamageInfoCoroutine(activeShip.ShipSpecialName, activeShip.ShipSpecialIconName, TextureType.Skill, 0.5f));
 		seqData.GetSeqAction().Add(tasks1);
 		
 		SerialTaskCollection ppseqDamageHull = new SerialTaskCollection();
 		
 		var weaponType = 3; //energy
-		var damage = 1000 + (cAS.power * 35);
+		var damage = 1000 + (activeShip.power * 35);
 		// The doubling uses the shield as it is before this hit. With power 20, the damage is
 		// 1700, or 3400 against a ship with no shield.
 		if (t.shieldHp <= 0) damage *= 2; //Counter bonus
@@ -628,7 +628,7 @@ public partial class Combat2 : MonoBehaviour
 		
 		float initialValueShield = t.shieldHp;
 		float initialValueHp = t.hp;
-		var totalDamage = ProcessShipDamage(damage, weaponType, cAS, t);
+		var totalDamage = ProcessShipDamage(damage, weaponType, activeShip, t);
 		
 		int value = (int) (initialValueShield - t.shieldHp);
 		int valueHp = (int) (initialValueHp - t.hp);
@@ -645,11 +645,11 @@ public partial class Combat2 : MonoBehaviour
 		// explosion if the target was destroyed.
 		ppseqDamageHull.Add(UpdateDisplayDamageCoroutine(0,totalDamage, string.Empty, colorEffectiveness, colorEffectiveness, null, null));
 		
-		ppseqDamageHull.Add(CameraOnReceiveDamage(t, ! isDA));
+		ppseqDamageHull.Add(CameraOnReceiveDamage(t, ! isTeam));
 		
 		
 		//weapon prefab
-		ppseqDamageHull.Add(GenerateWeaponFireDef(cAS, t, weapon, cAngleNow, isDA, true));
+		ppseqDamageHull.Add(GenerateWeaponFireDef(activeShip, t, weapon, attackAngle, isTeam, true));
 		
 		ppseqDamageHull.Add(UpdateShieldBar(t, value, string.Empty));
 		ppseqDamageHull.Add(UpdateHPBar(t, valueHp));
@@ -753,19 +753,19 @@ public partial class Combat2 : MonoBehaviour
 			return;
 		}
 		
-		var cAS =  seqData.activeShip;
-		var t = IsValidTarget (cAS.target) ? cAS.target : GetSingleTarget(cAS);
+		var activeShip =  seqData.activeShip;
+		var t = IsValidTarget (activeShip.target) ? activeShip.target : GetSingleTarget(activeShip);
 		if (t == null) return;
-		var isA = cAS.isTeam();
-		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(cAS, t, 0.8f));
-		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(cAS, true));
+		var isTeam = activeShip.isTeam();
+		seqData.GetSeqStartTurn().Add(AnimateAttackIndicatorCoroutine(activeShip, t, 0.8f));
+		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(activeShip, true));
 		seqData.GetSeqAction().Add(PositionShipForCinematicCoroutine(t, false));
 		
 		ShipPrefabScript scriptAT = t.go.GetComponentInChildren<ShipPrefabScript>();
 		ParallelTaskCollection tasks1 = new ParallelTaskCollection();
 		SerialTaskCollection serial1 = new SerialTaskCollection();
 		
-		Vector3 cAngleNow = ! isA ? scriptAT.TurretDirectionDiagonalLeft : scriptAT.TurretDirectionDiagonalRight;
+		Vector3 attackAngle = ! isTeam ? scriptAT.TurretDirectionDiagonalLeft : scriptAT.TurretDirectionDiagonalRight;
 		
 		CameraSequence cameraSequence;
 		
@@ -779,12 +779,12 @@ public partial class Combat2 : MonoBehaviour
 		cameraSequence.duration = 3;
 		cameraSequence.minDuration = 2.5f;
 		
-		tasks1.Add(PlayCameraSequence(cAS, cameraSequence));
+		tasks1.Add(PlayCameraSequence(activeShip, cameraSequence));
 		
 		// This special has no turret animation. The fire coroutine runs directly alongside the
 		// camera and the banner.
-		tasks1.Add(HardcodedFireballCannonFire(cAS, seqData));
-		tasks1.Add(DisplayDamageInfoCoroutine(cAS.ShipSpecialName, cAS.ShipSpecialIconName, TextureType.Skill, 0.5f));
+		tasks1.Add(HardcodedFireballCannonFire(activeShip, seqData));
+		tasks1.Add(DisplayDamageInfoCoroutine(activeShip.ShipSpecialName, activeShip.ShipSpecialIconName, TextureType.Skill, 0.5f));
 		
 		seqData.GetSeqAction().Add(tasks1);
 		
@@ -792,11 +792,11 @@ public partial class Combat2 : MonoBehaviour
 		
 		var weaponType = 2; //magic
 		// With power 20, the damage is 2400.
-		var damage = 2000 + (cAS.power * 20);		
+		var damage = 2000 + (activeShip.power * 20);		
 		
 		float initialValueShield = t.shieldHp;
 		float initialValueHp = t.hp;
-		var totalDamage = ProcessShipDamage(damage, weaponType, cAS, t);
+		var totalDamage = ProcessShipDamage(damage, weaponType, activeShip, t);
 		
 		int value = (int) (initialValueShield - t.shieldHp);
 		int valueHp = (int) (initialValueHp - t.hp);
@@ -809,11 +809,11 @@ public partial class Combat2 : MonoBehaviour
 		var colorEffectiveness = GetDamageEffectivenessColor(weaponType, t);
 		ppseqDamageHull.Add(UpdateDisplayDamageCoroutine(0,totalDamage, string.Empty, colorEffectiveness, colorEffectiveness, null, null));
 		
-		ppseqDamageHull.Add(CameraOnReceiveDamage(t, ! isA));
+		ppseqDamageHull.Add(CameraOnReceiveDamage(t, ! isTeam));
 		
 		
 		//weapon prefab
-		ppseqDamageHull.Add(GenerateWeaponFireDef(cAS, t, weapon, cAngleNow, isA, true));
+		ppseqDamageHull.Add(GenerateWeaponFireDef(activeShip, t, weapon, attackAngle, isTeam, true));
 		
 		ppseqDamageHull.Add(UpdateShieldBar(t, value, string.Empty));
 		ppseqDamageHull.Add(UpdateHPBar(t, valueHp));

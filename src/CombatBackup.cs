@@ -79,8 +79,7 @@ public static class CombatBackup
                     CombatState.selectedStage = ps;
                 }
             }
-            int dnid = PlayerPrefs.GetInt("CombatBackupResourceNodeId", 0);
-            CombatState.resourceNodeId = dnid;
+            CombatState.resourceNodeId = PlayerPrefs.GetInt("CombatBackupResourceNodeId", 0);
         }
 
         var sceneName = PlayerPrefs.GetString("CombatScene", "combat");

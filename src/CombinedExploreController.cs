@@ -372,12 +372,12 @@ public class CombinedExploreController : MonoBehaviour {
 				// keeps the earliest ship on a tie, and a fleet where every ship is level 0 falls
 				// back to index 0.
 				int shipLevel = 0;
-				int shipRefLevel = 0;
+				int highestLevelShipIndex = 0;
 				for (int j = 0; j < randomStages[i].fleet.list.Count; j++)
 				{
 					if (randomStages[i].fleet.list[j].ship.level > shipLevel)
 					{
-						shipRefLevel = j;
+						highestLevelShipIndex = j;
 						shipLevel = randomStages[i].fleet.list[j].ship.level;
 					}
 				}
@@ -410,7 +410,7 @@ public class CombinedExploreController : MonoBehaviour {
 				}
 
 				npcMarkers[i].nameText.text = randomStages[i].translatedName();
-				StartCoroutine(Utils.SetTextureAssetBundle(randomStages[i].fleet.list[shipRefLevel].ship.Icon, npcMarkers[i].markerImage, Utils.TextureType.Ship, true, true));
+				StartCoroutine(Utils.SetTextureAssetBundle(randomStages[i].fleet.list[highestLevelShipIndex].ship.Icon, npcMarkers[i].markerImage, Utils.TextureType.Ship, true, true));
 
 			} else {
 				npcMarkers[i].gameObject.SetActive(false);
@@ -570,7 +570,7 @@ public class CombinedExploreController : MonoBehaviour {
 			bountyMarkers[i].threatLevel = data.combatPoint;
 			
 			int shipLevel = 0;
-			ShipCombat shipRefLevel = null;
+			ShipCombat highestLevelShip = null;
 			
 			List<ShipCombat> ships = data.ships;
 			for (int j = 0; j < ships.Count; j++)
@@ -578,14 +578,14 @@ public class CombinedExploreController : MonoBehaviour {
 				var ship = ships[j];
 				if (ship.level > shipLevel)
 				{
-					shipRefLevel = ship;
+					highestLevelShip = ship;
 					shipLevel = ship.level;
 				}
 			}
 
-			if (shipRefLevel != null)
+			if (highestLevelShip != null)
 			{
-				StartCoroutine(Utils.SetTextureAssetBundle(shipRefLevel.Icon, bountyMarkers[i].markerImage, Utils.TextureType.Ship, true, true));
+				StartCoroutine(Utils.SetTextureAssetBundle(highestLevelShip.Icon, bountyMarkers[i].markerImage, Utils.TextureType.Ship, true, true));
 			}
 		}
 	}
@@ -1054,7 +1054,7 @@ public class CombinedExploreController : MonoBehaviour {
 			{
 				PlayerInventory pInventory = i.Value;
 				
-				if (pInventory.itemType != 5 || pInventory.status == 0 || pInventory.itemOrder != 1) continue;
+				if (pInventory.itemType != (int)Item.Type.Crew || pInventory.status == 0 || pInventory.itemOrder != 1) continue;
 				
 				crewId = pInventory.item.id;
 				break;

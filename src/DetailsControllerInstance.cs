@@ -49,7 +49,7 @@ public class DetailsControllerInstance : MonoBehaviour {
 
 		string texture_path = string.Empty;
 		Utils.TextureType type = Utils.TextureType.Equipment;
-		if (inventory.itemType == 5) {    // 부품이 승무원(Crew) 타입이면
+		if (inventory.itemType == (int)Item.Type.Crew) {    // 부품이 승무원(Crew) 타입이면
 			// Crew load the full image as a Crew texture: icon "abc" becomes "full_abc". Other
 			// items use the icon name as is.
 			texture_path = "full_" + inventory.item.iconName;
@@ -70,7 +70,7 @@ public class DetailsControllerInstance : MonoBehaviour {
 
 		textLabel.text = statsStr;
 
-		if (inventory.itemType == 5) {    // 승무원 타입이면
+		if (inventory.itemType == (int)Item.Type.Crew) {    // 승무원 타입이면
 			Crew crew = inventory.item as Crew; 
 			List<Skill> skills = crew.skills;
 
@@ -97,7 +97,7 @@ public class DetailsControllerInstance : MonoBehaviour {
 			sellButton.gameObject.SetActive (true);
 			// Re-enabled because DoSell disables it.
 			sellButton.enabled = true;
-			if (inventory.itemType == 5) {
+			if (inventory.itemType == (int)Item.Type.Crew) {
 				sellButtonText.text = "Dismiss".ToUpper();
 			} else {
 				sellButtonText.text = "Sell".ToUpper();
@@ -117,16 +117,14 @@ public class DetailsControllerInstance : MonoBehaviour {
 
 		string texture_path = string.Empty;
 		Utils.TextureType type = Utils.TextureType.Equipment;
-		if (item.type == 5) {
+		if (item.type == (int)Item.Type.Crew) {
 			texture_path = "full_" + item.iconName;
 			type = Utils.TextureType.Crew;
 		} else {
 			texture_path = item.iconName;
 		}
 
-		string statsStr = string.Empty;
-
-		textLabel.text = statsStr;
+		textLabel.text = string.Empty;
 
 		List<Skill> skills = item.skills;    // skill list를 item에서 가져옴
 		if (skills.Count > 0) {
@@ -162,7 +160,7 @@ public class DetailsControllerInstance : MonoBehaviour {
 	public void Sell() {
 		string sellText = string.Empty;
 
-		if (GameState.me.inventory [inventoryId].itemType == 5) {
+		if (GameState.me.inventory [inventoryId].itemType == (int)Item.Type.Crew) {
 			sellText = "Dismiss";
 		} else {
 			sellText = "Sell";
@@ -205,7 +203,7 @@ public class DetailsControllerInstance : MonoBehaviour {
 
 		string sellText = string.Empty;
 
-		if (GameState.me.inventory [inventoryId].itemType == 5) {
+		if (GameState.me.inventory [inventoryId].itemType == (int)Item.Type.Crew) {
 			sellText = "Dismissed";
 		} else {
 			sellText = "Sold";

@@ -300,7 +300,7 @@ public class SearchEventController : MonoBehaviour
 		EquipmentNewGUIIcon treasureIcon = resultsLootItemHolder.GetComponent<EquipmentNewGUIIcon>();
 		
 		// Rarity stars are shown only for type 5 and part types; every other item shows none.
-		if(item.item.type == 5 || Constants.ITEM_PARTS_TYPES.Contains(item.item.type))
+		if(item.item.type == (int)Item.Type.Crew || Constants.ITEM_PARTS_TYPES.Contains(item.item.type))
 		{
 			treasureIcon.SetRarityStars(item.rarity);
 		}
@@ -310,18 +310,18 @@ public class SearchEventController : MonoBehaviour
 		resultsQuantity.text = item.item.translatedName();
 	}
 	
-	private void DisplayResourceLoot(JSONNode JSONNode)
+	private void DisplayResourceLoot(JSONNode resourceLoot)
 	{
 		// Both fields must be present; otherwise the earlier icon and quantity are left as they
 		// were.
-		if(JSONNode["Qty"] == null || JSONNode["Type"] == null)
+		if(resourceLoot["Qty"] == null || resourceLoot["Type"] == null)
 			return;
 		
 		resultsResourceLootImage.gameObject.SetActive(true);
 		resultsLootItemHolder.SetActive(false);
 		
-		int num = JSONNode["Qty"].AsInt;
-		string type = JSONNode["Type"].Value;
+		int num = resourceLoot["Qty"].AsInt;
+		string type = resourceLoot["Type"].Value;
 		// An unknown type still shows the quantity but keeps the previous sprite and adds no
 		// currency.
 		switch(type)

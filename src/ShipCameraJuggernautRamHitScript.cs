@@ -18,10 +18,10 @@ public class ShipCameraJuggernautRamHitScript : ShipCameraTestScript {
 
 		// Ramming is driven by a ShipRammingScript on Rammer or its children. Without one, only
 		// the camera run plays.
-		ShipRammingScript shipAI = ship.GetComponentInChildren<ShipRammingScript>();
+		ShipRammingScript rammingScript = ship.GetComponentInChildren<ShipRammingScript>();
 
-		if (shipAI != null) {
-			shipAI.StartRam();
+		if (rammingScript != null) {
+			rammingScript.StartRam();
 		}
 	}
 

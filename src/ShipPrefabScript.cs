@@ -27,10 +27,10 @@ public class ShipPrefabScript : MonoBehaviour {
 
     //turrets
     public GameObject[] PhysicalTurrets;
-    Vector3[] PhysicalTurretsOriginalPosition;
+    Vector3[] PhysicalTurretsOriginalRotation;
 
     public GameObject[] EnergyTurrets;
-    Vector3[] EnergyTurretsOriginalPosition;
+    Vector3[] EnergyTurretsOriginalRotation;
 
     public GameObject[] PhysicalWeaponSpawnLocation;
     public GameObject[] EnergyWeaponSpawnLocation;
@@ -72,12 +72,12 @@ public class ShipPrefabScript : MonoBehaviour {
         if (PhysicalTurrets != null
             && PhysicalTurrets.Length > 0)
         {
-            PhysicalTurretsOriginalPosition = new Vector3[PhysicalTurrets.Length];
+            PhysicalTurretsOriginalRotation = new Vector3[PhysicalTurrets.Length];
 
             for (int count = 0; count < PhysicalTurrets.Length; count++)
             {
                 // World Euler angles are stored, and ResetTurrets restores them in world space.
-                PhysicalTurretsOriginalPosition[count] = PhysicalTurrets[count].transform.eulerAngles;
+                PhysicalTurretsOriginalRotation[count] = PhysicalTurrets[count].transform.eulerAngles;
             }
             HasPhysicalTurrets = true;
         }
@@ -90,11 +90,11 @@ public class ShipPrefabScript : MonoBehaviour {
         if (EnergyTurrets != null
             && EnergyTurrets.Length > 0)
         {
-            EnergyTurretsOriginalPosition = new Vector3[EnergyTurrets.Length];
+            EnergyTurretsOriginalRotation = new Vector3[EnergyTurrets.Length];
 
             for (int count = 0; count < EnergyTurrets.Length; count++)
             {
-                EnergyTurretsOriginalPosition[count] = EnergyTurrets[count].transform.eulerAngles;
+                EnergyTurretsOriginalRotation[count] = EnergyTurrets[count].transform.eulerAngles;
             }
             HasEnergyTurrets = true;
         }
@@ -276,7 +276,7 @@ public class ShipPrefabScript : MonoBehaviour {
 
 	public void ResetTurrets()
 	{
-        if (HasPhysicalTurrets && PhysicalTurretsOriginalPosition != null)
+        if (HasPhysicalTurrets && PhysicalTurretsOriginalRotation != null)
 		{
 			for (int count = 0; count < PhysicalTurrets.Length; count++)
 			{
@@ -284,12 +284,12 @@ public class ShipPrefabScript : MonoBehaviour {
 				
 				if (turret != null)
 				{
-					turret.transform.eulerAngles = PhysicalTurretsOriginalPosition[count];
+					turret.transform.eulerAngles = PhysicalTurretsOriginalRotation[count];
 				}
 			}
 		}
 
-		if (HasEnergyTurrets && EnergyTurretsOriginalPosition != null)
+		if (HasEnergyTurrets && EnergyTurretsOriginalRotation != null)
 		{
 			for (int count = 0; count < EnergyTurrets.Length; count++)
 			{
@@ -297,7 +297,7 @@ public class ShipPrefabScript : MonoBehaviour {
 				
 				if (turret != null)
 				{
-					turret.transform.eulerAngles = EnergyTurretsOriginalPosition[count];
+					turret.transform.eulerAngles = EnergyTurretsOriginalRotation[count];
 				}
 			}
 		}

@@ -91,24 +91,24 @@ public class Skill
 	public string translatedName() {
 		string baseText = name;
 
-		string prefix = string.Empty;
+		string sheet = string.Empty;
 		string key = string.Empty;
 		// Only "Ulti" and "Crew" skills are looked up. Any other type, or a null skillType,
 		// returns the raw name. Example: an Ulti skill with id 92 uses key "SKILL_NAME_92" in
 		// "Ships and Specials".
 		switch (skillType) {
 			case "Ulti":
-				prefix = "Ships and Specials";
+				sheet = "Ships and Specials";
 				key = "SKILL_NAME_" + id;
 				break;
 			case "Crew":
-				prefix = "Crew Skills";
+				sheet = "Crew Skills";
 				key = "SKILL_NAME_" + id;
 				break;
 		}
 
-		if (key != string.Empty && prefix != string.Empty) {
-			baseText = LocalizationPackage.Language.Get(key, prefix, name);
+		if (key != string.Empty && sheet != string.Empty) {
+			baseText = LocalizationPackage.Language.Get(key, sheet, name);
 		}
 		return baseText;
 	}
@@ -116,21 +116,21 @@ public class Skill
 	public string translatedDescription() {
 		string baseText = description;
 		
-		string prefix = string.Empty;
+		string sheet = string.Empty;
 		string key = string.Empty;
 		switch (skillType) {
 			case "Ulti":
-				prefix = "Ships and Specials";
+				sheet = "Ships and Specials";
 				key = "SKILL_DESCRIPTION_" + id;
 				break;
 			case "Crew":
-				prefix = "Crew Skills";
+				sheet = "Crew Skills";
 				key = "SKILL_DESCRIPTION_" + id;
 				break;
 		}
 		
-		if (key != string.Empty && prefix != string.Empty) {
-			baseText = LocalizationPackage.Language.Get(key, prefix, description);
+		if (key != string.Empty && sheet != string.Empty) {
+			baseText = LocalizationPackage.Language.Get(key, sheet, description);
 		}
 		return baseText;
 	}

@@ -268,15 +268,15 @@ public class StorageController : MonoBehaviour {
             int rtype = resBase[i]["Type"].AsInt;
             int rlevel= resBase[i]["Level"].AsInt;
             //{Type:1, Level: 30}
-            if(rtype == 1)
+            if(rtype == (int)ResearchType.Credit)
             {
                 CurrentCreditResearchLevel = rlevel;
             }
-            else if (rtype == 2)
+            else if (rtype == (int)ResearchType.Mineral)
             {
                 CurrentMineralResearchLevel = rlevel;
             }
-            else if(rtype == 3)
+            else if(rtype == (int)ResearchType.Gas)
             {
                 CurrentGasResearchLevel = rlevel;
             }
@@ -291,9 +291,7 @@ public class StorageController : MonoBehaviour {
     /// </summary>
     private int GetCreditResearchCost(int level)
     {
-        int cost = 0;
-        cost = level * CreditCostPerLevel;
-        return cost;
+        return level * CreditCostPerLevel;
     }
     public void UpgradeCreditsCapacityButtonClick()
     {
@@ -319,9 +317,7 @@ public class StorageController : MonoBehaviour {
 
     private int GetMineralResearchCost(int level)
     {
-        int cost = 0;
-        cost = level * MineralCostPerLevel;
-        return cost;
+        return level * MineralCostPerLevel;
     }
     public void UpgradeMineralCapacityButtonClick()
     {
@@ -345,9 +341,7 @@ public class StorageController : MonoBehaviour {
 
     private int GetGasResearchCost(int level)
     {
-        int cost = 0;
-        cost = level * GasCostPerLevel;
-        return cost;
+        return level * GasCostPerLevel;
     }
     public void UpgradeGasCapacityButtonClick()
     {
@@ -555,7 +549,7 @@ public class StorageController : MonoBehaviour {
 			if (storageType == StorageType.Parts && ITEM_TYPES.Contains(ei.itemType) == false) {
 				continue;
 			}
-			if (storageType == StorageType.Crew && ei.itemType != 5) {
+			if (storageType == StorageType.Crew && ei.itemType != (int)Item.Type.Crew) {
 				continue;
 			}
 			// inventoryItems persists across openings, so items already wrapped keep their
@@ -591,7 +585,7 @@ public class StorageController : MonoBehaviour {
 			if (storageType == StorageType.Parts && ITEM_TYPES.Contains(ei.inventory.itemType) == false) {
 				continue;
 			}
-			if (storageType == StorageType.Crew && ei.inventory.itemType != 5) {
+			if (storageType == StorageType.Crew && ei.inventory.itemType != (int)Item.Type.Crew) {
 				continue;
 			}
 			// Equipped items are not listed, but they still count in GetStorageCount, which gives
@@ -735,9 +729,9 @@ public class StorageController : MonoBehaviour {
         // Moving this to the end keeps the expand button after every item and empty slot added
         // above.
         slotTransform.SetAsLastSibling(); // should move the expand button separate
-        ExpandSlotButton ex = slotTransform.GetComponent<ExpandSlotButton>();
-        ex.storageType = storageType;
-        Debug.Log(ex + ";" + storageType);
+        ExpandSlotButton expandButton = slotTransform.GetComponent<ExpandSlotButton>();
+        expandButton.storageType = storageType;
+        Debug.Log(expandButton + ";" + storageType);
         
 
     }
@@ -747,7 +741,7 @@ public class StorageController : MonoBehaviour {
 		EquipmentNewGUIIcon eicon = ei.iconNew;
         string iconName = ei.inventory.item.iconName;
 
-        if (ei.inventory.itemType == 5) {
+        if (ei.inventory.itemType == (int)Item.Type.Crew) {
             // Crew icons load from the "Thumb/" path with the crew texture type. The load is
             // started and not awaited, so the outer coroutine moves on after one frame.
             StartCoroutine(Utils.SetTextureAssetBundle("Thumb/" + iconName, eicon.sprt, Utils.TextureType.Crew));
