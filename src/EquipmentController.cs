@@ -995,11 +995,10 @@ public class EquipmentController : MonoBehaviour
     }
     /// <summary>
     /// Applies the server-confirmed layout to the local inventory. ProcessChangeShip only runs on
-    /// success; an error status leaves the callback pending.
+    /// success; an error status leaves the callback pending and the layout marked as changed.
     /// </summary>
     void SaveResult(string result)
     {
-        equimentsChanged = false;
         MessageControllerNew.Hide ();
 
         JSONNode itemsInfo = JSONNode.Parse (result);
@@ -1007,6 +1006,7 @@ public class EquipmentController : MonoBehaviour
             MessageControllerNew.ShowMessage ("Error: " + result, MessageControllerNew.Type.Close);
             return;
         }
+        equimentsChanged = false;
         
 
         foreach (KeyValuePair<long, EquipmentItem> item in equipmentItems)

@@ -122,6 +122,27 @@ public class HangarTests
 	}
 
 	[Fact]
+	public void ARefusedSaveKeepsTheChangesSoTheNextBackSavesThem()
+	{
+		using (Session s = Hangar())
+		{
+			long railGun = Inv(76, false);
+			s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");
+			s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+			// The server refuses the first save: the Rail Gun's row is away from the account until it is put back.
+			JObject row = Row(s, "Inventories", railGun);
+			row.Remove();
+			s.Do("click EquipmentController.BackToMainMenuButtonClick");
+			Assert.Contains("Item not found", s.Do("screen"));
+			((JArray)s.Account.Data["Inventories"]).Add(row);
+			s.Do("click MessageControllerInstance.HideButtonClick");
+			s.Do("click EquipmentController.BackToMainMenuButtonClick");
+			Assert.Equal("main_menu", s.Scene);
+			Assert.Equal(2, (int)row["Status"]);
+		}
+	}
+
+	[Fact]
 	public void TheHangarShowsCrewAndItemDetails()
 	{
 		using (Session s = Hangar())
