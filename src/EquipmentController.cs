@@ -518,8 +518,8 @@ public class EquipmentController : MonoBehaviour
         if(Application.loadedLevelName != "fleet_manage")
             return;
         // Escape closes the innermost open layer first: power-up results, then the power-up panel,
-        // then the inventory. Only when none are open does it leave for the main menu, and it does
-        // nothing while a popup is active.
+        // then the inventory. Only when none are open does it save and leave as Back does, and it
+        // does nothing while a popup is active.
         if(Input.GetKeyUp(KeyCode.Escape))
         {
             if (PowerupController.current != null && PowerupController.current.powerupPanel.activeInHierarchy)
@@ -545,7 +545,7 @@ public class EquipmentController : MonoBehaviour
 				{
 					if(ShipyardController.current.isActive || MessageControllerNew.isActive || DetailsController.isActive || ShopPopupController.isActive || IAPManager.isActive)
 						return;
-					SceneLoaderController.CallSceneLoader("main_menu", "Back Button", false);
+					BackToMainMenuButtonClick();
 				}
 			}
         }

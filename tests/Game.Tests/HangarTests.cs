@@ -122,6 +122,21 @@ public class HangarTests
 	}
 
 	[Fact]
+	public void EscapeSavesTheLayoutAsBackDoes()
+	{
+		using (Session s = Hangar())
+		{
+			long railGun = Inv(76, false);
+			s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");
+			s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+			s.Do("key Escape");   // closes the inventory
+			s.Do("key Escape");
+			Assert.Equal("main_menu", s.Scene);
+			Assert.Equal(2, (int)Row(s, "Inventories", railGun)["Status"]);
+		}
+	}
+
+	[Fact]
 	public void ARefusedSaveKeepsTheChangesSoTheNextBackSavesThem()
 	{
 		using (Session s = Hangar())
