@@ -28,6 +28,15 @@ public class HangarTests
 
 	internal static JObject Row(Session s, string list, long id) { return s.Account.Data[list].Children<JObject>().FirstOrDefault(o => (long)o["Id"] == id); }
 
+	/// <summary>Puts the Rail Gun from storage into the Raider's second weapon slot (not saved yet); its inventory id.</summary>
+	static long EquipTheRailGunInWeaponSlot2(Session s)
+	{
+		long railGun = Inv(76, false);
+		s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");
+		s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+		return railGun;
+	}
+
 	static void AddShip(Account a, long id, int shipId)
 	{
 		((JArray)a.Data["Ships"]).Add(new JObject { { "Id", id }, { "ShipId", shipId }, { "SkinId", 0 }, { "Xp", 0 }, { "Level", 1 }, { "Status", 1 } });
@@ -100,9 +109,7 @@ public class HangarTests
 	{
 		using (Session s = Hangar())
 		{
-			long railGun = Inv(76, false), oldCrew = Inv(705, true), newCrew = Inv(14, false);
-			s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");   // weapon slot 2
-			s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+			long railGun = EquipTheRailGunInWeaponSlot2(s), oldCrew = Inv(705, true), newCrew = Inv(14, false);
 			s.Do("click EquipmentIconEquippedHolder@equipContainers6.OnPointerClick null");   // crew slot 1
 			s.Do("click EquipmentNewGUIIcon@inventoryId=" + oldCrew + ".OnPointerClick null");
 			s.Do("click EquipmentNewGUIIcon@inventoryId=" + newCrew + ".OnPointerClick null");
@@ -126,9 +133,7 @@ public class HangarTests
 	{
 		using (Session s = Hangar())
 		{
-			long railGun = Inv(76, false);
-			s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");
-			s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+			long railGun = EquipTheRailGunInWeaponSlot2(s);
 			s.Do("key Escape");   // closes the inventory
 			s.Do("key Escape");
 			Assert.Equal("main_menu", s.Scene);
@@ -141,9 +146,7 @@ public class HangarTests
 	{
 		using (Session s = Hangar())
 		{
-			long railGun = Inv(76, false);
-			s.Do("click EquipmentIconEquippedHolder@equipContainers1.OnPointerClick null");
-			s.Do("click EquipmentNewGUIIcon@inventoryId=" + railGun + ".OnPointerClick null");
+			long railGun = EquipTheRailGunInWeaponSlot2(s);
 			// The server refuses the first save: the Rail Gun's row is away from the account until it is put back.
 			JObject row = Row(s, "Inventories", railGun);
 			row.Remove();
